@@ -1,0 +1,17 @@
+using MyApp.ViewModels.Features;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using MyApp.Models;
+using Infragistics;
+
+namespace MyApp.Views.Features
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LaunchControlPage : ContentPage
+    {
+        public LaunchControlPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

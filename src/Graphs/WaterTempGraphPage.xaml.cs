@@ -4,14 +4,12 @@ using Microsoft.AppCenter.Crashes;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MyApp.Views.Graphs
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WaterTempGraphPage : ContentPage
     {
         private async Task writeGraphData(object sender, EventArgs e)
@@ -19,7 +17,7 @@ namespace MyApp.Views.Graphs
             try
             {
                 int j = 0;
-                var singleText = new byte[33];
+                var singleText = new byte[19];
                 if (waterCompensationStartPrimePulseImage.BackgroundColor == Color.LimeGreen)
                 {
                     App.SharedConnectedDevice.SetupTableData.WaterPrimeChartData = new byte[18];

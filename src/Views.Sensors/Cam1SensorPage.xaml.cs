@@ -228,10 +228,6 @@ namespace MyApp.Views.Sensors
                                     App.SharedConnectedDevice.SetupTableData.Cam1LevelInputMode = 1;
                                 }
                             }
-                            else
-                            {
-                                handleSelection = false;
-                            }
                             SetCam1SensorLayout();
                         });
                     }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Infragistics.Controls.Gauges;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using MyApp.Helpers;
@@ -572,7 +571,7 @@ namespace MyApp.Views
 
         private void flashWrite_Tapped(object sender, EventArgs e)
         {
-            flashWriteDevice();
+            flashWriteDevice(false);
         }
 
         private async void openFile_Tapped(object sender, EventArgs e)
@@ -634,6 +633,7 @@ namespace MyApp.Views
 
                     if (App.SharedConnectedDevice != null && App.SharedConnectedDevice.btSocket != null && App.SharedConnectedDevice.btSocket.IsConnected)
                         App.SharedConnectedDevice.btSocket.Close();
+                    App.SharedConnectedDevice?.wifiSocket?.Close();
 
                     MainThread.BeginInvokeOnMainThread(delegate
                     {
@@ -641,6 +641,7 @@ namespace MyApp.Views
                     });
 
                     App.SharedConnectedDevice.btSocket = null;
+                    App.SharedConnectedDevice.wifiSocket = null;
 
                     vm.OfflineMap = true;
 

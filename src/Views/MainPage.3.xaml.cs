@@ -7,8 +7,6 @@ using MyApp.ViewModels;
 using MyApp.Views;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
-using Infragistics.Controls.Gauges;
-using Infragistics.Controls.Menus;
 using Xamarin.Forms.Xaml;
 
 namespace MyApp.Views
@@ -47,6 +45,7 @@ namespace MyApp.Views
                                     {
                                         case "Exit":
                                             Process.GetCurrentProcess().CloseMainWindow();
+                                            Application.Current.Quit();
                                             break;
                                         case "Disconnect":
                                             PauseDeviceConnectionThread = false;
@@ -58,9 +57,10 @@ namespace MyApp.Views
                                                 if (App.SharedConnectedDevice.btSocket != null)
                                                     if (App.SharedConnectedDevice.btSocket.IsConnected)
                                                         App.SharedConnectedDevice.btSocket.Close();
+                                            App.SharedConnectedDevice?.wifiSocket?.Close();
 
-                                            if (ConnectionThread != null)
-                                                ConnectionThread.Abort();
+                                            if (ConnectionThread != null && ConnectionThread != Thread.CurrentThread)
+                                                ConnectionThread.Join(1000);
 
                                             await Shell.Current.GoToAsync("//connect");
                                             break;
@@ -78,9 +78,10 @@ namespace MyApp.Views
                                         if (App.SharedConnectedDevice.btSocket != null)
                                             if (App.SharedConnectedDevice.btSocket.IsConnected)
                                                 App.SharedConnectedDevice.btSocket.Close();
+                                    App.SharedConnectedDevice?.wifiSocket?.Close();
 
-                                    if (ConnectionThread != null)
-                                        ConnectionThread.Abort();
+                                    if (ConnectionThread != null && ConnectionThread != Thread.CurrentThread)
+                                        ConnectionThread.Join(1000);
 
                                     await Shell.Current.GoToAsync("//connect");
                                     return;
@@ -137,9 +138,10 @@ namespace MyApp.Views
                         if (App.SharedConnectedDevice.btSocket != null)
                             if (App.SharedConnectedDevice.btSocket.IsConnected)
                                 App.SharedConnectedDevice.btSocket.Close();
+                    App.SharedConnectedDevice?.wifiSocket?.Close();
 
-                    if (ConnectionThread != null)
-                        ConnectionThread.Abort();
+                    if (ConnectionThread != null && ConnectionThread != Thread.CurrentThread)
+                        ConnectionThread.Join(1000);
 
                     await Shell.Current.GoToAsync("//connect");
                 }
@@ -152,6 +154,7 @@ namespace MyApp.Views
                         {
                             case "Exit":
                                 Process.GetCurrentProcess().CloseMainWindow();
+                                Application.Current.Quit();
                                 break;
                             case "Disconnect":
                                 PauseDeviceConnectionThread = false;
@@ -163,9 +166,10 @@ namespace MyApp.Views
                                     if (App.SharedConnectedDevice.btSocket != null)
                                         if (App.SharedConnectedDevice.btSocket.IsConnected)
                                             App.SharedConnectedDevice.btSocket.Close();
+                                App.SharedConnectedDevice?.wifiSocket?.Close();
 
-                                if (ConnectionThread != null)
-                                    ConnectionThread.Abort();
+                                if (ConnectionThread != null && ConnectionThread != Thread.CurrentThread)
+                                    ConnectionThread.Join(1000);
 
                                 await Shell.Current.GoToAsync("//connect");
                                 break;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
-using Infragistics.Controls.Charts;
 using Microsoft.AppCenter.Crashes;
 using MyApp.Helpers;
 using MyApp.Models;
@@ -55,7 +54,7 @@ namespace MyApp.Views
         {
             try
             {
-                if (App.SharedConnectedDevice.btSocket != null) 
+                if ((App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.btSocket != null) || (!App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.wifiSocket != null)) 
                 {                   
                     setActiveRealTimePageCallback("DashboardPage"); //communicate to bg serial thread which page is active so it only calls method for current page
                     await Navigation.PushAsync(new DashboardPage(vm, exitCallback, offlineModeCallback));
@@ -102,7 +101,7 @@ namespace MyApp.Views
         {
             try
             {
-                if(App.SharedConnectedDevice.btSocket != null)
+                if((App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.btSocket != null) || (!App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.wifiSocket != null))
                 {
                     setActiveRealTimePageCallback("DataLoggerPage"); //communicate to bg serial thread which page is active so it only calls method for current page
                     await Navigation.PushAsync(new DataLoggerPage(vm));
@@ -123,7 +122,7 @@ namespace MyApp.Views
         {
             try
             {
-                if (App.SharedConnectedDevice.btSocket != null)
+                if ((App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.btSocket != null) || (!App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.wifiSocket != null))
                 {
                     setActiveRealTimePageCallback("ErrorsPage"); //communicate to bg serial thread which page is active so it only calls method for current page
                    Navigation.PushAsync(new ErrorsPage(flashWriteDeviceCallback, vm));
@@ -281,7 +280,7 @@ namespace MyApp.Views
                 }
 
                 //if device is not connected only flag the change - DO NOT SAVE TO DATABASE.  Database represents ECU values actually programmed in the ECU flash memory.
-                if (App.SharedConnectedDevice.btSocket == null)
+                if ((App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.btSocket == null) || (!App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.wifiSocket == null))
                 {
                     ChangesDetectedToBeCommittedToRAM = true; //don't clear this flag cause this method is only called if a setting was changed and then device disconnected
                 }
@@ -310,7 +309,7 @@ namespace MyApp.Views
                     vm.IconIndicator = "gif_pending.gif";
                 }
 
-                if (App.SharedConnectedDevice.btSocket != null) //if device is connected........add change to command queue for bg thread to process
+                if ((App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.btSocket != null) || (!App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.wifiSocket != null)) //if device is connected........add change to command queue for bg thread to process
                 {                  
                     ChangesDetectedToBeCommittedToRAM = true;
                     DeviceCommand cmd = new DeviceCommand(DeviceCommandType.GraphWrite, bytesData);
@@ -378,8 +377,10 @@ namespace MyApp.Views
                                     //no response from device after PollCounter reaches 0, flag as disconnected
 
                                     PauseDeviceConnectionThread = true; //disable this thread until device is reconnected
-                                    if (App.SharedConnectedDevice.btSocket.IsConnected)
+                                    if (App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.btSocket != null && App.SharedConnectedDevice.btSocket.IsConnected)
                                         App.SharedConnectedDevice.btSocket.Close();
+                                    else if (!App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.wifiSocket != null)
+                                        App.SharedConnectedDevice.wifiSocket.Close();
 
 
                                     //since we received invalid response assume that device was disconnected from phone and stop trying to write to it

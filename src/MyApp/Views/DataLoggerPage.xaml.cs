@@ -9,7 +9,6 @@ using Xamarin.Essentials;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MyApp.Controls;
 
 
 using Microsoft.AppCenter.Analytics;
@@ -18,8 +17,6 @@ using Microsoft.AppCenter.Crashes;
 using MyApp.ViewModels;
 
 using System.Timers;
-using Infragistics.Controls.Charts;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 
 namespace MyApp.Views
 {

@@ -6,21 +6,12 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Globalization;
-using Infragistics.Controls.Maps;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MyApp.Models;
 using MyApp.Helpers;
 using Xamarin.Essentials;
-using Infragistics.Controls.Schedules;
-using Android.Telecom;
-using static Android.Provider.UserDictionary;
 using static Xamarin.Essentials.Permissions;
-using static Android.Manifest;
-using static Android.Hardware.Camera;
-using static Java.Util.Jar.Attributes;
-using Xamarin.CommunityToolkit.Core;
-using Android.Companion;
 
 namespace MyApp.Views
 {
@@ -54,6 +45,16 @@ namespace MyApp.Views
 
                 await Task.Run(() =>
                 {
+
+                    if (forceAuto)
+                    {
+                        Thread.Sleep(1000); //one attempt a second while the device is away
+                        if (forceAutoThreadExit)
+                        {
+                            forceAutoThreadExit = false;
+                            return;
+                        }
+                    }
 
                     bool IsConnected = false;
 
@@ -92,12 +93,12 @@ namespace MyApp.Views
                     {
                         App.SharedConnectedDevice.wifiSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-                        int portNumber = Convert.ToInt16("8882".ToString(), 10);
+                        int portNumber = Convert.ToInt16(WifiSettings.Port, 10);
 
                         App.SharedConnectedDevice.wifiSocket.SendTimeout = 1000;
                         App.SharedConnectedDevice.wifiSocket.ReceiveTimeout = 1000;
 
-                        var endPoint = new IPEndPoint(IPAddress.Parse("192.168.4.1"), portNumber);
+                        var endPoint = new IPEndPoint(IPAddress.Parse(WifiSettings.Host), portNumber);
 
                         App.SharedConnectedDevice.wifiSocket.Connect(endPoint);
 
@@ -129,7 +130,7 @@ namespace MyApp.Views
 
                                 var productInfo = DeviceHelper.ReadProductInfoDataFromByteArray(productTableData);
 
-                                var productVersion = Convert.ToDouble(App.SharedConnectedDevice.ProductDetails.SoftwareVersion.ToString() + "." + App.SharedConnectedDevice.ProductDetails.ProtocolVersion.ToString(), CultureInfo.InvariantCulture);
+                                var productVersion = Convert.ToDouble(productInfo.SoftwareVersion.ToString() + "." + productInfo.ProtocolVersion.ToString(), CultureInfo.InvariantCulture);
 
                                 if (productVersion != 1.0)
                                 {
@@ -149,7 +150,7 @@ namespace MyApp.Views
 
                                 var deviceSerialNumber = productInfo.DeviceSerialNumber3.ToString().PadLeft(3, '0') + " " + productInfo.DeviceSerialNumber2.ToString().PadLeft(3, '0') + " " + productInfo.DeviceSerialNumber1.ToString().PadLeft(3, '0') + " " + productInfo.DeviceSerialNumber0.ToString().PadLeft(3, '0');
 
-                                if (App.SharedConnectedDevice.ProductDetails.CalculatedCustomerCode != vm.BrandCode)
+                                if (productInfo.CalculatedCustomerCode != vm.BrandCode)
                                 {
                                
                                     MainThread.BeginInvokeOnMainThread(() =>
@@ -197,6 +198,9 @@ namespace MyApp.Views
                                 }
 
                                 App.SharedConnectedDevice.ProductDetails = productInfo;
+
+                                if (productInfo0 != null)
+                                    portalCheck(deviceSerialNumber, allowReconnectPromt, productTableData, productInfo0, productInfo);
 
                                 if (App.SharedConnectedDevice.ProductDetails.Credits > 0)
                                 {
@@ -898,6 +902,8 @@ namespace MyApp.Views
                                         DisplayAlert("Invalid Device", "The device hardware class is not initialised. Please contact your service provider.", "Ok");
 
                                     });
+
+                                    MainThread.BeginInvokeOnMainThread(new am { uo = this, useDeviceSerialNumber = deviceSerialNumber, allowReconnectPromt = allowReconnectPromt, ProductInfo = productInfo0, newProductInfo = productInfo, deviceIDTableData = productTableData }.ConfirmPortalDetails);
 
                                     break;
 

@@ -1,4 +1,3 @@
-using MyApp.Graphs;
 using MyApp.Models;
 using Newtonsoft.Json;
 using System;
@@ -6,12 +5,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Collections.Concurrent;
 using Debug = System.Diagnostics.Debug;
-using Infragistics.Controls.Gauges;
-using Xamarin.CommunityToolkit.ObjectModel;
 using System.Collections.Generic;
 using Microsoft.AppCenter.Analytics;
-using Infragistics.Controls.Charts;
-using Infragistics.Controls.Interactions;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Crashes;
 
@@ -1604,13 +1599,13 @@ namespace MyApp.Views
                     if (App.SharedConnectedDevice.SetupTableData.LambdaTargetVolts < App.SharedConnectedDevice.LimitTableData.LambdaTargetVoltsMin)
                     {
                         App.SharedConnectedDevice.SetupTableData.LambdaTargetVolts = (short)App.SharedConnectedDevice.LimitTableData.LambdaTargetVoltsMin;
-                        limitsList.Add("TPS Idle cut off minimum");
+                        limitsList.Add("Lambda target volts minimum");
                         threePartWriteDeviceCallback(230, 10, (byte)App.SharedConnectedDevice.SetupTableData.LambdaTargetVolts);
                     }
                     else if (App.SharedConnectedDevice.SetupTableData.LambdaTargetVolts > App.SharedConnectedDevice.LimitTableData.LambdaTargetVoltsMax)
                     {
                         App.SharedConnectedDevice.SetupTableData.LambdaTargetVolts = (short)App.SharedConnectedDevice.LimitTableData.LambdaTargetVoltsMax;
-                        limitsList.Add("TPS Idle cut off maximum");
+                        limitsList.Add("Lambda target volts maximum");
                         threePartWriteDeviceCallback(230, 10, (byte)App.SharedConnectedDevice.SetupTableData.LambdaTargetVolts);
                     }
                 }
@@ -1703,13 +1698,13 @@ namespace MyApp.Views
                         {
                             App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit = (short)App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMin;
                             limitsList.Add("High load limit minimum");
-                            threePartWriteDeviceCallback(230, 18, (byte)App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit);
+                            threePartWriteDeviceCallback(230, 19, (byte)App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit);
                         }
                         else if (App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit > App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMax)
                         {
                             App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit = (short)App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMax;
                             limitsList.Add("High load limit maximum");
-                            threePartWriteDeviceCallback(230, 18, (byte)App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit);
+                            threePartWriteDeviceCallback(230, 19, (byte)App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit);
                         }
                     }
                 }
@@ -1954,7 +1949,7 @@ namespace MyApp.Views
                     }
                 }
 
-				if (App.SharedConnectedDevice.btSocket != null && limitsList != null && limitsList.Count > 0)
+				if (((App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.btSocket != null) || (!App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.wifiSocket != null)) && limitsList != null && limitsList.Count > 0)
                 {
                     limitsMessage = "The following limits was detected on the device: " + System.Environment.NewLine + System.Environment.NewLine;
                     int i = 1;

@@ -1,14 +1,7 @@
-using Infragistics.Controls.Charts;
-using Infragistics.Controls.Gauges;
 using Microsoft.AppCenter.Crashes;
-using MyApp.Controls;
-using MyApp.Helper;
-using MyApp.Sockets;
-using MyApp.TableData;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.CompilerServices;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

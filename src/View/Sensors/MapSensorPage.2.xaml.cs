@@ -4,13 +4,26 @@ using MyApp.Helpers;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Constants = MyApp.Helpers.Constants;
 
 namespace MyApp.Views.Sensors
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MapSensorPage : ContentPage
     {
+        private Label title;
+        private Image connectionStatusImage;
+        private CheckBox activeSensorsMapCheckBox;
+        private CheckBox activeSensorsMapFilteredCheckbox;
+        private CheckBox onboardMapSensorCheckBox;
+        private Picker engineConfigurationMapSensorTypeComboBox;
+        private Image activeSensorsMapButton;
+        private Stepper engineConfigurationMapRangeNumericUpDown;
+        private Stepper engineConfigurationMapTeethNumericUpDown;
+        private Label engineConfigurationLabel;
+        private ScrollView verticalScroller;
+        private Stepper mapCalibrationValveNumericUpDown;
+        private ContentView mapCalibrationDialog;
+        private Label mapValueLabel;
+
         public MapSensorPage()
         {
             InitializeComponent();
@@ -213,7 +226,7 @@ namespace MyApp.Views.Sensors
             mapCalibrationValveNumericUpDown = CreateStepper(100, 1);
             mapCalibrationValveNumericUpDown.ValueChanged += mapCalibrationValveNumericUpDown_ValueChanged;
 
-            var mapValueLabel = new Label
+            mapValueLabel = new Label
             {
                 TextColor = Color.Blue,
                 VerticalOptions = LayoutOptions.Center,

@@ -288,9 +288,6 @@ namespace MyApp.Views.Sensors
                     }
                     else
                     {
-                        //Set Map Sensor Range Numeric Updown
-                        engineConfigurationMapRangeNumericUpDown.Value = Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.MapScale) / 10.0f;
-
                         if (App.SharedConnectedDevice.LimitTableData.MapScaleMin == App.SharedConnectedDevice.LimitTableData.MapScaleMax)
                         {
                             engineConfigurationMapRangeNumericUpDown.IsEnabled = false;
@@ -300,6 +297,9 @@ namespace MyApp.Views.Sensors
                             engineConfigurationMapRangeNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.MapScaleMin;
                             engineConfigurationMapRangeNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.MapScaleMax;
                         }
+
+                        //Set Map Sensor Range Numeric Updown
+                        engineConfigurationMapRangeNumericUpDown.Value = Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.MapScale) / 10.0f;
 
                         setupMapScale();
 
@@ -311,9 +311,6 @@ namespace MyApp.Views.Sensors
                     }
                     else
                     {
-                        //Set Map Sensor Teeth Numeric Updown
-                        engineConfigurationMapTeethNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.MapSyncTooth;
-
                         if (App.SharedConnectedDevice.LimitTableData.MapSyncToothMin == App.SharedConnectedDevice.LimitTableData.MapSyncToothMax)
                         {
                             engineConfigurationMapTeethNumericUpDown.IsEnabled = false;
@@ -323,6 +320,9 @@ namespace MyApp.Views.Sensors
                             engineConfigurationMapTeethNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.MapSyncToothMin;
                             engineConfigurationMapTeethNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.MapSyncToothMax;
                         }
+
+                        //Set Map Sensor Teeth Numeric Updown
+                        engineConfigurationMapTeethNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.MapSyncTooth;
                     }
                 }
                 //End Engine Configuration
@@ -482,6 +482,9 @@ namespace MyApp.Views.Sensors
 
                 loadCompleted = false;
 
+                mapCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.MapCalibrateValueMin;
+                mapCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.MapCalibrateValueMax;
+
                 if (App.SharedConnectedDevice.SetupTableData.MapCalibrateValue < App.SharedConnectedDevice.LimitTableData.MapCalibrateValueMin)
                 {
                     mapCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.LimitTableData.MapCalibrateValueMin;
@@ -498,9 +501,6 @@ namespace MyApp.Views.Sensors
                 {
                     mapCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.MapCalibrateValue;
                 }
-
-                mapCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.MapCalibrateValueMin;
-                mapCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.MapCalibrateValueMax;
 
                 mapCalibrationDialog.IsVisible = true;
                 loadCompleted = true;
@@ -524,6 +524,7 @@ namespace MyApp.Views.Sensors
                     }
                     else
                     {
+                        activeSensorsMapFilteredCheckbox.IsChecked = false;
                         ThreePartWriteCallback(0xE6, 0x09, (byte)0);
                         App.SharedConnectedDevice.SetupTableData.MapSensorMode = 0;
                     }
@@ -597,9 +598,9 @@ namespace MyApp.Views.Sensors
                 if (loadCompleted)
                 {
                     PickerControlItem item = (PickerControlItem)engineConfigurationMapSensorTypeComboBox.SelectedItem;
+                    setupMapScale();
                     App.SharedConnectedDevice.SetupTableData.MapSensorType = item.ID;
                     ThreePartWriteCallback(0xE6, 0x3D, (byte)App.SharedConnectedDevice.SetupTableData.MapSensorType);
-                    setupMapScale();
                 }
             }
             catch (Exception ex)

@@ -1,8 +1,131 @@
 using Microsoft.AppCenter.Crashes;
+using MyApp.ViewModels;
 using System;
+using Xamarin.Forms;
 
 namespace MyApp.Views.Features {
-  public partial class CamControlPage {
+  public partial class CamControlPage : ContentPage {
+    private double width;
+    private double height;
+    private bool loadCompleted = false;
+    private Action FlashWriteCallback;
+    private Action<byte, byte, byte> ThreePartWriteCallback;
+
+    public CamControlPage(Action flashWriteCallback, Action<byte, byte, byte> threePartWriteCallback, BaseViewModel vm) {
+      try {
+        InitializeComponent();
+        FlashWriteCallback = flashWriteCallback;
+        ThreePartWriteCallback = threePartWriteCallback;
+
+        width = Width;
+        height = Height;
+
+        BindingContext = vm;
+        UpdateLayout();
+
+        Device.BeginInvokeOnMainThread(() => {
+          buildPage();
+        });
+
+        MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) => {
+          loadCompleted = false;
+          Device.BeginInvokeOnMainThread(() => {
+            buildPage();
+          });
+        });
+      }
+      catch (Exception ex) {
+        Crashes.TrackError(ex);
+      }
+    }
+
+    protected override void OnDisappearing() {
+      try {
+        MessagingCenter.Unsubscribe<CamControlPage>(this, "ReloadPage");
+      }
+      catch (Exception ex) {
+        Crashes.TrackError(ex);
+      }
+    }
+
+    protected override void OnSizeAllocated(double width, double height) {
+      try {
+        base.OnSizeAllocated(width, height);
+
+        if (this.width != width || this.height != height) {
+          this.width = width;
+          this.height = height;
+          UpdateLayout();
+        }
+      }
+      catch (Exception ex) {
+        Crashes.TrackError(ex);
+      }
+    }
+
+    private void UpdateLayout() {
+      try {
+        var vm = (BaseViewModel)BindingContext;
+        if (width > height) {
+          vm.NameColumnWidth = 200;
+          vm.ValueColumnWidth = 100;
+          vm.ValueColumnHorizontalTextAlignment = "Start";
+        }
+        else {
+          vm.NameColumnWidth = 115;
+          vm.ValueColumnWidth = 50;
+          vm.ValueColumnHorizontalTextAlignment = "Center";
+        }
+      }
+      catch (Exception ex) {
+        Crashes.TrackError(ex);
+      }
+    }
+
+    public void buildPage() {
+      try {
+        var limits = App.SharedConnectedDevice.LimitTableData;
+        var setup = App.SharedConnectedDevice.SetupTableData;
+
+        // RPM settings: the ECU keeps RPM / 100, the limit table gives RPM
+        SetStepper(vvtiCam2RPMLowNumericUpDown, limits.VVTICam2RPMLowMin, limits.VVTICam2RPMLowMax, setup.VVTICam2RPMLow * 100);
+        SetStepper(vvtiCam2RPMHighNumericUpDown, limits.VVTICam2RPMHighMin, limits.VVTICam2RPMHighMax, setup.VVTICam2RPMHigh * 100);
+        SetStepper(vvtiIntakeRPMLowNumericUpDown, limits.VVTIIntakeRPMLowMin, limits.VVTIIntakeRPMLowMax, setup.VVTIIntakeRPMLow * 100);
+        SetStepper(vvtiIntakeRPMHighNumericUpDown, limits.VVTIIntakeRPMHighMin, limits.VVTIIntakeRPMHighMax, setup.VVTIIntakeRPMHigh * 100);
+
+        // TPS settings: the ECU and the limit table keep TPS % * 2.55
+        SetStepper(vvtiCam2TPSNumericUpDown, limits.VVTICam2TPSMin, limits.VVTICam2TPSMax, Math.Round(setup.VVTICam2TPS / 2.55), 2.55);
+        SetStepper(vvtiIntakeTPSNumericUpDown, limits.VVTIIntakeTPSMin, limits.VVTIIntakeTPSMax, Math.Round(setup.VVTIIntakeTPS / 2.55), 2.55);
+
+        loadCompleted = true;
+      }
+      catch (Exception ex) {
+        Crashes.TrackError(ex);
+      }
+    }
+
+    // Hidden when the device has no such setting (limits 255/255), read-only when Min == Max, else bounded by the limits
+    private static void SetStepper(Stepper stepper, double min, double max, double value, double limitScale = 1) {
+      if (min == 255 && max == 255) {
+        stepper.IsVisible = false;
+        return;
+      }
+
+      if (min == max) {
+        stepper.IsEnabled = false;
+      }
+      else {
+        stepper.Minimum = Math.Round(min / limitScale);
+        stepper.Maximum = Math.Round(max / limitScale);
+      }
+
+      stepper.Value = value;
+    }
+
+    private void flashWrite_Tapped(object sender, EventArgs e) {
+      FlashWriteCallback();
+    }
+
     #region Event Handlers
 
     private void vvtiCam2RPMLowNumericUpDown_ValueChanged(object sender, Xamarin.Forms.ValueChangedEventArgs e) {

@@ -1,5 +1,5 @@
+using Microsoft.AppCenter.Crashes;
 using MyApp.Helpers;
-using MyApp.Models.Communication.CommonFunction;
 using MyApp.ViewModels;
 using MyApp.ViewModels.Features;
 using System;
@@ -21,9 +21,242 @@ namespace MyApp.Views.Features
         private Stepper fuelPumpHighNumericUpDown;
         private Label fuelPumpDriverOutputValueLabel;
 
+        private double width;
+        private double height;
+        private bool loadCompleted = false;
+        private Action FlashWriteCallback;
+        private Action<byte, byte, byte> ThreePartWriteCallback;
+
         public FuelPumpControlPage()
         {
             InitializeComponent();
+        }
+
+        public FuelPumpControlPage(Action flashWriteCallback, Action<byte, byte, byte> threePartWriteCallback, BaseViewModel vm)
+        {
+            try
+            {
+                InitializeComponent();
+                FlashWriteCallback = flashWriteCallback;
+                ThreePartWriteCallback = threePartWriteCallback;
+
+                width = Width;
+                height = Height;
+
+                BindingContext = vm;
+                UpdateLayout();
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    buildPage();
+                });
+
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    loadCompleted = false;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        buildPage();
+                    });
+                });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            try
+            {
+                MessagingCenter.Unsubscribe<FuelPumpControlPage>(this, "ReloadPage");
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            try
+            {
+                base.OnSizeAllocated(width, height);
+
+                if (this.width != width || this.height != height)
+                {
+                    this.width = width;
+                    this.height = height;
+                    UpdateLayout();
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void UpdateLayout()
+        {
+            try
+            {
+                var vm = (BaseViewModel)BindingContext;
+                if (width > height)
+                {
+                    vm.NameColumnWidth = 200;
+                    vm.ValueColumnWidth = 100;
+                    vm.ValueColumnHorizontalTextAlignment = "Start";
+                }
+                else
+                {
+                    vm.NameColumnWidth = 115;
+                    vm.ValueColumnWidth = 50;
+                    vm.ValueColumnHorizontalTextAlignment = "Center";
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        public void buildPage()
+        {
+            try
+            {
+                var limits = App.SharedConnectedDevice.LimitTableData;
+                var setup = App.SharedConnectedDevice.SetupTableData;
+
+                // The limit table gives the pressures in bar, the ECU keeps bar * 10
+                SetStepper(fuelSensorValveNumericUpDown, limits.FuelSensorValueMin, limits.FuelSensorValueMax, setup.FuelSensorValue / 10.0);
+                SetStepper(fuelControlSensitivityNumericUpDown, limits.FuelControlSensitivityMin, limits.FuelControlSensitivityMax, setup.FuelControlSensitivity);
+                SetStepper(fuelSaftyPressureNumericUpDown, limits.FuelSafetyPressureMin, limits.FuelSafetyPressureMax, setup.FuelSafetyPressure / 10.0);
+                SetStepper(fuelPumpLowNumericUpDown, limits.FuelPumpLowLimitMin, limits.FuelPumpLowLimitMax, setup.FuelPumpLowLimit);
+                SetStepper(fuelPumpHighNumericUpDown, limits.FuelPumpHighLimitMin, limits.FuelPumpHighLimitMax, setup.FuelPumpHighLimit);
+
+                if (setup.FuelPumpPinIndex > 0)
+                {
+                    DeviceHelper.DetermeGPDriverOutput(setup.FuelPumpPinIndex, fuelPumpDriverOutputValueLabel);
+                }
+                else
+                {
+                    fuelPumpDriverOutputValueLabel.IsVisible = false;
+                }
+
+                loadCompleted = true;
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        // Hidden when the device has no such setting (limits 255/255), read-only when Min == Max, else bounded by the limits
+        private static void SetStepper(Stepper stepper, double min, double max, double value)
+        {
+            if (min == 255 && max == 255)
+            {
+                stepper.IsVisible = false;
+                return;
+            }
+
+            if (min == max)
+            {
+                stepper.IsEnabled = false;
+            }
+            else
+            {
+                stepper.Minimum = min;
+                stepper.Maximum = max;
+            }
+
+            stepper.Value = value;
+        }
+
+        private void flashWrite_Tapped(object sender, EventArgs e)
+        {
+            FlashWriteCallback();
+        }
+
+        private void fuelSensorValveNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
+        {
+            try
+            {
+                if (loadCompleted)
+                {
+                    App.SharedConnectedDevice.SetupTableData.FuelSensorValue = Convert.ToInt32(fuelSensorValveNumericUpDown.Value * 10);
+                    ThreePartWriteCallback(230, 89, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.FuelSensorValue));
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void fuelControlSensitivityNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
+        {
+            try
+            {
+                if (loadCompleted)
+                {
+                    App.SharedConnectedDevice.SetupTableData.FuelControlSensitivity = Convert.ToInt32(fuelControlSensitivityNumericUpDown.Value);
+                    ThreePartWriteCallback(230, 91, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.FuelControlSensitivity));
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void fuelSaftyPressureNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
+        {
+            try
+            {
+                if (loadCompleted)
+                {
+                    App.SharedConnectedDevice.SetupTableData.FuelSafetyPressure = Convert.ToInt32(fuelSaftyPressureNumericUpDown.Value * 10);
+                    ThreePartWriteCallback(230, 99, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.FuelSafetyPressure));
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void fuelPumpLowNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
+        {
+            try
+            {
+                if (loadCompleted)
+                {
+                    App.SharedConnectedDevice.SetupTableData.FuelPumpLowLimit = Convert.ToInt32(fuelPumpLowNumericUpDown.Value);
+                    ThreePartWriteCallback(230, 118, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.FuelPumpLowLimit));
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void fuelPumpHighNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
+        {
+            try
+            {
+                if (loadCompleted)
+                {
+                    App.SharedConnectedDevice.SetupTableData.FuelPumpHighLimit = Convert.ToInt32(fuelPumpHighNumericUpDown.Value);
+                    ThreePartWriteCallback(230, 119, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.FuelPumpHighLimit));
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
         }
 
         private void InitializeComponent()

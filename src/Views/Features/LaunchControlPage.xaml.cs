@@ -6,7 +6,6 @@ using Infragistics;
 
 namespace MyApp.Views.Features
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LaunchControlPage : ContentPage
     {
         public LaunchControlPage()

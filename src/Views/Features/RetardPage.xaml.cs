@@ -5,7 +5,6 @@ using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using MyApp.Helpers;
 using MyApp.ViewModels;
-using MyApp.CustomControls;
 
 
 namespace MyApp.Views.Features

@@ -57,6 +57,7 @@ namespace MyApp.Views.Graphs
 			var resetImage = new Image
 			{
 				Source = "icon_reset.png",
+				StyleId = "initialiseGraphImage",
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Center,
 				Margin = new Thickness(5, 5, 100, 5),
@@ -69,6 +70,7 @@ namespace MyApp.Views.Graphs
 			var tuneMenuImage = new Image
 			{
 				Source = "icon_tunemenu.png",
+				StyleId = "tuneMenuImage",
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Center,
 				Margin = new Thickness(5),
@@ -244,24 +246,24 @@ namespace MyApp.Views.Graphs
 			tuningModePicker.ItemsSource = new string[] { "Easy Tune Off", "Tune All", "Tune All Left", "Tune All Right", "Initialise" };
 			tuneGrid.Children.Add(tuningModePicker);
 
-			var tuneUpImage = new Image { Source = "icon_arrowUp.png", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+			var tuneUpImage = new Image { Source = "icon_arrowUp.png", StyleId = "tuneUpImage", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 			Grid.SetColumn(tuneUpImage, 1);
 			Grid.SetRow(tuneUpImage, 4);
 			AddTapHandler(tuneUpImage, tuneUp_Tapped);
 			tuneGrid.Children.Add(tuneUpImage);
 
-			var tuneDownImage = new Image { Source = "icon_arrowdown.png", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+			var tuneDownImage = new Image { Source = "icon_arrowdown.png", StyleId = "tuneDownImage", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 			Grid.SetColumn(tuneDownImage, 1);
 			Grid.SetRow(tuneDownImage, 5);
 			AddTapHandler(tuneDownImage, tuneDown_Tapped);
 			tuneGrid.Children.Add(tuneDownImage);
 
-			var tuneLeftImage = new Image { Source = "icon_arrowleft.png", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+			var tuneLeftImage = new Image { Source = "icon_arrowleft.png", StyleId = "tuneLeftImage", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 			Grid.SetRow(tuneLeftImage, 5);
 			AddTapHandler(tuneLeftImage, tuneLeft_Tapped);
 			tuneGrid.Children.Add(tuneLeftImage);
 
-			var tuneRightImage = new Image { Source = "icon_arrowright.png", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+			var tuneRightImage = new Image { Source = "icon_arrowright.png", StyleId = "tuneRightImage", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 			Grid.SetColumn(tuneRightImage, 2);
 			Grid.SetRow(tuneRightImage, 5);
 			AddTapHandler(tuneRightImage, tuneRight_Tapped);

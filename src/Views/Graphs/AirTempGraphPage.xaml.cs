@@ -1,14 +1,11 @@
 using Infragistics.XamarinForms.Controls.Charts;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using MyApp.Lanterex.OpenGauge;
-using MyApp.Resources;
 using MyApp.ViewModels;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

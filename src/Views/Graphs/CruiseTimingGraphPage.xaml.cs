@@ -36,7 +36,7 @@ namespace MyApp.Views.Graphs
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(5)
             };
-            title.SetOnAppThemeChanged(Label.TextColorProperty,
+            title.SetOnAppTheme<object>(Label.TextColorProperty,
                 Application.Current.Resources["LightHeaderLabelColor"],
                 Application.Current.Resources["DarkHeaderLabelColor"]);
             title.FontSize = 14;
@@ -45,6 +45,7 @@ namespace MyApp.Views.Graphs
             var resetImage = new Image
             {
                 Source = "icon_reset.png",
+                StyleId = "initialiseGraphImage",
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(5, 5, 100, 5),
@@ -59,6 +60,7 @@ namespace MyApp.Views.Graphs
             var tuneMenuImage = new Image
             {
                 Source = "icon_tunemenu.png",
+                StyleId = "tuneMenuImage",
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(5)
@@ -290,6 +292,7 @@ namespace MyApp.Views.Graphs
             var tuneUpImage = new Image
             {
                 Source = "icon_arrowUp.png",
+                StyleId = "tuneUpImage",
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -303,6 +306,7 @@ namespace MyApp.Views.Graphs
             var tuneDownImage = new Image
             {
                 Source = "icon_arrowdown.png",
+                StyleId = "tuneDownImage",
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -316,6 +320,7 @@ namespace MyApp.Views.Graphs
             var tuneLeftImage = new Image
             {
                 Source = "icon_arrowleft.png",
+                StyleId = "tuneLeftImage",
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -329,6 +334,7 @@ namespace MyApp.Views.Graphs
             var tuneRightImage = new Image
             {
                 Source = "icon_arrowright.png",
+                StyleId = "tuneRightImage",
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };

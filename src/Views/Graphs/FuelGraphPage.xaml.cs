@@ -1,7 +1,6 @@
 using Infragistics.XamarinForms.Controls.Charts;
 using Microsoft.AppCenter.Crashes;
 using MyApp.Models;
-using MyApp.Utils;
 using MyApp.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -125,7 +124,7 @@ namespace MyApp.Views.Graphs
                 chart.Series[tuneIndex].ItemsSource = chartData;
 
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await OnImageReleased(this, EventArgs.Empty);
             }
             catch (Exception ex)
             {
@@ -288,7 +287,7 @@ namespace MyApp.Views.Graphs
                 chart.Series[tuneIndex].ItemsSource = chartData;
 
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await OnImageReleased(this, EventArgs.Empty);
             }
             catch (Exception ex)
             {

@@ -126,7 +126,7 @@ namespace MyApp.Views.Graphs
 
                 chart.Series[baseLineID].ItemsSource = baseLinePoints;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await SendToFile();
             }
             catch (Exception exception)
             {
@@ -225,7 +225,7 @@ namespace MyApp.Views.Graphs
 
                 chart.Series[baseLineID].ItemsSource = baseLinePoints;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await SendToFile();
             }
             catch (Exception exception)
             {
@@ -356,7 +356,7 @@ namespace MyApp.Views.Graphs
 
                 chart.Series[baseLineID].ItemsSource = baseLinePoints;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await SendToFile();
             }
             catch (Exception exception)
             {

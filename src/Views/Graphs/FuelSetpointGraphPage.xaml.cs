@@ -5,8 +5,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MyApp.Models;
-using MyApp.SharedConnectivity;
-using MyApp.Enums;
 using Infragistics.XamarinForms.Controls.Charts;
 using System.Linq;
 using MyApp.ViewModels;

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MyApp.Views.Graphs
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InjectionDegreesGraphPage : ContentPage
     {
         private async Task Update()

@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 
 namespace MyApp.Views.Graphs
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InjectionDegreesGraphPage : ContentPage
     {
 		double width, height;
@@ -223,6 +222,7 @@ namespace MyApp.Views.Graphs
 			}
 		}
 
+#if DATASTORE_MANAGER // written for a DataStoreManager that no file of this app holds; the page writes through Update()
 		public Task WriteGraphChange()
         {
 			try
@@ -264,6 +264,7 @@ namespace MyApp.Views.Graphs
 				return Task.CompletedTask;
 			}
 		}
+#endif
 
 		public void SetGraphInfoLabel()
 		{
@@ -390,7 +391,7 @@ namespace MyApp.Views.Graphs
 
 				SetGraphInfoLabel();
 
-				await WriteGraphChange();
+				await Update();
 			}
 			catch (Exception ex)
 			{
@@ -500,7 +501,7 @@ namespace MyApp.Views.Graphs
 
 				SetGraphInfoLabel();
 					
-				await WriteGraphChange();
+				await Update();
 			}
 			catch (Exception ex)
 			{

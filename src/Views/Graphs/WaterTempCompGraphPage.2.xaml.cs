@@ -1,10 +1,7 @@
 using System;
 using Xamarin.Forms;
-using Infragistics.Controls.Charts;
-using Infragistics.Controls.Charts.XF;
 using MyApp.ViewModels;
 using MyApp.Views.Graphs;
-using MyApp.Entities;
 using Microsoft.AppCenter.Crashes;
 
 

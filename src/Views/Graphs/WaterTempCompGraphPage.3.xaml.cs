@@ -5,9 +5,6 @@ using Infragistics.XamarinForms.Controls.Charts;
 
 using Microsoft.AppCenter.Crashes;
 
-using MyApp.Converters;
-using MyApp.Enumerations;
-using MyApp.Logging.Models;
 using MyApp.Models;
 using MyApp.ViewModels;
 

@@ -206,6 +206,7 @@ namespace MyApp.Views.Graphs
             }
         }
 
+#if SEND_COMMAND_WRITE // written for a device link with SendCommandWrite, which no file of this app holds; the page writes through SendTemperatureChartCommand()
         public async Task WriteGraphChange()
         {
             int useCurve = 1;
@@ -250,6 +251,7 @@ namespace MyApp.Views.Graphs
                 await App.SharedConnectedDevice.SendCommandWrite(12);
             }
         }
+#endif
 
         public void SetGraphInfoLabel()
         {
@@ -404,7 +406,7 @@ namespace MyApp.Views.Graphs
                 series.ItemsSource = points;
                 SetGraphInfoLabel();
 
-                await WriteGraphChange();
+                await SendTemperatureChartCommand();
             }
             catch (Exception ex)
             {
@@ -531,7 +533,7 @@ namespace MyApp.Views.Graphs
                 series.ItemsSource = points;
                 SetGraphInfoLabel();
 
-                await WriteGraphChange();
+                await SendTemperatureChartCommand();
             }
             catch (Exception ex)
             {
@@ -666,7 +668,7 @@ namespace MyApp.Views.Graphs
                 series.ItemsSource = points;
                 SetGraphInfoLabel();
 
-                await WriteGraphChange();
+                await SendTemperatureChartCommand();
             }
             catch (Exception ex)
             {

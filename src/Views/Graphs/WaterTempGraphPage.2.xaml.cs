@@ -7,11 +7,9 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MyApp.Helpers;
-using MyApp.Models.Graphs;
 
 namespace MyApp.Views.Graphs
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WaterTempGraphPage : ContentPage
     {
 

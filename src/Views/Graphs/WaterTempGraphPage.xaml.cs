@@ -411,7 +411,7 @@ namespace MyApp.Views.Graphs
 
                 ((ScatterLineSeries)chart.Series[lineSelected]).ItemsSource = mainChartPoints;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await writeGraphData(this, EventArgs.Empty);
             }
             catch (Exception ex) { Crashes.TrackError(ex); }
         }
@@ -533,7 +533,7 @@ namespace MyApp.Views.Graphs
                 }
                 ((ScatterLineSeries)chart.Series[lineSelected]).ItemsSource = mainChartPoints;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await writeGraphData(this, EventArgs.Empty);
             }
             catch (Exception ex) { Crashes.TrackError(ex); }
         }

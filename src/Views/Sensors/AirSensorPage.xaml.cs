@@ -1,7 +1,6 @@
 using System;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -230,6 +229,17 @@ namespace MyApp.Views.Sensors
 			{
 				loadCompleted = false;
 
+				// Set range and values
+				if (App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMin == App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMax)
+				{
+					airCalibrationValveNumericUpDown.IsEnabled = false;
+				}
+				else
+				{
+					airCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMin;
+					airCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMax;
+				}
+
 				// Fix out of bounds issue
 				if (App.SharedConnectedDevice.SetupTableData.AirTemperatureSensorCalibratePercentage < App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMin)
 				{
@@ -250,17 +260,6 @@ namespace MyApp.Views.Sensors
 				else
 				{
 					airCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.AirTemperatureSensorCalibratePercentage;
-				}
-
-				// Set range and values
-				if (App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMin == App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMax)
-				{
-					airCalibrationValveNumericUpDown.IsEnabled = false;
-				}
-				else
-				{
-					airCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMin;
-					airCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.AirTemperatureSensorCalibratePercentageMax;
 				}
 
 				airCalibrationDialog.IsVisible = true;

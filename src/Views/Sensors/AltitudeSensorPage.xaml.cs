@@ -2,7 +2,6 @@ using Microsoft.AppCenter.Crashes;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MyApp.Models.UI;
 
 namespace MyApp.Views.Sensors
 {
@@ -323,6 +322,9 @@ namespace MyApp.Views.Sensors
             {
                 loadCompleted = false;
 
+                altitudeCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.AltitudeSensorCalibrationMin;
+                altitudeCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.AltitudeSensorCalibrationMax;
+
                 if (App.SharedConnectedDevice.SetupTableData.AltitudeSensorCalibration < App.SharedConnectedDevice.LimitTableData.AltitudeSensorCalibrationMin)
                 {
                     altitudeCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.LimitTableData.AltitudeSensorCalibrationMin;
@@ -339,9 +341,6 @@ namespace MyApp.Views.Sensors
                 {
                     altitudeCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.AltitudeSensorCalibration;
                 }
-
-                altitudeCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.AltitudeSensorCalibrationMin;
-                altitudeCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.AltitudeSensorCalibrationMax;
 
                 altitudeCalibrationDialog.IsVisible = true;
 

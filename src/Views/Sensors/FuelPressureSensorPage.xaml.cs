@@ -230,23 +230,6 @@ namespace MyApp.Views.Sensors
             try
             {
                 loadCompleted = false;
-                if (App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate < App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMin) //if out of bounds
-                {
-                    fuelCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMin;
-                    App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate = Convert.ToInt32(fuelCalibrationValveNumericUpDown.Value);
-                    ThreePartWriteCallback(0xE6, (byte)0x32, (byte)App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate);
-                }
-                else if (App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate > App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMax)
-                {
-                    fuelCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMax;
-                    App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate = Convert.ToInt32(fuelCalibrationValveNumericUpDown.Value);
-                    ThreePartWriteCallback(0xE6, (byte)0x32, (byte)App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate);
-                }
-                else
-                {
-                    fuelCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate;
-                }
-
                 if (App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMin == App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMax)
                 {
                     fuelCalibrationValveNumericUpDown.IsEnabled = false;
@@ -256,6 +239,23 @@ namespace MyApp.Views.Sensors
                     fuelCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMin;
                     fuelCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMax;
                 }
+                if (App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate < App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMin) //if out of bounds
+                {
+                    fuelCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMin;
+                    App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate = Convert.ToInt32(fuelCalibrationValveNumericUpDown.Value);
+                    ThreePartWriteCallback(0xE6, (byte)0x5A, (byte)App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate);
+                }
+                else if (App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate > App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMax)
+                {
+                    fuelCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.LimitTableData.FuelSensorCalibrateMax;
+                    App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate = Convert.ToInt32(fuelCalibrationValveNumericUpDown.Value);
+                    ThreePartWriteCallback(0xE6, (byte)0x5A, (byte)App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate);
+                }
+                else
+                {
+                    fuelCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.FuelSensorCalibrate;
+                }
+
                 fuelPressureCalibrationDialog.IsVisible = true;
                 loadCompleted = true;
             }

@@ -354,15 +354,15 @@ namespace MyApp.Views.Sensors
             {
                 if (App.SharedConnectedDevice.SetupTableData.TPSOperation == 0)
                 {
-                    tpsPolarityLabel.Text = "[Rising]";
-                    tpsPolarityImageButton.Source = "icon_greenarrowup.png";
+                    tpsPolarityLabel.Text = "[Falling]";
+                    tpsPolarityImageButton.Source = "icon_greenarrowdown.png";
                     App.SharedConnectedDevice.SetupTableData.TPSOperation = 1;
                     ThreePartWriteCallback(230, 75, 1);
                 }
                 else
                 {
-                    tpsPolarityLabel.Text = "[Falling]";
-                    tpsPolarityImageButton.Source = "icon_greenarrowdown.png";
+                    tpsPolarityLabel.Text = "[Rising]";
+                    tpsPolarityImageButton.Source = "icon_greenarrowup.png";
                     App.SharedConnectedDevice.SetupTableData.TPSOperation = 0;
                     ThreePartWriteCallback(230, 75, 0);
                 }

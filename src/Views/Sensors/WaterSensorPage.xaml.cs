@@ -222,6 +222,15 @@ namespace MyApp.Views.Sensors
             try
             {
                 loadCompleted = false;
+                if (App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMin == App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMax)
+                {
+                    waterCalibrationValveNumericUpDown.IsEnabled = false;
+                }
+                else
+                {
+                    waterCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMin;
+                    waterCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMax;
+                }
                 if (App.SharedConnectedDevice.SetupTableData.WaterTemperatureSensorCalibratePercentage < App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMin)
                 {
                     waterCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMin;
@@ -237,15 +246,6 @@ namespace MyApp.Views.Sensors
                 else
                 {
                     waterCalibrationValveNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.WaterTemperatureSensorCalibratePercentage;
-                }
-                if (App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMin == App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMax)
-                {
-                    waterCalibrationValveNumericUpDown.IsEnabled = false;
-                }
-                else
-                {
-                    waterCalibrationValveNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMin;
-                    waterCalibrationValveNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.WaterTemperatureSensorCalibratePercentageMax;
                 }
                 waterCalibrationDialog.IsVisible = true;
                 loadCompleted = true;

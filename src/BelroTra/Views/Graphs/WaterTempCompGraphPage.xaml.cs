@@ -1,15 +1,11 @@
 using Infragistics.XamarinForms.Controls.Charts;
 using MyApp.Helpers;
-using MyApp.Phone.Device.Engine.TuneRecords;
-using MyApp.ViewModels.Graph;
 using System;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MyApp.Views.Graphs
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WaterTempCompGraphPage : ContentPage
     {
         private void InitializeComponent()
@@ -49,6 +45,7 @@ namespace MyApp.Views.Graphs
             var resetImage = new Image
             {
                 Source = "icon_reset.png",
+                StyleId = "initialiseGraphImage",
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(5, 5, 100, 5),
@@ -61,6 +58,7 @@ namespace MyApp.Views.Graphs
             var tuneMenuImage = new Image
             {
                 Source = "icon_tunemenu.png",
+                StyleId = "tuneMenuImage",
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(5),
@@ -355,6 +353,7 @@ namespace MyApp.Views.Graphs
             var image = new Image
             {
                 Source = source,
+                StyleId = tapped.Method.Name.Replace("_Tapped", "Image"),
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };

@@ -4,9 +4,21 @@ using Xamarin.Forms.Xaml;
 
 namespace MyApp.Views.Features
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EngineInformationPage : ContentPage
     {
+        private Label title;
+        private Image connectionStatusImage;
+        private Picker engineTypeComboBox;
+        private Picker cylindersTypeComboBox;
+        private CheckBox twoStrikeEngineCheckbox;
+        private Stepper engineConfigurationRPMRangeNumericUpDown;
+        private Picker dualMapSelectionComboBox;
+        private Picker engineShutdownTypeComboBox;
+        private Entry nameTextbox;
+        private Entry modelTextbox;
+        private Entry engineTextbox;
+        private ScrollView verticalScroller;
+
         private void InitializeComponent()
         {
             NavigationPage.SetHasNavigationBar(this, false);

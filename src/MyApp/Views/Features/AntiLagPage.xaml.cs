@@ -6,6 +6,18 @@ namespace MyApp.Views.Features
 {
     public partial class AntiLagPage : ContentPage
     {
+        private Label title;
+        private Image connectionStatusImage;
+        private ScrollView verticalScroller;
+        private CheckBox antiLagEnabledCheckbox;
+        private Label creditLabel;
+        private Stepper antilagMinRPMNumericUpDown;
+        private Stepper antiLagTPSCutNumericUpDown;
+        private Stepper antiLagMapVacuumFuelCutOffNumericUpDown;
+        private Stepper antiLagSparkTimingNumericUpDown;
+        private Stepper antiLagFuelEnrichmentNumericUpDown;
+        private Label antiLagDriverOutputValueLabel;
+
         private void InitializeComponent()
         {
             title = new Label { StyleId = "title" };

@@ -321,7 +321,7 @@ namespace MyApp.Views.Features
         #endregion
 
         #region Top Menu Bar event handlers...
-        public void flashWrite_Tapped(System.Object sender, System.EventArgs e)
+        public void flashWrite_Tapped_ViewModelVariant(System.Object sender, System.EventArgs e)
         {
             // Determine our current connection status...
             switch (CommunicationsManager.MockingMode)
@@ -356,7 +356,7 @@ namespace MyApp.Views.Features
         #endregion
 
         #region Microfuelling widgets event handlers...
-        private void microFuelingTypeComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        private void microFuelingTypeComboBox_SelectedIndexChanged_ViewModelVariant(object sender, EventArgs e)
         {
             ViewModel.Settings.MicroFuelingType = ViewModel.MicroFuelingTypesList[microFuelingTypeComboBox.SelectedIndex];
             if (ViewModel.Settings.MicroFuelingType != null)
@@ -365,19 +365,19 @@ namespace MyApp.Views.Features
                 microFuellingInjectorGroupBox.IsVisible = false;
         }
 
-        private void injectorRatioAdjustNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
+        private void injectorRatioAdjustNumericUpDown_ValueChanged_ViewModelVariant(object sender, ValueChangedEventArgs e)
         {
             double newValue = e.NewValue;
             ViewModel.Tune.InjectorRatioAdjust = (short)newValue;
         }
 
-        private void injectorDutyLimitNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
+        private void injectorDutyLimitNumericUpDown_ValueChanged_ViewModelVariant(object sender, ValueChangedEventArgs e)
         {
             double newValue = e.NewValue;
             ViewModel.Tune.InjectorDutyLimit = (short)newValue;
         }
 
-        private void injectorTimeLimitNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
+        private void injectorTimeLimitNumericUpDown_ValueChanged_ViewModelVariant(object sender, ValueChangedEventArgs e)
         {
             double newValue = e.NewValue;
             ViewModel.Tune.InjectorTimeLimit = (short)Math.Round(newValue * 10);

@@ -3,13 +3,111 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using MyApp.Models;
-using Infragistics.Controls.Menus;
+using MyApp.ViewModels;
 using Microsoft.AppCenter.Crashes;
 
 namespace MyApp.Views.Features
 {
     public partial class FuelAndTimingPage : ContentPage
     {
+        private double width;
+        private double height;
+        private bool loadCompleted = false;
+        private bool handleSelection = true;
+        private Action FlashWriteCallback;
+        private Action<byte, byte, byte> ThreePartWriteCallback;
+        private Action BuildMenuCallback;
+
+        public FuelAndTimingPage(Action flashWriteCallback, Action<byte, byte, byte> threePartWriteCallback, BaseViewModel vm, Action buildMenuCallback)
+        {
+            try
+            {
+                InitializeComponent();
+                FlashWriteCallback = flashWriteCallback;
+                ThreePartWriteCallback = threePartWriteCallback;
+                BuildMenuCallback = buildMenuCallback;
+
+                width = Width;
+                height = Height;
+
+                BindingContext = vm;
+                UpdateLayout();
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    buildPage();
+                });
+
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    loadCompleted = false;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        buildPage();
+                    });
+                });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            try
+            {
+                MessagingCenter.Unsubscribe<FuelAndTimingPage>(this, "ReloadPage");
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            try
+            {
+                base.OnSizeAllocated(width, height);
+
+                if (this.width != width || this.height != height)
+                {
+                    this.width = width;
+                    this.height = height;
+                    UpdateLayout();
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void UpdateLayout()
+        {
+            try
+            {
+                var vm = (BaseViewModel)BindingContext;
+                if (width > height)
+                {
+                    vm.NameColumnWidth = 200;
+                    vm.ValueColumnWidth = 100;
+                    vm.ValueColumnHorizontalTextAlignment = "Start";
+                }
+                else
+                {
+                    vm.NameColumnWidth = 115;
+                    vm.ValueColumnWidth = 50;
+                    vm.ValueColumnHorizontalTextAlignment = "Center";
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
         public void SetInjectorTrimUI(int value)
         {
             try
@@ -230,7 +328,7 @@ namespace MyApp.Views.Features
             {
                 if (loadCompleted == false) return;
 
-                App.SharedConnectedDevice.SetupTableData.FuelCutTPS = Convert.ToInt32(fuelCutTPSNumericUpDown.Value);
+                App.SharedConnectedDevice.SetupTableData.FuelCutTPS = Convert.ToInt32(fuelCutTPSNumericUpDown.Value * 2.55);
                 ThreePartWriteCallback(230, 107, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.FuelCutTPS));
             }
             catch (Exception ex)

@@ -1,4 +1,3 @@
-using MyApp.Constants;
 using MyApp.Services;
 using MyApp.ViewModels;
 using Microsoft.AppCenter.Crashes;
@@ -7,8 +6,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MyApp.Helpers;
-using MyApp.Models.CustomControls;
-using MyApp.Views.Main;
 using MyApp.Models;
 
 namespace MyApp.Views.Graphs

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.AppCenter.Crashes;
 using MyApp.Helpers;
-using MyApp.Services.Parsers;
 using MyApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;

@@ -1,7 +1,6 @@
 using System;
 using MyApp.Models;
 using MyApp.ViewModels;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Crashes;
@@ -36,7 +35,7 @@ namespace MyApp.Views.Graphs
                 }
                 ((SeriesViewer)chart).Series[graphIndex].ItemsSource = seriesItemsSource;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await SendAdjustMapData();
             }
             catch (Exception ex)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using MyApp.Models;
-using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
 using System.Collections.Generic;
@@ -133,7 +133,7 @@ namespace MyApp.Views.Graphs
 		{
 			try
 			{
-				App.SharedConnectedDevice.SetupTableData.TPSCompensationChartData = new byte[30];
+				App.SharedConnectedDevice.SetupTableData.FuelPressureCorrectionChartData = new byte[30];
 
 				int counter = 0;
 				foreach (ChartDataPoint dataPoint in (List<ChartDataPoint>)chart.Series[0].ItemsSource)

@@ -40,7 +40,7 @@ namespace MyApp.Views.Graphs
 
                 this.SetGraphInfoLabel();
 
-                await this.WriteGraphChange();
+                await this.Update();
             }
             catch (Exception err)
             {

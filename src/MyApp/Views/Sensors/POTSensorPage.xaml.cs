@@ -271,7 +271,7 @@ namespace MyApp.Views.Sensors
                 //1 is enabled (SetupTableData.POTSelectionType)
 
                 //hide all other options so it prevent writing to the device
-                if (App.SharedConnectedDevice.SetupTableData.POTSelectionType == 1)
+                if (App.SharedConnectedDevice.SetupTableData.POTSelectionType > 0)
                 {
                     tuningPOTTypeComboBox.IsVisible = true;
                     potRegisterNumericUpDown.IsVisible = true;

@@ -2,12 +2,9 @@ using System;
 using System.Linq;
 using Microsoft.AppCenter.Analytics;
 using MyApp.Helpers;
-using MyApp.Methods;
 using MyApp.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Crashes;
 
@@ -229,10 +226,6 @@ namespace MyApp.Views.Sensors
                                     ThreePartWriteCallback.Invoke(0xE6, 0x74, 0x01);
                                     App.SharedConnectedDevice.SetupTableData.Cam2LevelInputMode = 1;
                                 }
-                            }
-                            else
-                            {
-                                handleSelection = false;
                             }
 
                             SetCam2SensorLayout();

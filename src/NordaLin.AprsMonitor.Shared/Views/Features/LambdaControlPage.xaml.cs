@@ -83,14 +83,14 @@ namespace MyApp.Views.Features
                 var vm = (ViewModels.BaseViewModel)BindingContext;
                 if (width > height)
                 {
-                    vm.NameColumnWidth = (double)200;
-                    vm.ValueColumnWidth = (double)100;
+                    vm.NameColumnWidth = 200;
+                    vm.ValueColumnWidth = 100;
                     vm.ValueColumnHorizontalTextAlignment = "Start";
                 }
                 else
                 {
-                    vm.NameColumnWidth = (double)115;
-                    vm.ValueColumnWidth = (double)50;
+                    vm.NameColumnWidth = 115;
+                    vm.ValueColumnWidth = 50;
                     vm.ValueColumnHorizontalTextAlignment = "Center";
                 }
             }

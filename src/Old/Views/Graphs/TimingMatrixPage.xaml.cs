@@ -159,8 +159,8 @@ namespace MyApp.Views.Graphs
           }
           else
           {
-            rpmIncrementNumericUpDown.Minimum = (App.SharedConnectedDevice.LimitTableData.TimingMatrixRPMResolutionMin * 100);
-            rpmIncrementNumericUpDown.Maximum = (App.SharedConnectedDevice.LimitTableData.TimingMatrixRPMResolutionMax * 100);
+            rpmIncrementNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.TimingMatrixRPMResolutionMin;
+            rpmIncrementNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.TimingMatrixRPMResolutionMax;
           }
         }
         loadCompleted = true;

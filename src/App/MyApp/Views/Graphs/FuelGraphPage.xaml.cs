@@ -1,11 +1,9 @@
 using Infragistics.XamarinForms.Controls.Charts;
-using MyApp.Controls;
 using MyApp.Models;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -5,6 +5,18 @@ namespace MyApp.Views.Sensors
 {
     public partial class AltitudeSensorPage : ContentPage
     {
+        private Label title;
+        private Image connectionStatusImage;
+        private CheckBox activeSensorsAltitudeCheckBox;
+        private CheckBox activeSensorsAltitudeCompensateCheckbox;
+        private Label creditLabel;
+        private Image activeSensorsAltitudeButton;
+        private Stepper ignitionTimingAdjustmentNumericUpDown;
+        private Stepper altitudeCalibrationValveNumericUpDown;
+        private ScrollView verticalScroller;
+        private ContentView altitudeCalibrationDialog;
+        private Label altitudeLabel;
+
         private void InitializeComponent()
         {
             NavigationPage.SetHasNavigationBar(this, false);
@@ -360,7 +372,7 @@ namespace MyApp.Views.Sensors
             valveValueLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F0}"));
             valveValueLabel.SetBinding(Label.HorizontalTextAlignmentProperty, "ValueColumnHorizontalTextAlignment");
 
-            var altitudeLabel = new Label
+            altitudeLabel = new Label
             {
                 TextColor = Color.Blue,
                 VerticalOptions = LayoutOptions.Center,

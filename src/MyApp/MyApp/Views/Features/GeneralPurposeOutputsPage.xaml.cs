@@ -1,5 +1,4 @@
 using MyApp.Models;
-using MyApp.Models.Database;
 using MyApp.Services;
 using MyApp.ViewModels.Features;
 using System;

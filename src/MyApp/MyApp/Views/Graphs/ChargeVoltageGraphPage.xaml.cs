@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -348,7 +347,7 @@ namespace MyApp.Views.Graphs
                 }
                 (chart.Series[index] as ScatterLineSeries).ItemsSource = points;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await SaveButton_Clicked();
             }
             catch (Exception ex)
             {
@@ -453,7 +452,7 @@ namespace MyApp.Views.Graphs
                 }
                 (chart.Series[index] as ScatterLineSeries).ItemsSource = points;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await SaveButton_Clicked();
             }
             catch (Exception ex)
             {
@@ -572,7 +571,7 @@ namespace MyApp.Views.Graphs
                 }
                 (chart.Series[index] as ScatterLineSeries).ItemsSource = collection;
                 SetGraphInfoLabel();
-                await WriteGraphChange();
+                await SaveButton_Clicked();
             }
             catch (Exception ex)
             {

@@ -4,8 +4,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using MyApp.Controls;
-using MyApp.Renderers;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 
@@ -139,13 +137,13 @@ namespace MyApp.Views.Sensors
                             break;
                         case 1:
                             activeSensorsTriggerCheckBox.IsChecked = true;
-                            activeSensorsTriggerTestCheckBox.IsChecked = false;
+                            activeSensorsTriggerTestCheckBox.IsChecked = App.SharedConnectedDevice.SetupTableData.CrankTDCSensorTestMode;
                             activeSensorsTriggerTestCheckBox.IsVisible = true;
                             activeSensorsTriggerButton.IsVisible = true;
                             break;
                         case 2:
                             activeSensorsTriggerCheckBox.IsChecked = true;
-                            activeSensorsTriggerTestCheckBox.IsChecked = true;
+                            activeSensorsTriggerTestCheckBox.IsChecked = App.SharedConnectedDevice.SetupTableData.CrankTDCSensorTestMode;
                             activeSensorsTriggerTestCheckBox.IsVisible = true;
                             activeSensorsTriggerButton.IsVisible = true;
                             break;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Infragistics.Controls.Gauges;
-using Infragistics.XamarinForms.Controls.DataSeries;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using MyApp.Helpers;
@@ -74,6 +72,8 @@ namespace MyApp.Views
                         });
 
                         App.SharedConnectedDevice.btSocket = null;
+                        App.SharedConnectedDevice.wifiSocket?.Close();
+                        App.SharedConnectedDevice.wifiSocket = null;
                     }
                 }
                 else
@@ -250,7 +250,7 @@ namespace MyApp.Views
 
                         if (responseBytes2 != null && responseBytes2.Length != 0 && responseBytes2[0] == sendBytes2[0])
                         {
-                            byte[] sendBytes3 = new byte[] { 0xe6, 0xED, password[2] };
+                            byte[] sendBytes3 = new byte[] { 0xe6, 0xEE, password[2] };
                             DeviceCommand dc3 = new DeviceCommand(DeviceCommandType.ThreePart, sendBytes3);
 
                             byte[] responseBytes3 = btService.WriteToSerial(dc3.CommandData, App.SharedConnectedDevice, 100);
@@ -344,6 +344,8 @@ namespace MyApp.Views
         {
             deviceConnectionImage.IsEnabled = false;
 
+            PauseDeviceConnectionThread = true;
+            StartConnectionThread();
             PerformAttemptReconnect(false, false);
 
             deviceConnectionImage.IsEnabled = true;

@@ -35,6 +35,9 @@ namespace MyApp.Models
         public string CalculatedSerialNo { get; set; }
         public string CalculatedBoardSerialNo { get; set; }
         public int CalculatedHardwareReleaseID { get; set; }
+        public string SWDesignation { get; set; } = "";
+        public string HWDesignation { get; set; } = "";
+        public string SWVersion { get; set; } = "000.00";
 
     }
 }

@@ -567,7 +567,7 @@ namespace MyApp.Views
                 MainThread.BeginInvokeOnMainThread(delegate ()
                 {
                     vm.ShowLoadingIndicator = false;
-                    DisplayAlert("Locked Device", "The device is locked. Please use our full desktop software to access or unlock the device.", "Close");
+                    DisplayAlert("Failure", "The device(" + useDeviceSerialNumber + ") is not enabled for mobile use. Please contact your service provider.", "Close");
                 });
 
                 ReconnectDevice(true, false);

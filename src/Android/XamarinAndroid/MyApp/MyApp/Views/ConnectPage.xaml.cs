@@ -87,6 +87,7 @@ namespace MyApp.Views
                 if (await DisplayAlert("Confirmation", "Are you sure you want to exit the application?", "Yes", "No"))
                 {
                     System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                    Application.Current.Quit();
                 }
             });
 
@@ -277,10 +278,10 @@ namespace MyApp.Views
                         App.SharedConnectedDevice.btSocket = null;
                         App.SharedConnectedDevice.wifiSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                         
-                        int port = System.Convert.ToInt16("8882", 10);
+                        int port = System.Convert.ToInt16(WifiSettings.Port, 10);
                         App.SharedConnectedDevice.wifiSocket.SendTimeout = 1000;
                         App.SharedConnectedDevice.wifiSocket.ReceiveTimeout = 1000;
-                        IPEndPoint ep = new IPEndPoint(IPAddress.Parse("192.168.4.1"), port);
+                        IPEndPoint ep = new IPEndPoint(IPAddress.Parse(WifiSettings.Host), port);
                         App.SharedConnectedDevice.wifiSocket.Connect(ep);
 
                         if (App.SharedConnectedDevice.wifiSocket.Connected == false)
@@ -795,7 +796,7 @@ namespace MyApp.Views
         {
             try
             {
-                Navigation.PushAsync(new SettingsPage(vm));
+                Navigation.PushAsync(new SettingsPage(vm, null, null));
             }
             catch (Exception ex)
             {

@@ -440,7 +440,7 @@ namespace MyApp.Views.Features
             {
                 if (loadCompleted == true)
                 {
-                    App.SharedConnectedDevice.SetupTableData.AntiLagTPSCutOff = Convert.ToInt32(antiLagTPSCutNumericUpDown.Value);
+                    App.SharedConnectedDevice.SetupTableData.AntiLagTPSCutOff = Convert.ToInt32(antiLagTPSCutNumericUpDown.Value * 2.55);
                     ThreePartWriteCallback.Invoke(230, 167, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.AntiLagTPSCutOff));
                 }
             }

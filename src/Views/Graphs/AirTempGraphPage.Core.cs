@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infragistics.XamarinForms.Controls.Charts;
+using Microsoft.AppCenter.Crashes;
+using MyApp.Models;
+using MyApp.ViewModels;
+using Xamarin.Forms;
+
+namespace MyApp.Views.Graphs
+{
+    // The constructor MainPage calls, the fields AirTempGraphPage.cs builds and the graph routines the page lacked,
+    // written after WaterTempCompGraphPage (the same fuel/timing curves over -40..130 °C, 18 points).
+    public partial class AirTempGraphPage : ContentPage
+    {
+        private Label title;
+        private Image connectionStatusImage;
+        private Grid horizontalGridView;
+        private Label infoLabel;
+        private Image fuelingImage;
+        private Image timingImage;
+        private XamDataChart chart;
+        private NumericXAxis XAxis;
+        private NumericYAxis YAxis;
+        private ScatterLineSeries dataTimingSeries;
+        private ScatterLineSeries dataFuelSeries;
+        private ScatterLineSeries adjustmentOverLay;
+        private ScatterLineSeries realTimeOverLay;
+        private Image showHideImage;
+        private Picker tuningModePicker;
+        private Grid verticalGridView;
+        private Image rotateDeviceImage;
+
+        double width = 0;
+        double height = 0;
+
+        private Action<string> SetActiveRealTimePageCallback;
+        private Action FlashWriteCallback;
+        private Action<byte[]> GraphWriteCallback;
+
+        public AirTempGraphPage(Action flashWriteCallback, Action<byte[]> graphWriteCallback, BaseViewModel vm, Action<string> setActiveRealTimePageCallback)
+        {
+            try
+            {
+                InitializeComponent();
+                BindingContext = vm;
+                SetActiveRealTimePageCallback = setActiveRealTimePageCallback;
+                FlashWriteCallback = flashWriteCallback;
+                GraphWriteCallback = graphWriteCallback;
+                width = Width;
+                height = Height;
+                fuelingImage.BackgroundColor = Color.LimeGreen;
+                timingImage.BackgroundColor = Color.Transparent;
+                showHideImage.BackgroundColor = vm.ShowAllGraphLines ? Color.LimeGreen : Color.Transparent;
+                tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
+
+                BindGraph();
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        BindGraph();
+                    });
+                });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            try
+            {
+                SetActiveRealTimePageCallback("ChartsPage");
+                MessagingCenter.Unsubscribe<AirTempGraphPage>(this, "ReloadPage");
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            try
+            {
+                base.OnSizeAllocated(width, height);
+
+                if (this.width != width || this.height != height)
+                {
+                    this.width = width;
+                    this.height = height;
+                    UpdateLayout();
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void UpdateLayout()
+        {
+            horizontalGridView.IsVisible = width > height;
+            verticalGridView.IsVisible = width <= height;
+            rotateDeviceImage.IsAnimationPlaying = width <= height;
+        }
+
+        // Series[0] timing, Series[1] fuel, Series[2] the adjustment cursor.
+        private int SelectedSeries()
+        {
+            return fuelingImage.BackgroundColor == Color.LimeGreen ? 1 : 0;
+        }
+
+        void BindGraph()
+        {
+            try
+            {
+                List<ChartDataPoint> fuelChannel = new List<ChartDataPoint>();
+                List<ChartDataPoint> timingChannel = new List<ChartDataPoint>();
+                bool showAll = showHideImage.BackgroundColor != Color.Transparent;
+                bool fuelSelected = fuelingImage.BackgroundColor == Color.LimeGreen;
+
+                if (fuelSelected)
+                {
+                    infoLabel.TextColor = Color.Blue;
+                    title.Text = "Air Temperature Graph - Fuel Compensation %";
+                    YAxis.Title = "Fuel Compensation %";
+                    YAxis.TitleTextColor = new Infragistics.XamarinForms.SolidColorBrush(Color.Blue);
+                    XAxis.TitleTextColor = new Infragistics.XamarinForms.SolidColorBrush(Color.Blue);
+                }
+                else
+                {
+                    infoLabel.TextColor = Color.Red;
+                    title.Text = "Air Temperature Graph - Timing Compensation °";
+                    YAxis.Title = "Timing Compensation °";
+                    YAxis.TitleTextColor = new Infragistics.XamarinForms.SolidColorBrush(Color.Red);
+                    XAxis.TitleTextColor = new Infragistics.XamarinForms.SolidColorBrush(Color.Red);
+                }
+
+                int temperature = -40;
+                if (showAll || fuelSelected)
+                {
+                    foreach (byte point in App.SharedConnectedDevice.SetupTableData.AirTemperatureFuelChartData)
+                    {
+                        fuelChannel.Add(new ChartDataPoint(temperature, Convert.ToDouble(point) - 100));
+                        temperature += 10;
+                    }
+                }
+
+                temperature = -40;
+                if (showAll || !fuelSelected)
+                {
+                    foreach (byte point in App.SharedConnectedDevice.SetupTableData.AirTemperatureTimingChartData)
+                    {
+                        timingChannel.Add(new ChartDataPoint(temperature, Convert.ToDouble(point) - 100));
+                        temperature += 10;
+                    }
+                }
+
+                chart.Series[0].ItemsSource = timingChannel;
+                chart.Series[1].ItemsSource = fuelChannel;
+
+                if (chart.Series[2].ItemsSource == null)
+                {
+                    chart.Series[2].ItemsSource = new List<ChartDataPoint>
+                    {
+                        new ChartDataPoint(XAxis.MinimumValue, YAxis.MinimumValue),
+                        new ChartDataPoint(XAxis.MinimumValue, YAxis.MaximumValue)
+                    };
+                }
+
+                SetGraphInfoLabel();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        public void SetGraphInfoLabel()
+        {
+            try
+            {
+                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
+                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)chart.Series[2].ItemsSource;
+                ChartDataPoint point = points.First(x => x.X >= adjustmentPoints[0].X);
+
+                if (fuelingImage.BackgroundColor == Color.LimeGreen)
+                {
+                    infoLabel.Text = "Temperature: " + Math.Round(point.X, 2) + " °C; Fuel Compensation: " + Math.Round(point.Y) + "%";
+                }
+                else
+                {
+                    infoLabel.Text = "Temperature: " + Math.Round(point.X, 2) + " °C; Timing Compensation: " + Math.Round(point.Y, 2) + "°";
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        // Up (+1) or down (-1) by the tuning mode: 0 the cursor's point, 1 all, 2 all left of it, 3 all right of it, 4 all to its value.
+        private async void Tune(double step)
+        {
+            try
+            {
+                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
+                double adjustmentX = ((List<ChartDataPoint>)chart.Series[2].ItemsSource)[0].X;
+                ChartDataPoint cursorPoint = points.Find(p => p.X == adjustmentX);
+
+                foreach (ChartDataPoint point in points)
+                {
+                    switch (tuningModePicker.SelectedIndex)
+                    {
+                        case 0:
+                            if (point == cursorPoint) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
+                            break;
+                        case 1:
+                            point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
+                            break;
+                        case 2:
+                            if (point.X <= adjustmentX) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
+                            break;
+                        case 3:
+                            if (point.X >= adjustmentX) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
+                            break;
+                        case 4:
+                            if (cursorPoint != null) point.Y = cursorPoint.Y;
+                            break;
+                    }
+                }
+
+                chart.Series[SelectedSeries()].ItemsSource = points;
+                SetGraphInfoLabel();
+                await WriteData();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void tuneUp_Tapped(object sender, EventArgs e)
+        {
+            Tune(1);
+        }
+
+        private void tuneDown_Tapped(object sender, EventArgs e)
+        {
+            Tune(-1);
+        }
+
+        private void MoveAdjustmentPoint(int step)
+        {
+            try
+            {
+                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
+                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)chart.Series[2].ItemsSource;
+                int index = points.IndexOf(points.Find(p => p.X == adjustmentPoints[0].X)) + step;
+
+                if (index >= 0 && index < points.Count)
+                {
+                    chart.Series[2].ItemsSource = new List<ChartDataPoint>
+                    {
+                        new ChartDataPoint(points[index].X, YAxis.MinimumValue),
+                        new ChartDataPoint(points[index].X, YAxis.MaximumValue)
+                    };
+                    SetGraphInfoLabel();
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void tuneLeft_Tapped(object sender, EventArgs e)
+        {
+            MoveAdjustmentPoint(-1);
+        }
+
+        private void tuneRight_Tapped(object sender, EventArgs e)
+        {
+            MoveAdjustmentPoint(1);
+        }
+
+        private void showHideImage_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+                BaseViewModel vm = (BaseViewModel)BindingContext;
+                vm.ShowAllGraphLines = showHideImage.BackgroundColor == Color.Transparent;
+                showHideImage.BackgroundColor = vm.ShowAllGraphLines ? Color.LimeGreen : Color.Transparent;
+                BindGraph();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        // Flattens the selected curve to the value at the cursor.
+        private async void initialiseGraph_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
+                double adjustmentX = ((List<ChartDataPoint>)chart.Series[2].ItemsSource)[0].X;
+                ChartDataPoint cursorPoint = points.Find(p => p.X == adjustmentX);
+
+                if (cursorPoint != null)
+                {
+                    foreach (ChartDataPoint point in points)
+                    {
+                        point.Y = cursorPoint.Y;
+                    }
+                }
+
+                chart.Series[SelectedSeries()].ItemsSource = points;
+                SetGraphInfoLabel();
+                await WriteData();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+    }
+}

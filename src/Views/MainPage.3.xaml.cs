@@ -628,6 +628,21 @@ namespace MyApp.Views
 
         private async void retard_Tapped(object sender, EventArgs e)
         {
+            try
+            {
+                setActiveRealTimePageCallback("RetardPage");
+
+                Page retardPage = new Features.RetardPage(
+                    new Action(flashWriteDeviceCallback),
+                    threePartWriteDeviceCallback,
+                    vm);
+                await Navigation.PushAsync(retardPage);
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+                await DisplayAlert("Navigation", "An error occured during the navigation button press. Please try again!", "OK");
+            }
         }
 
         private async void antilag_Tapped(object sender, EventArgs e)

@@ -49,6 +49,7 @@ namespace MyApp.Views
             App.SharedConnectedDevice.threePartWriteDeviceCallback = threePartWriteDeviceCallback;
 
             BuildMenuCallback();
+            MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) => Device.BeginInvokeOnMainThread(BuildMenuCallback));
 
             if ((App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.btSocket != null) ||
                 (!App.SharedConnectedDevice.IsBluetooth && App.SharedConnectedDevice.wifiSocket != null))

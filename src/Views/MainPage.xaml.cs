@@ -214,6 +214,7 @@ namespace MyApp.Views
                                 });
 
                                 ChangesDetectedToBeCommittedToRAM = false;
+                                vm.OfflineMap = false; //the map is on the device now
                                 ReloadDevice(true);
                             }
                             else
@@ -266,7 +267,6 @@ namespace MyApp.Views
                 PauseDeviceConnectionThread = false;
             }
 
-            vm.OfflineMap = false; //always clear this variable now since there are a bunch of different parameters it can be changed from
             vm.ShowLoadingIndicator = false;
         }
 

@@ -97,6 +97,20 @@ namespace MyApp.Tests
             return Page<Views.MainPage>();
         }
 
+        // Taps a menu item of MainPage (or any named element) and waits for the page it opens.
+        public T Open<T>(string name) where T : Page
+        {
+            Do("tap " + name);
+            return Page<T>();
+        }
+
+        // The ECU stand-in's setup RAM as the app reads it.
+        public Models.SetupTable EcuSetup() => Helpers.DeviceHelper.ReadSetupTableFromByteArray(Ecu.SetupRam);
+
+        // Waits until the poll loop has sent the write that puts value at index of the ECU stand-in's setup RAM.
+        public void WaitForEcu(int index, int value) =>
+            WaitFor(() => Ecu.SetupRam[index] == value, "setup byte " + index + " = " + value + " on the ECU (is " + Ecu.SetupRam[index] + ")");
+
         // Sends a request to the ECU stand-in as another tool on the bench would, and returns its reply.
         public byte[] EcuRequest(params byte[] request)
         {

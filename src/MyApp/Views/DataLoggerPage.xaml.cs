@@ -64,6 +64,7 @@ namespace MyApp.Views
             try
             {
                 endDate = DateTime.Now;
+                timer.Stop();
                 BaseViewModel vm = (BaseViewModel)BindingContext;
 
                 if (vm.LogRealtimeData && vm.LoggedData.Count > 0)
@@ -211,6 +212,7 @@ namespace MyApp.Views
                 timer.Stop();
 
                 BaseViewModel vm = (BaseViewModel)BindingContext;
+                vm.LogRealtimeData = false;
 
                 saveLoggedFileData();
 
@@ -218,7 +220,6 @@ namespace MyApp.Views
                 stopLogButton.IsVisible = false;
                 startLogButton.IsVisible = true;
 
-                vm.LogRealtimeData = false;
                 vm.LoggedData = new List<DataLogEntry>();
             }
             catch (Exception ex)

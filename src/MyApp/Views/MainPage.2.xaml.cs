@@ -116,7 +116,7 @@ namespace MyApp.Views
                         while (DateTime.Now < timeoutDateTime.AddSeconds(10.0) && forceExit == false)
                         {
 
-                            if (forceAutoThreadExit)
+                            if (forceAuto && forceAutoThreadExit)
                             {
                                 break;
                             }

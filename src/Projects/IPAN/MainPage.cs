@@ -46,7 +46,7 @@ namespace MyApp.Views
                     {
                         tpsSensorMenuItemIcon.Source = "icon_done.png";
 
-                        if (App.SharedConnectedDevice.SetupTableData.TPSSensorMode == 3)
+                        if (App.SharedConnectedDevice.SetupTableData.TPSSensorMode > 1)
                         {
                             tpsGraphMenuItem.IsVisible = true;
                         }

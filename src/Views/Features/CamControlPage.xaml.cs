@@ -141,6 +141,18 @@ namespace MyApp.Views.Features {
       }
     }
 
+    private void vvtiCam2RPMHighNumericUpDown_ValueChanged(object sender, Xamarin.Forms.ValueChangedEventArgs e) {
+      try {
+        if (loadCompleted) {
+          App.SharedConnectedDevice.SetupTableData.VVTICam2RPMHigh = Convert.ToInt32(vvtiCam2RPMHighNumericUpDown.Value / 100.0);
+          ThreePartWriteCallback((byte)0xE6, (byte)0x7F, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.VVTICam2RPMHigh));
+        }
+      }
+      catch (Exception ex) {
+        Crashes.TrackError(ex);
+      }
+    }
+
     private void vvtiCam2TPSNumericUpDown_ValueChanged(object sender, Xamarin.Forms.ValueChangedEventArgs e) {
       try {
         if (loadCompleted) {

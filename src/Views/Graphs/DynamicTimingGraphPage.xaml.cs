@@ -505,7 +505,7 @@ namespace MyApp.Views.Graphs
 
                 int currentIndex = chartData.IndexOf(currentPoint);
 
-                if (currentIndex > 1)
+                if (currentIndex > 0)
                 {
                     
                     revisedChartData.Add(new ChartDataPoint(chartData[currentIndex - 1].X, YAxis.MinimumValue));

@@ -1,13 +1,9 @@
 using System;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using MyApp.Services;
 using Infragistics.XamarinForms.Controls.Charts;
 using MyApp.Models;
-using MyApp.Enums;
-using MyApp.Views.RealTime;
-using MyApp.MsaExtensions;
 
 namespace MyApp.Views.Overview
 {

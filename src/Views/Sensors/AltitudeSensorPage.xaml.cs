@@ -188,19 +188,16 @@ namespace MyApp.Views.Sensors
                 }
                 else
                 {
-                    if (ignitionTimingAdjustmentNumericUpDown.IsVisible)
-                    {
-                        ignitionTimingAdjustmentNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.IgnitionTimingAdjustment;
+                    ignitionTimingAdjustmentNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.IgnitionTimingAdjustment;
 
-                        if (App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMin == App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMax)
-                        {
-                            ignitionTimingAdjustmentNumericUpDown.IsEnabled = false;
-                        }
-                        else
-                        {
-                            ignitionTimingAdjustmentNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMin;
-                            ignitionTimingAdjustmentNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMax;
-                        }
+                    if (App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMin == App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMax)
+                    {
+                        ignitionTimingAdjustmentNumericUpDown.IsEnabled = false;
+                    }
+                    else
+                    {
+                        ignitionTimingAdjustmentNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMin;
+                        ignitionTimingAdjustmentNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMax;
                     }
                 }
 

@@ -131,7 +131,7 @@ namespace Xamarin.Forms
             TopPageChanged?.Invoke(top);
         }
 
-        string PropertiesFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+        string PropertiesFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
             GetType().Assembly.GetName().Name, "Properties.json");
 
         IDictionary<string, object> LoadProperties()

@@ -245,31 +245,31 @@ namespace MyApp.Views.Features
 
                 injectorTrimInj2CountNumericUpDown.Value = 100;
                 App.SharedConnectedDevice.SetupTableData.INJ2TrimValue = Convert.ToInt32(injectorTrimInj2CountNumericUpDown.Value * 2);
-                ThreePartWriteCallback(230, 146, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ1TrimValue));
+                ThreePartWriteCallback(230, 146, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ2TrimValue));
 
                 injectorTrimInj3CountNumericUpDown.Value = 100;
                 App.SharedConnectedDevice.SetupTableData.INJ3TrimValue = Convert.ToInt32(injectorTrimInj3CountNumericUpDown.Value * 2);
-                ThreePartWriteCallback(230, 147, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ1TrimValue));
+                ThreePartWriteCallback(230, 147, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ3TrimValue));
 
                 injectorTrimInj4CountNumericUpDown.Value = 100;
                 App.SharedConnectedDevice.SetupTableData.INJ4TrimValue = Convert.ToInt32(injectorTrimInj4CountNumericUpDown.Value * 2);
-                ThreePartWriteCallback(230, 148, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ1TrimValue));
+                ThreePartWriteCallback(230, 148, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ4TrimValue));
 
                 injectorTrimInj5CountNumericUpDown.Value = 100;
                 App.SharedConnectedDevice.SetupTableData.INJ5TrimValue = Convert.ToInt32(injectorTrimInj5CountNumericUpDown.Value * 2);
-                ThreePartWriteCallback(230, 149, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ1TrimValue));
+                ThreePartWriteCallback(230, 149, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ5TrimValue));
 
                 injectorTrimInj6CountNumericUpDown.Value = 100;
                 App.SharedConnectedDevice.SetupTableData.INJ6TrimValue = Convert.ToInt32(injectorTrimInj6CountNumericUpDown.Value * 2);
-                ThreePartWriteCallback(230, 150, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ1TrimValue));
+                ThreePartWriteCallback(230, 150, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ6TrimValue));
 
                 injectorTrimInj7CountNumericUpDown.Value = 100;
                 App.SharedConnectedDevice.SetupTableData.INJ7TrimValue = Convert.ToInt32(injectorTrimInj7CountNumericUpDown.Value * 2);
-                ThreePartWriteCallback(230, 151, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ1TrimValue));
+                ThreePartWriteCallback(230, 151, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ7TrimValue));
 
                 injectorTrimInj8CountNumericUpDown.Value = 100;
                 App.SharedConnectedDevice.SetupTableData.INJ8TrimValue = Convert.ToInt32(injectorTrimInj8CountNumericUpDown.Value * 2);
-                ThreePartWriteCallback(230, 152, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ1TrimValue));
+                ThreePartWriteCallback(230, 152, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.INJ8TrimValue));
             }
             catch (Exception ex)
             {

@@ -421,7 +421,7 @@ namespace MyApp.Views.Graphs
 
                 var pointSet = voltsRPMGraphDataList.Find(p => p.X == adjustmentPoints[0].X);
                 var pointSetIndex = voltsRPMGraphDataList.IndexOf(pointSet);
-                if (pointSetIndex > (0 + 1))
+                if (pointSetIndex > 0)
                 {
                     newAdjustmentPoints.Add(new ChartDataPoint(voltsRPMGraphDataList[pointSetIndex - 1].X, ((NumericYAxis)this.chart.Axes[1]).MinimumValue));
                     newAdjustmentPoints.Add(new ChartDataPoint(voltsRPMGraphDataList[pointSetIndex - 1].X, ((NumericYAxis)this.chart.Axes[1]).MaximumValue));

@@ -89,12 +89,16 @@ namespace MyApp.Tests
 
         public bool Shown(string text) => System.Linq.Enumerable.Any(Host.Dialogs, dialog => dialog.Contains(text));
 
-        // Connect over Wi-Fi from the connect screen, as a user does; MainPage opens.
+        // Connect over Wi-Fi from the connect screen, as a user does; MainPage opens, and its poll loop has read the
+        // device's first real-time table (a change made before it would meet the device's start status).
         public Views.MainPage ConnectWifi(int credits = 1)
         {
             Ecu.Credits = credits;
             Do("pick connectionMethodPicker 1", "tap connectButton");
-            return Page<Views.MainPage>();
+            var main = Page<Views.MainPage>();
+            var vm = Host.Invoke(() => (ViewModels.BaseViewModel)main.BindingContext);
+            WaitFor(() => vm.RealtimeErrorList.Count > 0, "the first real-time table");
+            return main;
         }
 
         // Taps a menu item of MainPage (or any named element) and waits for the page it opens.

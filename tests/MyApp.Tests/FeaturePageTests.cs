@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text;
 using MyApp.Views;
@@ -18,9 +19,7 @@ namespace MyApp.Tests
         // "Device started" once: a change made before it arrives would be taken for one lost in a restart), opens Features.
         static void Connect(AppDriver app)
         {
-            var main = app.ConnectWifi();
-            var vm = app.Host.Invoke(() => (ViewModels.BaseViewModel)main.BindingContext);
-            app.WaitFor(() => vm.RealtimeErrorList.Count > 0, "the device's first status");
+            app.ConnectWifi();
             app.Do("tap featuresExpander");
         }
 
@@ -202,16 +201,18 @@ namespace MyApp.Tests
         }
 
         [Fact]
-        public void GeneralPurposeOutputTypeAndMinimumAreWritten()
+        public void GeneralPurposeOutputChosenGetsItsTypeAndMaximumWritten()
         {
             using var app = new AppDriver();
             OpenFeature<GeneralPurposeOutputsPage>(app, "generalPurposeOutputsMenuItem");
             app.WaitFor(() => app.Find<Label>("selectedOutputPinIndexLabel").Text == "GP Output 1", "output 1 shown");
 
-            app.Do("pick outputSelectedSettingsComboBox 1");   // RPM
-            app.WaitForEcu(GP1 + 1, 1);
-            app.Do("set outputSettingsMinNumericUpDown 3000");
-            app.WaitForEcu(GP1 + 2, 30);
+            app.Do("pick outputSelectedComboBox 1");
+            app.WaitFor(() => app.Find<Label>("selectedOutputPinIndexLabel").Text == "GP Output 2", "output 2 shown");
+            app.Do("pick outputSelectedSettingsComboBox 1");   // RPM: byte = rpm / 100
+            app.WaitForEcu(GP1 + 4 + 1, 1);
+            app.Do("set outputSettingsMaxNumericUpDown 6000");
+            app.WaitForEcu(GP1 + 4 + 3, 60);
         }
 
         [Fact]
@@ -269,11 +270,9 @@ namespace MyApp.Tests
             app.Open<FuelAndTimingPage>("fuelTimingMenuItem");
             app.WaitFor(() => app.Find<Picker>("injectionTypeComboBox").SelectedIndex == 0, "Batch shown");
 
-            var screen = app.Host.Screen;
-            Assert.DoesNotContain("fuelTPSGainNumericUpDown", screen);
-            Assert.Contains("fuelInjectionSyncToothNumericUpDown: Stepper 1 [0..255 step 1] (disabled)", screen);
-            Assert.Contains("fuelRPMFuelCutOffNumericUpDown: Stepper 7000 [5000..7000 step 100]", screen);
-            Assert.Contains("[0 of 2: Batch (4 Cr) | Split Batch (4 Cr)]", screen);
+            Assert.DoesNotContain("fuelTPSGainNumericUpDown", app.Host.Screen);
+            Assert.Throws<ArgumentException>(() => app.Do("set fuelInjectionSyncToothNumericUpDown 2"));
+            Assert.Equal(new[] { "Batch (4 Cr)", "Split Batch (4 Cr)" }, app.Host.Invoke(() => app.Find<Picker>("injectionTypeComboBox").Items.ToArray()));
 
             app.Do("set fuelRPMFuelCutOffNumericUpDown 9000");
             app.WaitForEcu(15, 70);

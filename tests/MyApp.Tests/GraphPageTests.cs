@@ -215,7 +215,9 @@ namespace MyApp.Tests
             WaitForTable(app, s => s.WaterTemperatureTimingChartData, Enumerable.Repeat((byte)99, 18).ToArray());
         }
 
-        // Starts the app, makes these setup settings on the ECU stand-in as a bench tool would, and connects over Wi-Fi.
+        // Starts the app, makes these setup settings on the ECU stand-in before connecting, and connects over Wi-Fi.
+        // Then it waits, as a user waits for the live values, until the poll loop has read the device's start status
+        // (250): a change queued before that is taken for one made before a restart, and MainPage asks to upload or download.
         static AppDriver Connect(params (int Index, int Value)[] settings)
         {
             var app = new AppDriver();
@@ -288,7 +290,7 @@ namespace MyApp.Tests
         static void WaitForTable(AppDriver app, Func<SetupTable, byte[]> table, byte[] expected)
         {
             app.Host.WaitFor(() => table(app.EcuSetup()).SequenceEqual(expected), 15000);
-            Assert.True(table(app.EcuSetup()).SequenceEqual(expected), "DIAG dialogs: " + string.Join(" | ", app.Host.Dialogs) + " errors: " + string.Join(",", ((BaseViewModel)app.Host.Invoke(() => Application.Current.MainPage.Navigation.NavigationStack[1].BindingContext)).RealtimeErrorList.Select(e => e.Code)) + "\n" + app.Host.Screen);
+            Assert.Equal(expected, table(app.EcuSetup()));
         }
     }
 }

@@ -88,7 +88,7 @@ namespace MyApp.Tests
             app.Open<FlatShiftPage>("flatShiftMenuItem");
             app.Do("set flatShiftDelayNumericUpDown 140");
             app.WaitForEcu(FlatShiftDelay, 70);
-            app.EcuRequest(0xE6, FlatShiftDelay, 60);
+            app.EcuRequest(0xE6, FlatShiftDelay, 60);   // the device restarts with a map of its own
             app.Ecu.ReportError(250);
             Reply(app, "What action do you want to perform?", "Upload to Phone");
             Reply(app, "Device data uploaded to PC successfully!", "OK");
@@ -245,7 +245,7 @@ namespace MyApp.Tests
         }
 
         [Fact]
-        public void ReconnectChecksEndInTheirRefusals()
+        public void PortalAndCompatibilityChecksOnReconnectEndInTheirRefusals()
         {
             using var app = new AppDriver();
             app.Ecu.Credits = 1;
@@ -278,6 +278,7 @@ namespace MyApp.Tests
         {
             using var app = new AppDriver();
             Connect(app);
+            // 0xF5 is no request the device knows: it never echoes the write.
             app.Host.Invoke(() => App.SharedConnectedDevice.threePartWriteDeviceCallback(0xF5, 1, 2));
             Reply(app, "The write operation to the device was not successful after 10 tries", "OK");
             app.Page<ConnectPage>();
@@ -329,9 +330,7 @@ namespace MyApp.Tests
         static BaseViewModel Connect(AppDriver app)
         {
             var page = app.ConnectWifi();
-            var vm = app.Host.Invoke(() => (BaseViewModel)page.BindingContext);
-            app.WaitFor(() => vm.RealtimeErrorList.Count > 0, "the first real-time table");
-            return vm;
+            return app.Host.Invoke(() => (BaseViewModel)page.BindingContext);
         }
 
         // Waits until the dialog on top says text, then answers it.

@@ -18,8 +18,7 @@ namespace MyApp.Tests
         // device would report, and opens the sensor page from MainPage's menu.
         static T Open<T>(AppDriver app, string menuItem, Action<Models.LimitTable> limits = null) where T : Page
         {
-            var vm = ViewModel(app, app.ConnectWifi());
-            app.WaitFor(() => vm.RealtimeErrorList.Count > 0, "the first real-time table");
+            app.ConnectWifi();
             if (limits != null)
                 app.Host.Invoke(() => limits(App.SharedConnectedDevice.LimitTableData));
             return app.Open<T>(menuItem);

@@ -1500,15 +1500,15 @@ namespace MyApp.Views
 
                 if (App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMin != App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMax || ((App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMin == App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMax) && App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMin != 255))
                 {
-                    if (App.SharedConnectedDevice.SetupTableData.FlatShiftDelay < Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMin * 2))
+                    if (App.SharedConnectedDevice.SetupTableData.FlatShiftDelay < Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMin / 2))
                     {
-                        App.SharedConnectedDevice.SetupTableData.FlatShiftDelay = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMin * 2);
+                        App.SharedConnectedDevice.SetupTableData.FlatShiftDelay = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMin / 2);
                         limitsList.Add("Flat shift delay minimum");
                         threePartWriteDeviceCallback(230, 133, (byte)App.SharedConnectedDevice.SetupTableData.FlatShiftDelay);
                     }
-                    else if (App.SharedConnectedDevice.SetupTableData.FlatShiftDelay > Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMax * 2))
+                    else if (App.SharedConnectedDevice.SetupTableData.FlatShiftDelay > Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMax / 2))
                     {
-                        App.SharedConnectedDevice.SetupTableData.FlatShiftDelay = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMax * 2);
+                        App.SharedConnectedDevice.SetupTableData.FlatShiftDelay = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FlatShiftDelayMax / 2);
                         limitsList.Add("Flat shift delay maximum");
                         threePartWriteDeviceCallback(230, 133, (byte)App.SharedConnectedDevice.SetupTableData.FlatShiftDelay);
                     }
@@ -1518,13 +1518,13 @@ namespace MyApp.Views
                 {
                     if (Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.FuelSensorValue ) / 10 < App.SharedConnectedDevice.LimitTableData.FuelSensorValueMin)
                     {
-                        App.SharedConnectedDevice.SetupTableData.FuelSensorValue = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelSensorValueMin);
+                        App.SharedConnectedDevice.SetupTableData.FuelSensorValue = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelSensorValueMin * 10);
                         limitsList.Add("Fuel sensor minimum");
                         threePartWriteDeviceCallback(230, 89, (byte)App.SharedConnectedDevice.SetupTableData.FuelSensorValue);
                     }
                     else if (Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.FuelSensorValue) / 10 > App.SharedConnectedDevice.LimitTableData.FuelSensorValueMax)
                     {
-                        App.SharedConnectedDevice.SetupTableData.FuelSensorValue = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelSensorValueMax);
+                        App.SharedConnectedDevice.SetupTableData.FuelSensorValue = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelSensorValueMax * 10);
                         limitsList.Add("Fuel sensor maximum");
                         threePartWriteDeviceCallback(230, 89, (byte)App.SharedConnectedDevice.SetupTableData.FuelSensorValue);
                     }
@@ -1793,13 +1793,13 @@ namespace MyApp.Views
 				{
 					if(App.SharedConnectedDevice.SetupTableData.ManifoldPressureLimit < Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.ManifoldPressureLimitMin*10))
 					{
-						App.SharedConnectedDevice.SetupTableData.ManifoldPressureLimit = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.ManifoldPressureLimitMin);
+						App.SharedConnectedDevice.SetupTableData.ManifoldPressureLimit = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.ManifoldPressureLimitMin * 10);
 						limitsList.Add("Manifold pressure limit minimum");
                         threePartWriteDeviceCallback(230, 68, (byte)App.SharedConnectedDevice.SetupTableData.ManifoldPressureLimit);
                     }
 					else if(App.SharedConnectedDevice.SetupTableData.ManifoldPressureLimit > Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.ManifoldPressureLimitMax*10))
 					{
-						App.SharedConnectedDevice.SetupTableData.ManifoldPressureLimit = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.ManifoldPressureLimitMax);
+						App.SharedConnectedDevice.SetupTableData.ManifoldPressureLimit = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.ManifoldPressureLimitMax * 10);
 						limitsList.Add("Manifold pressure limit maximum");
                         threePartWriteDeviceCallback(230, 68, (byte)App.SharedConnectedDevice.SetupTableData.ManifoldPressureLimit);
                     }

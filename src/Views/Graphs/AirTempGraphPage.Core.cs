@@ -203,38 +203,11 @@ namespace MyApp.Views.Graphs
             }
         }
 
-        // Up (+1) or down (-1) by the tuning mode: 0 the cursor's point, 1 all, 2 all left of it, 3 all right of it, 4 all to its value.
-        private async void Tune(double step)
+        private async void Tune(double step, int mode)
         {
             try
             {
-                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
-                double adjustmentX = ((List<ChartDataPoint>)chart.Series[2].ItemsSource)[0].X;
-                ChartDataPoint cursorPoint = points.Find(p => p.X == adjustmentX);
-
-                foreach (ChartDataPoint point in points)
-                {
-                    switch (tuningModePicker.SelectedIndex)
-                    {
-                        case 0:
-                            if (point == cursorPoint) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
-                            break;
-                        case 1:
-                            point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
-                            break;
-                        case 2:
-                            if (point.X <= adjustmentX) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
-                            break;
-                        case 3:
-                            if (point.X >= adjustmentX) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
-                            break;
-                        case 4:
-                            if (cursorPoint != null) point.Y = cursorPoint.Y;
-                            break;
-                    }
-                }
-
-                chart.Series[SelectedSeries()].ItemsSource = points;
+                GraphTuning.Tune(chart, SelectedSeries(), 2, mode, YAxis, step);
                 SetGraphInfoLabel();
                 await WriteData();
             }
@@ -246,31 +219,20 @@ namespace MyApp.Views.Graphs
 
         private void tuneUp_Tapped(object sender, EventArgs e)
         {
-            Tune(1);
+            Tune(1, tuningModePicker.SelectedIndex);
         }
 
         private void tuneDown_Tapped(object sender, EventArgs e)
         {
-            Tune(-1);
+            Tune(-1, tuningModePicker.SelectedIndex);
         }
 
         private void MoveAdjustmentPoint(int step)
         {
             try
             {
-                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)chart.Series[2].ItemsSource;
-                int index = points.IndexOf(points.Find(p => p.X == adjustmentPoints[0].X)) + step;
-
-                if (index >= 0 && index < points.Count)
-                {
-                    chart.Series[2].ItemsSource = new List<ChartDataPoint>
-                    {
-                        new ChartDataPoint(points[index].X, YAxis.MinimumValue),
-                        new ChartDataPoint(points[index].X, YAxis.MaximumValue)
-                    };
+                if (GraphTuning.MoveCursor(chart, SelectedSeries(), 2, YAxis, step))
                     SetGraphInfoLabel();
-                }
             }
             catch (Exception ex)
             {
@@ -304,30 +266,9 @@ namespace MyApp.Views.Graphs
         }
 
         // Flattens the selected curve to the value at the cursor.
-        private async void initialiseGraph_Tapped(object sender, EventArgs e)
+        private void initialiseGraph_Tapped(object sender, EventArgs e)
         {
-            try
-            {
-                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
-                double adjustmentX = ((List<ChartDataPoint>)chart.Series[2].ItemsSource)[0].X;
-                ChartDataPoint cursorPoint = points.Find(p => p.X == adjustmentX);
-
-                if (cursorPoint != null)
-                {
-                    foreach (ChartDataPoint point in points)
-                    {
-                        point.Y = cursorPoint.Y;
-                    }
-                }
-
-                chart.Series[SelectedSeries()].ItemsSource = points;
-                SetGraphInfoLabel();
-                await WriteData();
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
+            Tune(0, 4);
         }
     }
 }

@@ -192,38 +192,11 @@ namespace MyApp.Views.Graphs
             }
         }
 
-        // Up (+1) or down (-1) by the tuning mode: 0 the cursor's point, 1 all, 2 all left of it, 3 all right of it, 4 all to its value.
         private async void Tune(double step)
         {
             try
             {
-                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
-                double adjustmentX = ((List<ChartDataPoint>)chart.Series[2].ItemsSource)[0].X;
-                ChartDataPoint cursorPoint = points.Find(p => p.X == adjustmentX);
-
-                foreach (ChartDataPoint point in points)
-                {
-                    switch (tuningModePicker.SelectedIndex)
-                    {
-                        case 0:
-                            if (point == cursorPoint) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
-                            break;
-                        case 1:
-                            point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
-                            break;
-                        case 2:
-                            if (point.X <= adjustmentX) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
-                            break;
-                        case 3:
-                            if (point.X >= adjustmentX) point.Y = Math.Min(Math.Max(point.Y + step, YAxis.MinimumValue), YAxis.MaximumValue);
-                            break;
-                        case 4:
-                            if (cursorPoint != null) point.Y = cursorPoint.Y;
-                            break;
-                    }
-                }
-
-                chart.Series[SelectedSeries()].ItemsSource = points;
+                GraphTuning.Tune(chart, SelectedSeries(), 2, tuningModePicker.SelectedIndex, YAxis, step);
                 SetGraphInfoLabel();
                 await SendAdjustMapData();
             }
@@ -247,19 +220,8 @@ namespace MyApp.Views.Graphs
         {
             try
             {
-                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)chart.Series[2].ItemsSource;
-                int index = points.IndexOf(points.Find(p => p.X == adjustmentPoints[0].X)) + step;
-
-                if (index >= 0 && index < points.Count)
-                {
-                    chart.Series[2].ItemsSource = new List<ChartDataPoint>
-                    {
-                        new ChartDataPoint(points[index].X, YAxis.MinimumValue),
-                        new ChartDataPoint(points[index].X, YAxis.MaximumValue)
-                    };
+                if (GraphTuning.MoveCursor(chart, SelectedSeries(), 2, YAxis, step))
                     SetGraphInfoLabel();
-                }
             }
             catch (Exception ex)
             {

@@ -95,19 +95,8 @@ namespace MyApp.Views.Graphs
         {
             try
             {
-                List<ChartDataPoint> points = (List<ChartDataPoint>)((ScatterLineSeries)chart.Series[SelectedLine()]).ItemsSource;
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)((ScatterLineSeries)chart.Series[4]).ItemsSource;
-                int index = points.IndexOf(points.Find(p => p.X == adjustmentPoints[0].X)) + step;
-
-                if (index >= 0 && index < points.Count)
-                {
-                    ((ScatterLineSeries)chart.Series[4]).ItemsSource = new List<ChartDataPoint>
-                    {
-                        new ChartDataPoint(points[index].X, ((NumericYAxis)chart.Axes[1]).MinimumValue),
-                        new ChartDataPoint(points[index].X, ((NumericYAxis)chart.Axes[1]).MaximumValue)
-                    };
+                if (GraphTuning.MoveCursor(chart, SelectedLine(), 4, (NumericYAxis)chart.Axes[1], step))
                     SetGraphInfoLabel();
-                }
             }
             catch (Exception ex) { Crashes.TrackError(ex); }
         }

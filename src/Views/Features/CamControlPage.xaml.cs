@@ -88,38 +88,20 @@ namespace MyApp.Views.Features {
         var setup = App.SharedConnectedDevice.SetupTableData;
 
         // RPM settings: the ECU keeps RPM / 100, the limit table gives RPM
-        SetStepper(vvtiCam2RPMLowNumericUpDown, limits.VVTICam2RPMLowMin, limits.VVTICam2RPMLowMax, setup.VVTICam2RPMLow * 100);
-        SetStepper(vvtiCam2RPMHighNumericUpDown, limits.VVTICam2RPMHighMin, limits.VVTICam2RPMHighMax, setup.VVTICam2RPMHigh * 100);
-        SetStepper(vvtiIntakeRPMLowNumericUpDown, limits.VVTIIntakeRPMLowMin, limits.VVTIIntakeRPMLowMax, setup.VVTIIntakeRPMLow * 100);
-        SetStepper(vvtiIntakeRPMHighNumericUpDown, limits.VVTIIntakeRPMHighMin, limits.VVTIIntakeRPMHighMax, setup.VVTIIntakeRPMHigh * 100);
+        LimitedStepper.Set(vvtiCam2RPMLowNumericUpDown, limits.VVTICam2RPMLowMin, limits.VVTICam2RPMLowMax, setup.VVTICam2RPMLow * 100);
+        LimitedStepper.Set(vvtiCam2RPMHighNumericUpDown, limits.VVTICam2RPMHighMin, limits.VVTICam2RPMHighMax, setup.VVTICam2RPMHigh * 100);
+        LimitedStepper.Set(vvtiIntakeRPMLowNumericUpDown, limits.VVTIIntakeRPMLowMin, limits.VVTIIntakeRPMLowMax, setup.VVTIIntakeRPMLow * 100);
+        LimitedStepper.Set(vvtiIntakeRPMHighNumericUpDown, limits.VVTIIntakeRPMHighMin, limits.VVTIIntakeRPMHighMax, setup.VVTIIntakeRPMHigh * 100);
 
         // TPS settings: the ECU and the limit table keep TPS % * 2.55
-        SetStepper(vvtiCam2TPSNumericUpDown, limits.VVTICam2TPSMin, limits.VVTICam2TPSMax, Math.Round(setup.VVTICam2TPS / 2.55), 2.55);
-        SetStepper(vvtiIntakeTPSNumericUpDown, limits.VVTIIntakeTPSMin, limits.VVTIIntakeTPSMax, Math.Round(setup.VVTIIntakeTPS / 2.55), 2.55);
+        LimitedStepper.Set(vvtiCam2TPSNumericUpDown, limits.VVTICam2TPSMin, limits.VVTICam2TPSMax, Math.Round(setup.VVTICam2TPS / 2.55), 2.55);
+        LimitedStepper.Set(vvtiIntakeTPSNumericUpDown, limits.VVTIIntakeTPSMin, limits.VVTIIntakeTPSMax, Math.Round(setup.VVTIIntakeTPS / 2.55), 2.55);
 
         loadCompleted = true;
       }
       catch (Exception ex) {
         Crashes.TrackError(ex);
       }
-    }
-
-    // Hidden when the device has no such setting (limits 255/255), read-only when Min == Max, else bounded by the limits
-    private static void SetStepper(Stepper stepper, double min, double max, double value, double limitScale = 1) {
-      if (min == 255 && max == 255) {
-        stepper.IsVisible = false;
-        return;
-      }
-
-      if (min == max) {
-        stepper.IsEnabled = false;
-      }
-      else {
-        stepper.Minimum = Math.Round(min / limitScale);
-        stepper.Maximum = Math.Round(max / limitScale);
-      }
-
-      stepper.Value = value;
     }
 
     private void flashWrite_Tapped(object sender, EventArgs e) {

@@ -113,12 +113,12 @@ namespace MyApp.Views.Features
                 var setup = App.SharedConnectedDevice.SetupTableData;
 
                 // The limit table gives RPM, °C and bar; the ECU keeps RPM / 100, °C + 40 and bar * 10
-                SetStepper(rpmLimitNumericUpDown, limits.NormalRPMLimitMin, limits.NormalRPMLimitMax, setup.NormalRPMLimit * 100);
-                SetStepper(limiterTypeNumericUpDown, limits.LimiterTypeMin, limits.LimiterTypeMax, setup.LimiterType);
-                SetStepper(lowWaterTempRPMLimitNumericUpDown, limits.LowWaterTempRPMLimitMin, limits.LowWaterTempRPMLimitMax, setup.LowWaterTempRPMLimit * 100);
-                SetStepper(highTemperatureLimitNumericUpDown, limits.HighTemperatureLimitMin, limits.HighTemperatureLimitMax, setup.HighTemperatureLimit - 40);
-                SetStepper(highTemperatureRPMLimitNumericUpDown, limits.HighTemperatureRPMLimitMin, limits.HighTemperatureRPMLimitMax, setup.HighTemperatureRPMLimit * 100);
-                SetStepper(manifoldPressureLimitNumericUpDown, limits.ManifoldPressureLimitMin, limits.ManifoldPressureLimitMax, setup.ManifoldPressureLimit / 10.0);
+                LimitedStepper.Set(rpmLimitNumericUpDown, limits.NormalRPMLimitMin, limits.NormalRPMLimitMax, setup.NormalRPMLimit * 100);
+                LimitedStepper.Set(limiterTypeNumericUpDown, limits.LimiterTypeMin, limits.LimiterTypeMax, setup.LimiterType);
+                LimitedStepper.Set(lowWaterTempRPMLimitNumericUpDown, limits.LowWaterTempRPMLimitMin, limits.LowWaterTempRPMLimitMax, setup.LowWaterTempRPMLimit * 100);
+                LimitedStepper.Set(highTemperatureLimitNumericUpDown, limits.HighTemperatureLimitMin, limits.HighTemperatureLimitMax, setup.HighTemperatureLimit - 40);
+                LimitedStepper.Set(highTemperatureRPMLimitNumericUpDown, limits.HighTemperatureRPMLimitMin, limits.HighTemperatureRPMLimitMax, setup.HighTemperatureRPMLimit * 100);
+                LimitedStepper.Set(manifoldPressureLimitNumericUpDown, limits.ManifoldPressureLimitMin, limits.ManifoldPressureLimitMax, setup.ManifoldPressureLimit / 10.0);
 
                 loadCompleted = true;
             }
@@ -126,28 +126,6 @@ namespace MyApp.Views.Features
             {
                 Crashes.TrackError(ex);
             }
-        }
-
-        // Hidden when the device has no such setting (limits 255/255), read-only when Min == Max, else bounded by the limits
-        private static void SetStepper(Stepper stepper, double min, double max, double value)
-        {
-            if (min == 255 && max == 255)
-            {
-                stepper.IsVisible = false;
-                return;
-            }
-
-            if (min == max)
-            {
-                stepper.IsEnabled = false;
-            }
-            else
-            {
-                stepper.Minimum = min;
-                stepper.Maximum = max;
-            }
-
-            stepper.Value = value;
         }
 
         private void flashWrite_Tapped(object sender, EventArgs e)

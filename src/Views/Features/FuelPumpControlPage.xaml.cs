@@ -129,11 +129,11 @@ namespace MyApp.Views.Features
                 var setup = App.SharedConnectedDevice.SetupTableData;
 
                 // The limit table gives the pressures in bar, the ECU keeps bar * 10
-                SetStepper(fuelSensorValveNumericUpDown, limits.FuelSensorValueMin, limits.FuelSensorValueMax, setup.FuelSensorValue / 10.0);
-                SetStepper(fuelControlSensitivityNumericUpDown, limits.FuelControlSensitivityMin, limits.FuelControlSensitivityMax, setup.FuelControlSensitivity);
-                SetStepper(fuelSaftyPressureNumericUpDown, limits.FuelSafetyPressureMin, limits.FuelSafetyPressureMax, setup.FuelSafetyPressure / 10.0);
-                SetStepper(fuelPumpLowNumericUpDown, limits.FuelPumpLowLimitMin, limits.FuelPumpLowLimitMax, setup.FuelPumpLowLimit);
-                SetStepper(fuelPumpHighNumericUpDown, limits.FuelPumpHighLimitMin, limits.FuelPumpHighLimitMax, setup.FuelPumpHighLimit);
+                LimitedStepper.Set(fuelSensorValveNumericUpDown, limits.FuelSensorValueMin, limits.FuelSensorValueMax, setup.FuelSensorValue / 10.0);
+                LimitedStepper.Set(fuelControlSensitivityNumericUpDown, limits.FuelControlSensitivityMin, limits.FuelControlSensitivityMax, setup.FuelControlSensitivity);
+                LimitedStepper.Set(fuelSaftyPressureNumericUpDown, limits.FuelSafetyPressureMin, limits.FuelSafetyPressureMax, setup.FuelSafetyPressure / 10.0);
+                LimitedStepper.Set(fuelPumpLowNumericUpDown, limits.FuelPumpLowLimitMin, limits.FuelPumpLowLimitMax, setup.FuelPumpLowLimit);
+                LimitedStepper.Set(fuelPumpHighNumericUpDown, limits.FuelPumpHighLimitMin, limits.FuelPumpHighLimitMax, setup.FuelPumpHighLimit);
 
                 if (setup.FuelPumpPinIndex > 0)
                 {
@@ -150,28 +150,6 @@ namespace MyApp.Views.Features
             {
                 Crashes.TrackError(ex);
             }
-        }
-
-        // Hidden when the device has no such setting (limits 255/255), read-only when Min == Max, else bounded by the limits
-        private static void SetStepper(Stepper stepper, double min, double max, double value)
-        {
-            if (min == 255 && max == 255)
-            {
-                stepper.IsVisible = false;
-                return;
-            }
-
-            if (min == max)
-            {
-                stepper.IsEnabled = false;
-            }
-            else
-            {
-                stepper.Minimum = min;
-                stepper.Maximum = max;
-            }
-
-            stepper.Value = value;
         }
 
         private void flashWrite_Tapped(object sender, EventArgs e)

@@ -6,20 +6,13 @@ using Xamarin.Forms.Xaml;
 
 namespace MyApp.Views.Graphs
 {
+  // The fuel matrix's RPM resolution (register 113), after TimingMatrixPage.
   [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class FuelMatrixPage: ContentPage
   {
-    #region Private Fields
-
-    private double width;
-    private double height;
     private bool loadCompleted = false;
     private Action FlashWriteCallback;
     private Action<byte, byte, byte> ThreePartWriteCallback;
-
-    #endregion Private Fields
-
-    #region Public Constructors
 
     public FuelMatrixPage(Action flashWriteCallback, Action<byte, byte, byte> threePartWriteCallback, BaseViewModel vm)
     {
@@ -28,15 +21,7 @@ namespace MyApp.Views.Graphs
         InitializeComponent();
         FlashWriteCallback = flashWriteCallback;
         ThreePartWriteCallback = threePartWriteCallback;
-
-        width = this.Width;
-        height = this.Height;
-
-        //
-        // bind the view model.
-        //
         this.BindingContext = vm;
-        UpdateLayout();
 
         Device.BeginInvokeOnMainThread(() =>
         {
@@ -52,86 +37,16 @@ namespace MyApp.Views.Graphs
             buildPage();
           });
         });
-       
       }
       catch (Exception ex)
       {
         Crashes.TrackError(ex);
       }
     }
-
-    #endregion Public Constructors
-
-    #region Protected Methods
 
     protected override void OnDisappearing()
     {
-      try
-      {
-        MessagingCenter.Unsubscribe<FuelMatrixPage>(this, "ReloadPage");
-
-      }
-      catch (Exception ex)
-      {
-        Crashes.TrackError(ex);
-      }
-    }
-
-
-    protected override void OnSizeAllocated(double width, double height)
-    {
-      try
-      {
-        base.OnSizeAllocated(width, height);
-
-        if (this.width != width || this.height != height)
-        {
-          this.width = width;
-          this.height = height;
-          UpdateLayout();
-        }
-      }
-      catch (Exception ex)
-      {
-        Crashes.TrackError(ex);
-      }
-    }
-
-
-
-    #endregion Protected Methods
-
-    #region Private Methods
-
-    private void UpdateLayout()
-    {
-      try
-      {
-        var vm = (BaseViewModel)this.BindingContext;
-
-        if (this.width > this.height)
-        {
-          //
-          // Landscape mode
-          //
-          vm.NameColumnWidth = 200;
-          vm.ValueColumnWidth = 100;
-          vm.ValueColumnHorizontalTextAlignment = "Start";
-        }
-        else
-        {
-          //
-          // Portrait mode
-          //
-          vm.NameColumnWidth = 115;
-          vm.ValueColumnWidth = 50;
-          vm.ValueColumnHorizontalTextAlignment = "Center";
-        }
-      }
-      catch (Exception ex)
-      {
-        Crashes.TrackError(ex);
-      }
+      MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
     }
 
     private void flashWrite_Tapped(object sender, EventArgs e)
@@ -139,13 +54,12 @@ namespace MyApp.Views.Graphs
       FlashWriteCallback();
     }
 
-
     public void buildPage()
     {
       try
       {
-        if (App.SharedConnectedDevice.LimitTableData.FuelMatrixRPMResolutionMin == 255 &&
-           App.SharedConnectedDevice.LimitTableData.FuelMatrixRPMResolutionMax == 255)
+        var limits = App.SharedConnectedDevice.LimitTableData;
+        if (limits.FuelMatrixRPMResolutionMin == 255 && limits.FuelMatrixRPMResolutionMax == 255)
         {
           rpmIncrementNumericUpDown.IsVisible = false;
         }
@@ -153,35 +67,32 @@ namespace MyApp.Views.Graphs
         {
           rpmIncrementNumericUpDown.Value = (App.SharedConnectedDevice.SetupTableData.FuelMatrixRPMResolution * 100);
 
-          if (App.SharedConnectedDevice.LimitTableData.FuelMatrixRPMResolutionMin == App.SharedConnectedDevice.LimitTableData.FuelMatrixRPMResolutionMax)
+          if (limits.FuelMatrixRPMResolutionMin == limits.FuelMatrixRPMResolutionMax)
           {
             rpmIncrementNumericUpDown.IsEnabled = false;
           }
           else
           {
-            rpmIncrementNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.FuelMatrixRPMResolutionMin;
-            rpmIncrementNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.FuelMatrixRPMResolutionMax;
+            rpmIncrementNumericUpDown.Minimum = limits.FuelMatrixRPMResolutionMin;
+            rpmIncrementNumericUpDown.Maximum = limits.FuelMatrixRPMResolutionMax;
           }
         }
         loadCompleted = true;
-
       }
       catch (Exception ex)
       {
         Crashes.TrackError(ex);
       }
     }
-
 
     private void rpmIncrementNumericUpDown_ValueChanged(object sender, ValueChangedEventArgs e)
     {
       try
       {
-        if(loadCompleted == true)
+        if (loadCompleted)
         {
-          App.SharedConnectedDevice.SetupTableData.FuelMatrixRPMResolution = Convert.ToInt32((rpmIncrementNumericUpDown.Value / 100.0));
-          ThreePartWriteCallback(230, 113,
-              Convert.ToByte(App.SharedConnectedDevice.SetupTableData.FuelMatrixRPMResolution));
+          App.SharedConnectedDevice.SetupTableData.FuelMatrixRPMResolution = Convert.ToInt32(rpmIncrementNumericUpDown.Value / 100.0);
+          ThreePartWriteCallback(230, 113, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.FuelMatrixRPMResolution));
         }
       }
       catch (Exception ex)
@@ -189,7 +100,5 @@ namespace MyApp.Views.Graphs
         Crashes.TrackError(ex);
       }
     }
-
-    #endregion Private Methods
   }
 }

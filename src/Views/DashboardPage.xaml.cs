@@ -90,7 +90,7 @@ namespace MyApp.Views
                     lambdaDigitalPanelHorizontal.IsVisible = true;
                     lambdaDigitalPanelVertical.IsVisible = true;
                 }
-                if ((App.SharedConnectedDevice.LimitTableData.MapSensorModeMin == 255 && App.SharedConnectedDevice.LimitTableData.MapSensorModeMax == 255) || (App.SharedConnectedDevice.LimitTableData.MapSensorModeMin == App.SharedConnectedDevice.LimitTableData.MapSensorModeMax && App.SharedConnectedDevice.LimitTableData.MapSensorModeMin == 255) || (App.SharedConnectedDevice.SetupTableData.MapSensorType == 0))
+                if ((App.SharedConnectedDevice.LimitTableData.MapSensorModeMin == 255 && App.SharedConnectedDevice.LimitTableData.MapSensorModeMax == 255) || (App.SharedConnectedDevice.LimitTableData.MapSensorModeMin == App.SharedConnectedDevice.LimitTableData.MapSensorModeMax && App.SharedConnectedDevice.LimitTableData.MapSensorModeMin == 255) || (App.SharedConnectedDevice.SetupTableData.MapSensorMode == 0))
                 {
                     mapDigitalPanelHorizontal.IsVisible = false;
                     mapDigitalPanelVertical.IsVisible = false;

@@ -116,6 +116,23 @@ namespace MyApp.Tests
         }
 
         [Fact]
+        public void BluetoothConnectsAfterAnOfflineMap()
+        {
+            using var app = new AppDriver();
+            app.Ecu.Credits = 1;
+            app.Do("tap fileButton");
+            app.Answer(app.WriteMapFile("map.ezecu"));
+            app.Page<MainPage>();
+            app.Do("back");
+            app.WaitFor(() => app.Host.PendingDialog?.Contains("Please select an action?") == true, "the back sheet");
+            app.Do("answer Disconnect");
+            app.Page<ConnectPage>();
+            app.Do("pick bluetoothDevicesPicker 0", "tap connectButton");
+            app.Page<MainPage>();
+            Assert.True(App.SharedConnectedDevice.IsBluetooth);
+        }
+
+        [Fact]
         public void SettingsTermsAndExit()
         {
             using var app = new AppDriver();

@@ -298,6 +298,7 @@ namespace MyApp.Tests
             Reply(app, "What action do you want to perform?", "Cancel");
             app.WaitFor(() => App.SharedConnectedDevice.wifiSocket == null, "the closed connection");
             Assert.True(app.Find<Image>("deviceConnectionImage").IsVisible);
+            app.WaitFor(() => !vm.ShowLoadingIndicator, "the overlay gone");
             Assert.True(vm.OfflineMap);
             Assert.Equal(4, app.Ecu.SetupRam[Cylinders]);
         }

@@ -52,6 +52,21 @@ namespace MyApp.Tests
         }
 
         [Fact]
+        public void DashboardHidesTheMapPanelsWithTheMapSensorOff()
+        {
+            using var app = new AppDriver();
+            app.ConnectWifi();
+            app.Open<Views.Sensors.MapSensorPage>("mapSensorMenuItem");
+            app.Do("toggle activeSensorsMapCheckBox");
+            app.WaitForEcu(9, 0);
+            app.Do("back");
+            app.Page<MainPage>();
+            app.Open<DashboardPage>("dashboardMenuItem");
+            Assert.False(app.Find<Frame>("mapDigitalPanelHorizontal").IsVisible);
+            Assert.False(app.Find<Frame>("mapDigitalPanelVertical").IsVisible);
+        }
+
+        [Fact]
         public void DataLoggerRecordsTheFramesAndSavesThem()
         {
             using var app = new AppDriver();

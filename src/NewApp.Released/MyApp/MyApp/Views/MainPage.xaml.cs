@@ -68,6 +68,7 @@ namespace MyApp.Views
 
                         Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() =>
                         {
+                            vm.ShowLoadingIndicator = false;
                             deviceConnectionImage.IsVisible = true;
                         });
 
@@ -78,6 +79,7 @@ namespace MyApp.Views
                 }
                 else
                 {
+                    vm.ShowLoadingIndicator = false;
                     deviceConnectionImage.IsVisible = true;
                 }
             }

@@ -722,7 +722,8 @@ namespace MyApp.Views
                                         wifiSocket = null,
                                         ProductDetails = DeviceHelper.ReadProductInfoDataFromByteArray(DeviceHelper.ReadProductDataFromFile(mapFileReadString)),
                                         SetupTableData = DeviceHelper.ReadSetupTableFromByteArray(DeviceHelper.ReadSetupDataFromFile(mapFileReadString)),
-                                        LimitTableData = new LimitTable()
+                                        LimitTableData = new LimitTable(),
+                                        DeviceList = App.SharedConnectedDevice.DeviceList
                                     };
 
                                     MainThread.BeginInvokeOnMainThread(() =>

@@ -118,6 +118,9 @@ namespace MyApp.Tests
             app.WaitForEcu(134, 1);
             app.Do("set antilagMinRPMNumericUpDown 4000");
             app.WaitForEcu(135, 40);
+            app.Do("set antiLagTPSCutNumericUpDown 120");   // a TPS percentage stops at 100 %, the limit 255 in %
+            app.WaitForEcu(167, 255);
+            Assert.Equal(100, app.Find<Stepper>("antiLagTPSCutNumericUpDown").Value);
         }
 
         [Fact]

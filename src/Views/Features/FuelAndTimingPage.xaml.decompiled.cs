@@ -117,8 +117,8 @@ namespace MyApp.Views.Features
 					}
 					else
 					{
-						fuelCutTPSNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.FuelCutTPSMin;
-						fuelCutTPSNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.FuelCutTPSMax;
+						fuelCutTPSNumericUpDown.Minimum = Math.Round(App.SharedConnectedDevice.LimitTableData.FuelCutTPSMin / 2.55);
+						fuelCutTPSNumericUpDown.Maximum = Math.Round(App.SharedConnectedDevice.LimitTableData.FuelCutTPSMax / 2.55);
 					}
 				}
 				if (App.SharedConnectedDevice.LimitTableData.InjectionSyncToothMin == 255.0 && App.SharedConnectedDevice.LimitTableData.InjectionSyncToothMax == 255.0)

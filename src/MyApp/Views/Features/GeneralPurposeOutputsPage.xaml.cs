@@ -245,8 +245,8 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        vTecTPSNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.VTechTPSMin;
-                        vTecTPSNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.VTechTPSMax;
+                        vTecTPSNumericUpDown.Minimum = Math.Round(App.SharedConnectedDevice.LimitTableData.VTechTPSMin / 2.55);
+                        vTecTPSNumericUpDown.Maximum = Math.Round(App.SharedConnectedDevice.LimitTableData.VTechTPSMax / 2.55);
                     }
                 }
 

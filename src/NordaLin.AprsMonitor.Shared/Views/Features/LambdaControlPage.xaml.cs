@@ -193,8 +193,8 @@ namespace MyApp.Views.Features
                 {
                     if (App.SharedConnectedDevice.SetupTableData.FuelPressureMode == 3)
                     {
-                        lambdaHighVacuumLimitNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMin;
-                        lambdaHighVacuumLimitNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMax;
+                        lambdaHighVacuumLimitNumericUpDown.Minimum = Math.Round(App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMin / 2.55);
+                        lambdaHighVacuumLimitNumericUpDown.Maximum = Math.Round(App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMax / 2.55);
                         lambdaHighVacuumLimitInfoLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F0}%"));
                         lambdaHighVacuumLimitNumericUpDown.Increment = (double)1;
                         lambdaHighVacuumLimitNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit / Convert.ToDouble(2.55)));
@@ -211,8 +211,8 @@ namespace MyApp.Views.Features
                     {
                         if (App.SharedConnectedDevice.SetupTableData.FuelPressureMode == 3)
                         {
-                            lambdaHighVacuumLimitNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMin;
-                            lambdaHighVacuumLimitNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMax;
+                            lambdaHighVacuumLimitNumericUpDown.Minimum = Math.Round(App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMin / 2.55);
+                            lambdaHighVacuumLimitNumericUpDown.Maximum = Math.Round(App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMax / 2.55);
                         }
                         else
                         {

@@ -281,8 +281,8 @@ namespace MyApp.Views.Features
                         this.idleControlTPSIdleCutOffNumericUpDown.IsEnabled = false;
                     else
                     {
-                        this.idleControlTPSIdleCutOffNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.IdleActiveTPSMin;
-                        this.idleControlTPSIdleCutOffNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.IdleActiveTPSMax;
+                        this.idleControlTPSIdleCutOffNumericUpDown.Minimum = Math.Round(App.SharedConnectedDevice.LimitTableData.IdleActiveTPSMin / 2.55);
+                        this.idleControlTPSIdleCutOffNumericUpDown.Maximum = Math.Round(App.SharedConnectedDevice.LimitTableData.IdleActiveTPSMax / 2.55);
                     }
                 }
 

@@ -176,8 +176,8 @@ namespace MyApp.Views.Features
                         }
                         else
                         {
-                            antiLagTPSCutNumericUpDown.Minimum = App.SharedConnectedDevice.LimitTableData.AntiLagTPSCutOffMin;
-                            antiLagTPSCutNumericUpDown.Maximum = App.SharedConnectedDevice.LimitTableData.AntiLagTPSCutOffMax;
+                            antiLagTPSCutNumericUpDown.Minimum = Math.Round(App.SharedConnectedDevice.LimitTableData.AntiLagTPSCutOffMin / 2.55);
+                            antiLagTPSCutNumericUpDown.Maximum = Math.Round(App.SharedConnectedDevice.LimitTableData.AntiLagTPSCutOffMax / 2.55);
                         }
                     }
 

@@ -67,6 +67,13 @@ namespace MyApp.Tests
 
             app.Do("tap openSettingsImage", "set fuelOffsetNumericUpDown 1.5");
             app.WaitForEcu(123, 15);
+            app.Do("tap microImage");   // the cursor moves to the nearest of the micro-fuel curve's 32 points, which up tunes
+            int index = Array.IndexOf(PointsX(app, "microSeries"), Cursor(app, "adjustmentOverLay"));
+            Assert.InRange(index, 0, 1);
+            byte[] micro = app.EcuSetup().MicroFuelVacuumCorrectionChartData;
+            micro[index]++;
+            app.Do("tap tuneUpImage");
+            WaitForTable(app, s => s.MicroFuelVacuumCorrectionChartData, micro);
         }
 
         [Fact]
@@ -77,6 +84,21 @@ namespace MyApp.Tests
         [Fact]
         public void DynamicTimingGraphWritesItsCurve() =>
             TuneUp<DynamicTimingGraphPage>("dynamicTimingGraphMenuItem", "dataSeries", s => s.TimingChartData, y => y).Dispose();
+
+        // An RPM range past the table's 150 steps: the points past it repeat its last value, and a tune writes the 150.
+        [Fact]
+        public void DynamicTimingPastTheTableRepeatsItsLastValue()
+        {
+            using var app = Connect((81, 160));
+            OpenGraph<DynamicTimingGraphPage>(app, "dynamicTimingGraphMenuItem");
+            byte[] table = app.EcuSetup().TimingChartData;
+            double[] ys = Ys(app, "dataSeries");
+            Assert.Equal(160, ys.Length);
+            Assert.All(ys[150..], y => Assert.Equal(table[149], y));
+            app.Do("pick tuningModePicker 0", "tap tuneRightImage", "tap tuneUpImage");
+            table[1]++;
+            WaitForTable(app, s => s.TimingChartData, table);
+        }
 
         [Fact]
         public void CruiseTimingGraphWritesTheLowPressureCurve() =>

@@ -127,6 +127,12 @@ namespace MyApp.Tests
 
             app.Do("toggle activeSensorsTuningPotCheckBox");
             app.WaitForEcu(14, 0);
+            app.Do("toggle activeSensorsTuningPotCheckBox");   // on again: the type the page shows, with no warning
+            app.WaitForEcu(14, 2);
+            Assert.Equal(1, app.Find<Picker>("tuningPOTTypeComboBox").SelectedIndex);
+            Assert.Equal(1, app.Host.Dialogs.Count(d => d.Contains("WARNING")));
+            app.Do("toggle activeSensorsTuningPotCheckBox");
+            app.WaitForEcu(14, 0);
             Assert.Equal("icon_close.png", BackToMenuIcon(app, "potSensorMenuItem"));
         }
 

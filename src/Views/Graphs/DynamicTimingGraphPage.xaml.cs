@@ -127,9 +127,9 @@ namespace MyApp.Views.Graphs
 
                     Array.Resize(ref data, App.SharedConnectedDevice.SetupTableData.RPMRange);
 
-                    i = data.Length; //start index
+                    i = App.SharedConnectedDevice.SetupTableData.TimingChartData.Length + 1; //start index
 
-                    int startIndex = data.Length; ;
+                    int startIndex = i;
 
                     //iterate through the gap
                     for (; i <= App.SharedConnectedDevice.SetupTableData.RPMRange; i++)
@@ -203,7 +203,7 @@ namespace MyApp.Views.Graphs
                 
                 int i = 0;
 
-                foreach (ChartDataPoint cdp in (List<ChartDataPoint>)chart.Series[0].ItemsSource)
+                foreach (ChartDataPoint cdp in ((List<ChartDataPoint>)chart.Series[0].ItemsSource).Take(150))
                 {
                     App.SharedConnectedDevice.SetupTableData.TimingChartData[i] = Convert.ToByte(cdp.Y);
                     i++;

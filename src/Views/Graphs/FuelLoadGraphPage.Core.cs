@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.AppCenter.Crashes;
 using MyApp.Models;
 using MyApp.ViewModels;
@@ -142,14 +143,14 @@ namespace MyApp.Views.Graphs
                     chart.Series[2 + i].ItemsSource = new List<ChartDataPoint> { new ChartDataPoint(x, 0), new ChartDataPoint(x, 20) };
                 }
 
-                if (chart.Series[7].ItemsSource == null)
+                // The cursor stands on the selected curve's point nearest to where it stood (the curves have 32 and 64 points).
+                double cursorX = chart.Series[7].ItemsSource == null ? 0 : ((List<ChartDataPoint>)chart.Series[7].ItemsSource)[0].X;
+                cursorX = (fuelSelected ? fuelPoints : microPoints).OrderBy(p => Math.Abs(p.X - cursorX)).First().X;
+                chart.Series[7].ItemsSource = new List<ChartDataPoint>
                 {
-                    chart.Series[7].ItemsSource = new List<ChartDataPoint>
-                    {
-                        new ChartDataPoint(0, YAxis.MinimumValue),
-                        new ChartDataPoint(0, YAxis.MaximumValue)
-                    };
-                }
+                    new ChartDataPoint(cursorX, YAxis.MinimumValue),
+                    new ChartDataPoint(cursorX, YAxis.MaximumValue)
+                };
 
                 SetGraphInfoLabel();
             }

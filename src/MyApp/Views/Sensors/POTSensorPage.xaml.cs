@@ -297,8 +297,8 @@ namespace MyApp.Views.Sensors
                 //if you are not loading
                 if (loadCompleted == true)
                 {
-                    ThreePartWriteCallback.Invoke((byte)230, (byte)14, Convert.ToByte(activeSensorsTuningPotCheckBox.IsChecked));
-                    App.SharedConnectedDevice.SetupTableData.POTSelectionType = Convert.ToInt16(activeSensorsTuningPotCheckBox.IsChecked);
+                    App.SharedConnectedDevice.SetupTableData.POTSelectionType = activeSensorsTuningPotCheckBox.IsChecked ? ((PickerControlItem)tuningPOTTypeComboBox.SelectedItem).ID : (short)0;
+                    ThreePartWriteCallback.Invoke((byte)230, (byte)14, (byte)App.SharedConnectedDevice.SetupTableData.POTSelectionType);
                     SetTuningPotSensorLayout();
                     BuildMenuCallback.Invoke();
                 }

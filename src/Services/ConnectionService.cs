@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using MyApp.Helpers;
 using MyApp.Models;
 
 [assembly: Xamarin.Forms.Dependency(typeof(MyApp.Services.ConnectionService))]
@@ -19,16 +20,14 @@ namespace MyApp.Services
         private const byte ReadRealTimeCode = 0xF1;
         private const byte ReadSetupCode = 0xF2;
         private const byte ReadLimitCode = 0xF3;
-        private const int ProductTableLength = 49;
         private const int RealTimeTableLength = 15;
-        private const int SetupTableLength = 1794;
         private const int LimitTableLength = 318;   // a (min, max) pair for each of the 159 settings that have limits
 
         private static readonly object Gate = new object();
 
         public byte[] ReadProductTable(ConnectedDevice connectedDevice)
         {
-            return ReadTable(connectedDevice, ReadProductCode, ProductTableLength, 1000);
+            return ReadTable(connectedDevice, ReadProductCode, DeviceHelper.ProductTableLength, 1000);
         }
 
         public byte[] ReadRealTimeTable(ConnectedDevice connectedDevice)
@@ -38,7 +37,7 @@ namespace MyApp.Services
 
         public byte[] ReadSetupDataTable(ConnectedDevice connectedDevice)
         {
-            return ReadTable(connectedDevice, ReadSetupCode, SetupTableLength, 2000);
+            return ReadTable(connectedDevice, ReadSetupCode, DeviceHelper.SetupTableLength, 2000);
         }
 
         public byte[] ReadLimitTable(ConnectedDevice connectedDevice)

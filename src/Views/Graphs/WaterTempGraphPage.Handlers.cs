@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using Infragistics.XamarinForms.Controls.Charts;
 using Microsoft.AppCenter.Crashes;
-using MyApp.Models;
 using MyApp.ViewModels;
 using Xamarin.Forms;
 
@@ -125,23 +123,7 @@ namespace MyApp.Views.Graphs
         {
             try
             {
-                int lineSelected = SelectedLine();
-                List<ChartDataPoint> points = (List<ChartDataPoint>)((ScatterLineSeries)chart.Series[lineSelected]).ItemsSource;
-                double adjPointX = ((List<ChartDataPoint>)((ScatterLineSeries)chart.Series[4]).ItemsSource)[0].X;
-
-                foreach (var point in points)
-                {
-                    if (point.X == adjPointX)
-                    {
-                        foreach (var point2 in points)
-                        {
-                            point2.Y = point.Y;
-                        }
-                        break;
-                    }
-                }
-
-                ((ScatterLineSeries)chart.Series[lineSelected]).ItemsSource = points;
+                GraphTuning.Tune(chart, SelectedLine(), 4, 4, (NumericYAxis)chart.Axes[1], 0);
                 SetGraphInfoLabel();
                 await writeGraphData(this, EventArgs.Empty);
             }

@@ -87,6 +87,13 @@ namespace MyApp.Tests
             Do("answer " + text);
         }
 
+        // Waits until the dialog on top says text, then answers it.
+        public void Reply(string text, string answer)
+        {
+            WaitFor(() => Host.PendingDialog?.Contains(text) == true, "the dialog '" + text + "'");
+            Do("answer " + answer);
+        }
+
         public bool Shown(string text) => System.Linq.Enumerable.Any(Host.Dialogs, dialog => dialog.Contains(text));
 
         // Connect over Wi-Fi from the connect screen, as a user does; MainPage opens, and its poll loop has read the
@@ -125,12 +132,16 @@ namespace MyApp.Tests
             return reply[..socket.Receive(reply)];
         }
 
-        // A map file as MainPage's saveFile writes it, from the ECU stand-in's tables.
-        public string WriteMapFile(string fileName)
+        // A map file as MainPage's saveFile writes it, from the ECU stand-in's tables with the given changes.
+        public string WriteMapFile(string fileName, Action<byte[]> setup = null, Action<byte[]> product = null)
         {
+            var productTable = Ecu.ProductTable;
+            var setupTable = Ecu.SetupRam;
+            product?.Invoke(productTable);
+            setup?.Invoke(setupTable);
             var encoding = Encoding.GetEncoding(1252);
             var path = Path.Combine(Home, fileName);
-            File.WriteAllText(path, "<product>" + encoding.GetString(Ecu.ProductTable) + "</product>\n<setup>" + encoding.GetString(Ecu.SetupRam)
+            File.WriteAllText(path, "<product>" + encoding.GetString(productTable) + "</product>\n<setup>" + encoding.GetString(setupTable)
                 + "</setup>\n<limits></limits>\n<application>Android</application>\n<version>V1.0</version>\n<datetime>20260101120000</datetime>", encoding);
             return path;
         }

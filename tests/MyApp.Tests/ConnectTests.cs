@@ -124,8 +124,7 @@ namespace MyApp.Tests
             app.Answer(app.WriteMapFile("map.ezecu"));
             app.Page<MainPage>();
             app.Do("back");
-            app.WaitFor(() => app.Host.PendingDialog?.Contains("Please select an action?") == true, "the back sheet");
-            app.Do("answer Disconnect");
+            app.Reply("Please select an action?", "Disconnect");
             app.Page<ConnectPage>();
             app.Do("pick bluetoothDevicesPicker 0", "tap connectButton");
             app.Page<MainPage>();
@@ -145,8 +144,7 @@ namespace MyApp.Tests
             app.Do("back");
             app.Page<ConnectPage>();
             app.Do("back");
-            app.WaitFor(() => app.Host.PendingDialog?.Contains("Are you sure you want to exit the application?") == true, "the exit question");
-            app.Do("answer Yes");
+            app.Reply("Are you sure you want to exit the application?", "Yes");
             Assert.True(System.Threading.SpinWait.SpinUntil(() => app.Host.Ended, 5000), "the app did not end");
         }
     }

@@ -70,12 +70,12 @@ namespace MyApp.Tests
             app.WaitFor(() => vm.IconIndicator == "gif_connected.gif" && !vm.ShowLoadingIndicator, "the connected icon");
 
             app.Do("back", "tap openFileImage");
-            app.Answer(WriteMap(app, "map.ezecu", setup => setup[Cylinders] = 6));
+            app.Answer(app.WriteMapFile("map.ezecu", setup => setup[Cylinders] = 6));
             app.WaitFor(() => vm.OfflineMap, "the offline map");
             app.Do("tap connectionStatusImage");
-            Reply(app, "No device is connected. Please connect a device and try again", "OK");
+            app.Reply("No device is connected. Please connect a device and try again", "OK");
             app.Do("tap deviceConnectionImage");
-            Reply(app, "What action do you want to perform?", "Download To Device");
+            app.Reply("What action do you want to perform?", "Download To Device");
             app.WaitFor(() => app.Ecu.SetupFlash[Cylinders] == 6 && app.Ecu.SetupRam[Cylinders] == 6, "the map written to the device");
             app.WaitFor(() => !vm.OfflineMap && !vm.ShowLoadingIndicator, "the map no longer offline");
         }
@@ -90,19 +90,19 @@ namespace MyApp.Tests
             app.WaitForEcu(FlatShiftDelay, 70);
             app.EcuRequest(0xE6, FlatShiftDelay, 60);   // the device restarts with a map of its own
             app.Ecu.ReportError(250);
-            Reply(app, "What action do you want to perform?", "Upload to Phone");
-            Reply(app, "Device data uploaded to PC successfully!", "OK");
-            Reply(app, "Map Data Integrity", "Ok");
+            app.Reply("What action do you want to perform?", "Upload to Phone");
+            app.Reply("Device data uploaded to PC successfully!", "OK");
+            app.Reply("Map Data Integrity", "Ok");
             Assert.Equal(60, App.SharedConnectedDevice.SetupTableData.FlatShiftDelay);
             app.WaitFor(() => app.Find<Stepper>("flatShiftDelayNumericUpDown").Value == 120, "the page rebuilt from the upload");
 
-            var map = WriteMap(app, "locked.ezecu", setup => { setup[Cylinders] = 6; setup[236] = 1; setup[237] = 2; setup[238] = 3; });
+            var map = app.WriteMapFile("locked.ezecu", setup => { setup[Cylinders] = 6; setup[236] = 1; setup[237] = 2; setup[238] = 3; });
             app.Do("back", "tap openFileImage");
             app.Answer(map);
             app.WaitFor(() => App.SharedConnectedDevice.wifiSocket == null, "the offline map");
             app.Do("tap deviceConnectionImage");
-            Reply(app, "What action do you want to perform?", "Clone Device");
-            Reply(app, "WARNING: Device Clone", "Clone");
+            app.Reply("What action do you want to perform?", "Clone Device");
+            app.Reply("WARNING: Device Clone", "Clone");
             app.WaitFor(() => app.Shown("Clone map was successful."), "the clone");
             Assert.Equal(new byte[] { 6, 0, 0, 0 }, new[] { app.Ecu.SetupFlash[Cylinders], app.Ecu.SetupFlash[236], app.Ecu.SetupFlash[237], app.Ecu.SetupFlash[238] });
             Assert.Equal(app.Ecu.SetupFlash, app.Ecu.SetupRam);
@@ -114,10 +114,10 @@ namespace MyApp.Tests
             using var app = new AppDriver();
             var vm = Connect(app);
             app.Do("tap saveFileImage");
-            Reply(app, "Please enter a file name", "");
+            app.Reply("Please enter a file name", "");
             app.Do("tap saveFileImage");
-            Reply(app, "Please enter a file name", "car");
-            Reply(app, "Your map file was saved successfully", "OK");
+            app.Reply("Please enter a file name", "car");
+            app.Reply("Your map file was saved successfully", "OK");
             var documents = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             var saved = Path.Combine(documents, "car.ezecu");
             Assert.Equal(new[] { saved }, Directory.GetFiles(documents, "*.ezecu"));
@@ -162,11 +162,11 @@ namespace MyApp.Tests
             app.WaitFor(() => vm.IconIndicator == "gif_connected.gif" && !app.Find<Image>("deviceConnectionImage").IsVisible, "the reconnect from the device icon");
 
             app.Do("tap exitImage");
-            Reply(app, "Please select an action?", "Disconnect");
+            app.Reply("Please select an action?", "Disconnect");
             app.Page<ConnectPage>();
             app.ConnectWifi();
             app.Do("back");
-            Reply(app, "Please select an action?", "Exit");
+            app.Reply("Please select an action?", "Exit");
             Assert.True(System.Threading.SpinWait.SpinUntil(() => app.Host.Ended, 5000), "the app did not end");
         }
 
@@ -249,26 +249,26 @@ namespace MyApp.Tests
         {
             using var app = new AppDriver();
             app.Ecu.Credits = 1;
-            var otherFirmware = WriteMap(app, "other.ezecu", product: product => Encoding.ASCII.GetBytes("ECU V2.0").CopyTo(product, 29));
+            var otherFirmware = app.WriteMapFile("other.ezecu", product: product => Encoding.ASCII.GetBytes("ECU V2.0").CopyTo(product, 29));
             app.Do("tap fileButton");
             app.Answer(otherFirmware);
             app.Page<MainPage>();
             app.Do("tap deviceConnectionImage");
-            Reply(app, "What action do you want to perform?", "Cancel");
-            Reply(app, "The connected device is not compatible with this LorvaBexConnect application", "Disconnect");
+            app.Reply("What action do you want to perform?", "Cancel");
+            app.Reply("The connected device is not compatible with this LorvaBexConnect application", "Disconnect");
             app.Page<ConnectPage>();
 
             app.Ecu.Credits = 0;
             app.Do("tap fileButton");
-            app.Answer(WriteMap(app, "map.ezecu"));
+            app.Answer(app.WriteMapFile("map.ezecu"));
             app.Page<MainPage>();
             app.Do("tap deviceConnectionImage");
-            Reply(app, "Portal Confirmation", "Confirm");
+            app.Reply("Portal Confirmation", "Confirm");
             const string refused = "The device(000 012 034 056) is not enabled for mobile use. Please contact your service provider.";
             app.WaitFor(() => app.Shown(refused) && app.Shown("Connection could not be made to a device"), "the portal's refusal");
             if (app.Host.PendingDialog.Contains(refused))
                 app.Do("answer Close");
-            Reply(app, "Connection could not be made to a device", "Offline Mode");
+            app.Reply("Connection could not be made to a device", "Offline Mode");
             app.WaitFor(() => App.SharedConnectedDevice.wifiSocket == null, "offline mode");
             Assert.True(app.Shown("The device hardware class is not initialised. Please contact your service provider."));
         }
@@ -280,7 +280,7 @@ namespace MyApp.Tests
             Connect(app);
             // 0xF5 is no request the device knows: it never echoes the write.
             app.Host.Invoke(() => App.SharedConnectedDevice.threePartWriteDeviceCallback(0xF5, 1, 2));
-            Reply(app, "The write operation to the device was not successful after 10 tries", "OK");
+            app.Reply("The write operation to the device was not successful after 10 tries", "OK");
             app.Page<ConnectPage>();
         }
 
@@ -290,12 +290,12 @@ namespace MyApp.Tests
             using var app = new AppDriver();
             var vm = Connect(app);
             app.Do("tap openFileImage");
-            app.Answer(WriteMap(app, "map.ezecu", setup => setup[Cylinders] = 6));
+            app.Answer(app.WriteMapFile("map.ezecu", setup => setup[Cylinders] = 6));
             app.WaitFor(() => vm.OfflineMap, "the offline map");
             app.Do("tap deviceConnectionImage");
-            Reply(app, "What action do you want to perform?", "Clone Device");
-            Reply(app, "WARNING: Device Clone", "Cancel");
-            Reply(app, "What action do you want to perform?", "Cancel");
+            app.Reply("What action do you want to perform?", "Clone Device");
+            app.Reply("WARNING: Device Clone", "Cancel");
+            app.Reply("What action do you want to perform?", "Cancel");
             app.WaitFor(() => App.SharedConnectedDevice.wifiSocket == null, "the closed connection");
             Assert.True(app.Find<Image>("deviceConnectionImage").IsVisible);
             app.WaitFor(() => !vm.ShowLoadingIndicator, "the overlay gone");
@@ -309,21 +309,21 @@ namespace MyApp.Tests
             using var app = new AppDriver();
             app.Ecu.Credits = 1;
             app.Do("tap fileButton");
-            app.Answer(WriteMap(app, "map.ezecu"));
+            app.Answer(app.WriteMapFile("map.ezecu"));
             app.Page<MainPage>();
 
             app.EcuRequest(0xE6, 236, 9);
             app.Do("tap deviceConnectionImage");
-            Reply(app, "Locked Device - The device is locked.", "Close");
+            app.Reply("Locked Device - The device is locked.", "Close");
 
             app.EcuRequest(0xE6, 236, 0);
             app.EcuRequest(0xF9, 1, 1, 0, 0, 0, 2, 1, 0, 0, 12, 34, 56);
             app.Do("tap deviceConnectionImage");
-            Reply(app, "The device brand is not compatible with AltaRen Android software", "Ok");
+            app.Reply("The device brand is not compatible with AltaRen Android software", "Ok");
 
             app.EcuRequest(0xF9, 0, 1, 0, 0, 0, 1, 1, 0, 0, 12, 34, 56);
             app.Do("tap deviceConnectionImage");
-            Reply(app, "The device is not initialised. Please visit a dealer to get the device initialised!", "Ok");
+            app.Reply("The device is not initialised. Please visit a dealer to get the device initialised!", "Ok");
             Assert.True(app.Find<Image>("deviceConnectionImage").IsVisible);
         }
 
@@ -334,30 +334,9 @@ namespace MyApp.Tests
             return app.Host.Invoke(() => (BaseViewModel)page.BindingContext);
         }
 
-        // Waits until the dialog on top says text, then answers it.
-        static void Reply(AppDriver app, string text, string answer)
-        {
-            app.WaitFor(() => app.Host.PendingDialog?.Contains(text) == true, "the dialog '" + text + "'");
-            app.Do("answer " + answer);
-        }
-
         // A named element of a page that need not be on top.
         static T Named<T>(Page page, string name) => (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
 
         static void RestartEcu(AppDriver app) => app.Ecu.Start(int.Parse(Environment.GetEnvironmentVariable("ECU_WIFI_PORT")));
-
-        // A map file as saveFile writes it, from the ECU stand-in's tables with the given changes.
-        static string WriteMap(AppDriver app, string fileName, Action<byte[]> setup = null, Action<byte[]> product = null)
-        {
-            var productTable = app.Ecu.ProductTable;
-            var setupTable = app.Ecu.SetupRam;
-            product?.Invoke(productTable);
-            setup?.Invoke(setupTable);
-            var encoding = Encoding.GetEncoding(1252);
-            var path = Path.Combine(app.Home, fileName);
-            File.WriteAllText(path, "<product>" + encoding.GetString(productTable) + "</product>\n<setup>" + encoding.GetString(setupTable)
-                + "</setup>\n<limits></limits>\n<application>Android</application>\n<version>V1.0</version>\n<datetime>20260101120000</datetime>", encoding);
-            return path;
-        }
     }
 }

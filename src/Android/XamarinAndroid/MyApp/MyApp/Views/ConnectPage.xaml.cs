@@ -421,7 +421,7 @@ namespace MyApp.Views
                                         loadingIndicatorLayout.IsVisible = false;
                                     });
 
-                                    informationFrame.IsVisible = true;
+                                    MainThread.BeginInvokeOnMainThread(() => informationFrame.IsVisible = true);
 
                                     return;
                                 }

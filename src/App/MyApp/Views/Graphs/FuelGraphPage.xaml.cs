@@ -108,7 +108,7 @@ namespace MyApp.Views.Graphs
                     }
                 }
 
-                if (payload.Length > 1)
+                if (payload[0] != 0)
                 {
                     GraphWriteCallback(payload);
                 }

@@ -119,7 +119,7 @@ namespace MyApp.Views.Sensors
                 {
                     homeTeethNumericUpDown.IsVisible = false;
                 }
-                else if (homeTeethNumericUpDown.IsVisible == true)
+                else
                 {
                     homeTeethNumericUpDown.Value = App.SharedConnectedDevice.SetupTableData.SynchronizingTooth;
 

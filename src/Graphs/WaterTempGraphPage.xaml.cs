@@ -87,7 +87,7 @@ namespace MyApp.Views.Graphs
                     }
                 }
 
-                if (singleText.Length > 1)
+                if (singleText[0] != 0)
                 {
                     GraphWriteCallback(singleText);
                 }

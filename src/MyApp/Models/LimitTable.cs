@@ -300,8 +300,8 @@ namespace MyApp.Models
             this.LowWaterTempRPMLimitMax = Convert.ToDouble(25500);
             this.CrankSensorTypeMin = 0;
             this.CrankSensorTypeMax = 3;
-            this.CamHomeSensorModeMin = 0;
-            this.CamHomeSensorModeMax = 255;
+            this.SynchronizingToothMin = 0;
+            this.SynchronizingToothMax = 255;
             this.LaunchRecoverDelayMin = 0;
             this.LaunchRecoverDelayMax = 255;
             this.RapidFireFrequencyMin = 0;

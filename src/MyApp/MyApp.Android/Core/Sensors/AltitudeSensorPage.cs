@@ -105,7 +105,7 @@ namespace MyApp.Views.Sensors
             altitudeCalibrationValveNumericUpDown = new Stepper
             {
                 Minimum = 0,
-                Maximum = 100,
+                Maximum = 255,
                 Increment = 1,
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.End

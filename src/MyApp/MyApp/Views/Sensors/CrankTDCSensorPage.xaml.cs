@@ -43,27 +43,27 @@ namespace MyApp.Views.Sensors
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex) { Crashes.TrackError(ex); }
+        }
 
-
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
-
                     loadCompleted = false;
-
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        buildPage();
-                    });
-
+                    Device.BeginInvokeOnMainThread(() => { buildPage(); });
                 });
-
             }
             catch (Exception ex) { Crashes.TrackError(ex); }
         }
 
         protected override void OnDisappearing()
         {
-            try { MessagingCenter.Unsubscribe<CrankTDCSensorPage>(this, "ReloadPage"); }
+            try { MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage"); }
             catch (Exception ex) { Crashes.TrackError(ex); }
         }
 

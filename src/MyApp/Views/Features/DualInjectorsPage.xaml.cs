@@ -233,9 +233,9 @@ namespace MyApp.Views.Features
                         injectorTimeLimitNumericUpDown.IsVisible = false;
                         break;
                     case 1:
-                        injectorRatioAdjustNumericUpDown.IsVisible = true;
-                        injectorDutyLimitNumericUpDown.IsVisible = true;
-                        injectorTimeLimitNumericUpDown.IsVisible = true;
+                        injectorRatioAdjustNumericUpDown.IsVisible = !(App.SharedConnectedDevice.LimitTableData.MicroFuelingInjectorRatioAdjustmentMin == 255 && App.SharedConnectedDevice.LimitTableData.MicroFuelingInjectorRatioAdjustmentMax == 255);
+                        injectorDutyLimitNumericUpDown.IsVisible = !(App.SharedConnectedDevice.LimitTableData.MicroFuelingInjectorDutyLimitMin == 255 && App.SharedConnectedDevice.LimitTableData.MicroFuelingInjectorDutyLimitMax == 255);
+                        injectorTimeLimitNumericUpDown.IsVisible = !(App.SharedConnectedDevice.LimitTableData.MicroFuelingInjectionTimeLimitMin == 255 && App.SharedConnectedDevice.LimitTableData.MicroFuelingInjectionTimeLimitMax == 255);
                         break;
                     case 2:
                         injectorRatioAdjustNumericUpDown.IsVisible = false;

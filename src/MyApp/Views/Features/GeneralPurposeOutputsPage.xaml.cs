@@ -204,7 +204,7 @@ namespace MyApp.Views.Features
                     outputSelectedComboBox.ItemsSource = tmpGPOutputTypesList;
                     outputSelectedComboBox.ItemDisplayBinding = new Binding("Description");
                     outputSelectedComboBox.SetBinding(Picker.SelectedItemProperty, "ID");
-                    outputSelectedComboBox.SelectedItem = tmpGPOutputTypesList[0];
+                    outputSelectedComboBox.SelectedItem = tmpGPOutputTypesList.FirstOrDefault();
 
                     if (App.SharedConnectedDevice.LimitTableData.NumberOfGPOutputsAvailableMin == App.SharedConnectedDevice.LimitTableData.NumberOfGPOutputsAvailableMax)
                     {

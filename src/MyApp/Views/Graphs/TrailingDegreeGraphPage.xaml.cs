@@ -35,14 +35,6 @@ namespace MyApp.Views.Graphs
 
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
                 BindGraph();
-
-                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
-                {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        BindGraph();
-                    });
-                });
             }
             catch (Exception x)
             {
@@ -55,7 +47,26 @@ namespace MyApp.Views.Graphs
             try
             {
                 SetActiveRealTimePageCallback.Invoke("ChartsPage");
-                MessagingCenter.Unsubscribe<TrailingDegreeGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
+            }
+            catch (Exception x)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(x);
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            try
+            {
+                base.OnAppearing();
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        BindGraph();
+                    });
+                });
             }
             catch (Exception x)
             {

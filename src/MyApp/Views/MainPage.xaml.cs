@@ -739,13 +739,13 @@ namespace MyApp.Views
                 {
                     if (App.SharedConnectedDevice.SetupTableData.FuelCutVacuum / 100 < Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelCutVacuumMin))
                     {
-                        App.SharedConnectedDevice.SetupTableData.FuelCutVacuum = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelCutVacuumMin);
+                        App.SharedConnectedDevice.SetupTableData.FuelCutVacuum = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelCutVacuumMin * 100);
                         limitsList.Add("Fuel cut vacuum minimum");
                         threePartWriteDeviceCallback(230, 16, (byte)App.SharedConnectedDevice.SetupTableData.FuelCutVacuum);
                     }
                     else if (App.SharedConnectedDevice.SetupTableData.FuelCutVacuum / 100 > Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelCutVacuumMax))
                     {
-                        App.SharedConnectedDevice.SetupTableData.FuelCutVacuum = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelCutVacuumMax);
+                        App.SharedConnectedDevice.SetupTableData.FuelCutVacuum = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.FuelCutVacuumMax * 100);
                         limitsList.Add("Fuel cut vacuum maximum");
                         threePartWriteDeviceCallback(230, 16, (byte)App.SharedConnectedDevice.SetupTableData.FuelCutVacuum);
                     }
@@ -1320,13 +1320,13 @@ namespace MyApp.Views
                 {
                     if (LaunchTimmingVal < App.SharedConnectedDevice.LimitTableData.LaunchControlTimingMin)
                     {
-                        App.SharedConnectedDevice.SetupTableData.LaunchControlTiming = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.LaunchControlTimingMin);
+                        App.SharedConnectedDevice.SetupTableData.LaunchControlTiming = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.LaunchControlTimingMin) + App.SharedConnectedDevice.SetupTableData.LaunchControlTiming - LaunchTimmingVal;
                         limitsList.Add("Launch timing minimum");
                         threePartWriteDeviceCallback(230, 47, (byte)App.SharedConnectedDevice.SetupTableData.LaunchControlTiming);
                     }
                     else if (LaunchTimmingVal > Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.LaunchControlTimingMax))
                     {
-                        App.SharedConnectedDevice.SetupTableData.LaunchControlTiming = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.LaunchControlTimingMax);
+                        App.SharedConnectedDevice.SetupTableData.LaunchControlTiming = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.LaunchControlTimingMax) + App.SharedConnectedDevice.SetupTableData.LaunchControlTiming - LaunchTimmingVal;
                         limitsList.Add("Launch timing maximum");
                         threePartWriteDeviceCallback(230, 47, (byte)App.SharedConnectedDevice.SetupTableData.LaunchControlTiming);
                     }
@@ -1438,13 +1438,13 @@ namespace MyApp.Views
                 {
                     if (AntiLagtimingVal < App.SharedConnectedDevice.LimitTableData.AntiLagSparkTimingMin)
                     {
-                        App.SharedConnectedDevice.SetupTableData.AntiLagSparkTiming = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagSparkTimingMin);
+                        App.SharedConnectedDevice.SetupTableData.AntiLagSparkTiming = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagSparkTimingMin) + App.SharedConnectedDevice.SetupTableData.AntiLagSparkTiming - AntiLagtimingVal;
                         limitsList.Add("Anti lag spark timing minimum");
                         threePartWriteDeviceCallback(230, 164, (byte)App.SharedConnectedDevice.SetupTableData.AntiLagSparkTiming);
                     }
                     else if (AntiLagtimingVal > Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagSparkTimingMax))
                     {
-                        App.SharedConnectedDevice.SetupTableData.AntiLagSparkTiming = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagSparkTimingMax);
+                        App.SharedConnectedDevice.SetupTableData.AntiLagSparkTiming = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagSparkTimingMax) + App.SharedConnectedDevice.SetupTableData.AntiLagSparkTiming - AntiLagtimingVal;
                         limitsList.Add("Anti lag spark timing maximum");
                         threePartWriteDeviceCallback(230, 164, (byte)App.SharedConnectedDevice.SetupTableData.AntiLagSparkTiming);
                     }
@@ -1470,13 +1470,13 @@ namespace MyApp.Views
                 {
                     if (App.SharedConnectedDevice.SetupTableData.AntiLagMapVacuumCutOff / 100 < Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagMapVacuumCutOffMin))
                     {
-                        App.SharedConnectedDevice.SetupTableData.AntiLagMapVacuumCutOff = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagMapVacuumCutOffMin);
+                        App.SharedConnectedDevice.SetupTableData.AntiLagMapVacuumCutOff = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagMapVacuumCutOffMin * 100);
                         limitsList.Add("Anti lag map vacuum cut off minimum");
                         threePartWriteDeviceCallback(230, 166, (byte)App.SharedConnectedDevice.SetupTableData.AntiLagMapVacuumCutOff);
                     }
                     else if (App.SharedConnectedDevice.SetupTableData.AntiLagMapVacuumCutOff / 100 > Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagMapVacuumCutOffMax))
                     {
-                        App.SharedConnectedDevice.SetupTableData.AntiLagMapVacuumCutOff = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagMapVacuumCutOffMax);
+                        App.SharedConnectedDevice.SetupTableData.AntiLagMapVacuumCutOff = Convert.ToInt32(App.SharedConnectedDevice.LimitTableData.AntiLagMapVacuumCutOffMax * 100);
                         limitsList.Add("Anti lag map vacuum cut off maximum");
                         threePartWriteDeviceCallback(230, 166, (byte)App.SharedConnectedDevice.SetupTableData.AntiLagMapVacuumCutOff);
                     }

@@ -154,7 +154,7 @@ namespace MyApp.Views.Sensors
                     {
                         tuningPOTTypeComboBox.SelectedItem = potTypeItem;
                     }
-                    else
+                    else if (tuningPOTTypeData.Count > 0)
                     {
                         tuningPOTTypeComboBox.SelectedItem = tuningPOTTypeData[0];
                     }

@@ -35,7 +35,18 @@ namespace MyApp.Views.Sensors
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -169,7 +180,9 @@ namespace MyApp.Views.Sensors
                                 break;
                         }
 
+                    var creditVisible = creditLabel.IsVisible;
                     SetBatterySensorLayout();
+                    creditLabel.IsVisible = creditVisible;
                 }
 
                 loadCompleted = true;

@@ -388,7 +388,7 @@ namespace MyApp.Views.Graphs
             ShowLoadingIndicator = true;
             LoadingIndicatorMessage = "Initialising Graph Data";
             
-            if (popupLayoutStack.Children.Any(child => child is ContentView overlay && overlay.Content is initialiseGraphPopUpLayout)) return;
+            if (popupLayoutStack.Children.Any(child => child is ContentView overlay && overlay.Content is initialiseGraphPopUpLayout)) { ShowLoadingIndicator = false; return; }
 
             var popupLayout = new initialiseGraphPopUpLayout();
             
@@ -431,7 +431,7 @@ namespace MyApp.Views.Graphs
             ShowLoadingIndicator = true;
             LoadingIndicatorMessage = "Initialising Graph";
             
-            if (popupLayoutStack.Children.Any(child => child is ContentView overlay && overlay.Content is recieveInitialiseGraphPopUpLayout)) return;
+            if (popupLayoutStack.Children.Any(child => child is ContentView overlay && overlay.Content is recieveInitialiseGraphPopUpLayout)) { ShowLoadingIndicator = false; return; }
 
             var popupLayout = new recieveInitialiseGraphPopUpLayout();
             
@@ -464,7 +464,7 @@ namespace MyApp.Views.Graphs
             ShowLoadingIndicator = true;
             LoadingIndicatorMessage = "Retrieving Tune Information";
 
-            if (popupLayoutStack.Children.Any(child => child is ContentView overlay && overlay.Content is ECMTuningTuneMenuPopUpLayout)) return;
+            if (popupLayoutStack.Children.Any(child => child is ContentView overlay && overlay.Content is ECMTuningTuneMenuPopUpLayout)) { ShowLoadingIndicator = false; return; }
             
             var popupLayout = new ECMTuningTuneMenuPopUpLayout();
             
@@ -508,7 +508,7 @@ namespace MyApp.Views.Graphs
             ShowLoadingIndicator = true;
             LoadingIndicatorMessage = "Uploading ESP/ECM Re-Configuration Data";
 
-            if (popupLayoutStack.Children.Any(child => child is ContentView overlay && overlay.Content is ECMTuningReconfigPopUpLayout)) return;
+            if (popupLayoutStack.Children.Any(child => child is ContentView overlay && overlay.Content is ECMTuningReconfigPopUpLayout)) { ShowLoadingIndicator = false; return; }
 
             var popupLayout = new ECMTuningReconfigPopUpLayout();
             
@@ -644,6 +644,7 @@ namespace MyApp.Views.Graphs
                     await Task.Delay(1);
                     await ConnectionLostAsync();
                 }
+                ShowLoadingIndicator = false;
             };
             
             popupLayout.FlashCommand += async (s, args) => {
@@ -758,6 +759,7 @@ namespace MyApp.Views.Graphs
                     return;
                 }
 
+                try {
                 var str = await File.ReadAllTextAsync(result.FullPath);
 
                 var resultOpt = JObject.Parse(str);
@@ -790,6 +792,9 @@ namespace MyApp.Views.Graphs
 
                     startAdv.setTargetTempThreshold( Convert.ToInt32( ((JArray)resultOpt["TGAdvOption"])[9] ) );
                 } else {
+                    popupLayout.errorReconfigFromFile();
+                }
+                } catch (Exception) {
                     popupLayout.errorReconfigFromFile();
                 }
 

@@ -40,7 +40,7 @@ namespace MyApp.Views.Features
                         }
                         else
                         {
-                            ThreePartWriteCallback((Byte)230, (byte)address, Convert.ToByte(asciiCharacters[i]));
+                            ThreePartWriteCallback((Byte)230, (byte)address, asciiCharacters[i] <= 255 ? (byte)asciiCharacters[i] : (byte)'?');
                         }
 
                         address++;
@@ -83,7 +83,7 @@ namespace MyApp.Views.Features
                         }
                         else
                         {
-                            ThreePartWriteCallback((Byte)230, (byte)address, Convert.ToByte(asciiCharacters[i]));
+                            ThreePartWriteCallback((Byte)230, (byte)address, asciiCharacters[i] <= 255 ? (byte)asciiCharacters[i] : (byte)'?');
                         }
 
                         address++;
@@ -126,7 +126,7 @@ namespace MyApp.Views.Features
                         }
                         else
                         {
-                            ThreePartWriteCallback((Byte)230, (byte)address, Convert.ToByte(asciiCharacters[i]));
+                            ThreePartWriteCallback((Byte)230, (byte)address, asciiCharacters[i] <= 255 ? (byte)asciiCharacters[i] : (byte)'?');
                         }
 
                         address++;

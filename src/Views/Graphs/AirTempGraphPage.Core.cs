@@ -55,6 +55,18 @@ namespace MyApp.Views.Graphs
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
                 BindGraph();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            try
+            {
+                base.OnAppearing();
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -74,7 +86,7 @@ namespace MyApp.Views.Graphs
             try
             {
                 SetActiveRealTimePageCallback("ChartsPage");
-                MessagingCenter.Unsubscribe<AirTempGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

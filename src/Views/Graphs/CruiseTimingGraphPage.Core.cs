@@ -56,13 +56,6 @@ namespace MyApp.Views.Graphs
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
                 BindGraph();
-                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
-                {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        BindGraph();
-                    });
-                });
             }
             catch (Exception ex)
             {
@@ -75,7 +68,26 @@ namespace MyApp.Views.Graphs
             try
             {
                 SetActiveRealTimePageCallback("ChartsPage");
-                MessagingCenter.Unsubscribe<CruiseTimingGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        BindGraph();
+                    });
+                });
             }
             catch (Exception ex)
             {

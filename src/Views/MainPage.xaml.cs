@@ -143,6 +143,8 @@ namespace MyApp.Views
 
         #region Background tasks
 
+        private readonly object commandsLock = new object();
+
         /// <summary>
         /// clears link to each page so maindevice doesn't keep trying to update to UI controls that are none to longer on the device
         /// </summary>
@@ -240,7 +242,10 @@ namespace MyApp.Views
                                     deviceConnectionImage.IsVisible = false;
                                 });
 
-                                commands.Clear(); //if just changes were committed to flash don't need to write them again via commands             
+                                lock (commandsLock)
+                                {
+                                    commands.Clear(); //if just changes were committed to flash don't need to write them again via commands             
+                                }
                             }
                             else
                             {
@@ -288,8 +293,11 @@ namespace MyApp.Views
                 {                   
                     byte[] cmdByteArray = new byte[] { byte1, byte2, valueByte };
                     DeviceCommand cmd = new DeviceCommand(DeviceCommandType.ThreePart, cmdByteArray);
-                    commands.RemoveAll(c => c.CommandData[0] == cmd.CommandData[0] && c.CommandData[1] == cmd.CommandData[1]); //prevent duplicates
-                    commands.Add(cmd); //add to command queue for bg thread to process - thread timing = 10ms   
+                    lock (commandsLock)
+                    {
+                        commands.RemoveAll(c => c.CommandData[0] == cmd.CommandData[0] && c.CommandData[1] == cmd.CommandData[1]); //prevent duplicates
+                        commands.Add(cmd); //add to command queue for bg thread to process - thread timing = 10ms   
+                    }
                 }
 
                 ChangesDetectedToBeCommittedToRAM = true;
@@ -313,8 +321,11 @@ namespace MyApp.Views
                 {                  
                     ChangesDetectedToBeCommittedToRAM = true;
                     DeviceCommand cmd = new DeviceCommand(DeviceCommandType.GraphWrite, bytesData);
-                    commands.RemoveAll(c => c.CommandData[0] == cmd.CommandData[0] && c.CommandData[1] == cmd.CommandData[1]); //prevent duplicates
-                    commands.Add(cmd); //add to command queue for bg thread to process - thread timing = 10ms  
+                    lock (commandsLock)
+                    {
+                        commands.RemoveAll(c => c.CommandData[0] == cmd.CommandData[0] && c.CommandData[1] == cmd.CommandData[1]); //prevent duplicates
+                        commands.Add(cmd); //add to command queue for bg thread to process - thread timing = 10ms  
+                    }
                 }
             }
             catch (Exception ex)
@@ -421,7 +432,11 @@ namespace MyApp.Views
                                 //process commands from serial queue list
                                 if (commands != null && commands.Count > 0)
                                 {
-                                    DeviceCommand cmd = commands[0]; 
+                                    DeviceCommand cmd;
+                                    lock (commandsLock)
+                                    {
+                                        cmd = commands[0];
+                                    }
 
                                     //wait 250ms after command is added so we reduce risk of sending commands before all info is added by different threads
                                     if (cmd.AddedDate.AddMilliseconds(250) < DateTime.Now)
@@ -433,14 +448,17 @@ namespace MyApp.Views
                                         }
 
                                         byte[] commandResult = btService.WriteToSerial(cmd.CommandData, App.SharedConnectedDevice, timeout);
-                                        if (commandResult != null && commandResult.Length > 0 && commandResult[0] == commands[0].CommandData[0]) 
+                                        if (commandResult != null && commandResult.Length > 0 && commandResult[0] == cmd.CommandData[0]) 
                                         {                                        
                                             ChangesDetectedToBeCommittedToRAM = true; //a change was made and wrote to ram successfully so set flag so the 'saving icon' is displayed
 
                                             vm.IconIndicator = "gif_pending.gif";
 
                                             //remove all commands with same reference - should only be one
-                                            commands.RemoveAll(c => c.Reference == cmd.Reference); 
+                                            lock (commandsLock)
+                                            {
+                                                commands.RemoveAll(c => c.Reference == cmd.Reference);
+                                            }
                                         }
                                         else //if command fails
                                         {                                        
@@ -451,12 +469,18 @@ namespace MyApp.Views
                                                 vm.IconIndicator = "gif_connected.gif"; //if there was a failure and it's the only command then this should be displayed backj
                                             }
 
-                                            commands.RemoveAll(c => c.Reference == cmd.Reference); //remove the failed(see below), only one should exist  
+                                            lock (commandsLock)
+                                            {
+                                                commands.RemoveAll(c => c.Reference == cmd.Reference); //remove the failed(see below), only one should exist  
+                                            }
                                             cmd.Tries++;
 
                                             if (cmd.Tries > 10)
                                             {
-                                                commands = new List<DeviceCommand>();
+                                                lock (commandsLock)
+                                                {
+                                                    commands = new List<DeviceCommand>();
+                                                }
                                                 PauseDeviceConnectionThread = false; //unpause thread to allow it to gracefully exit
                                                 BreakOutOfConnectionLoop = true;
 
@@ -467,7 +491,10 @@ namespace MyApp.Views
                                                 PerformExit(true);
                                             }
 
-                                            commands.Add(cmd); //re-add because it was removed above, then re-added to end of list so it is the last command processed
+                                            lock (commandsLock)
+                                            {
+                                                commands.Add(cmd); //re-add because it was removed above, then re-added to end of list so it is the last command processed
+                                            }
                                         }
 
                                     } //ends if after 250ms

@@ -222,7 +222,7 @@ namespace MyApp.Views.Sensors
                 {
                     activeSensorsAltitudeCompensateCheckbox.IsVisible = true;
                     activeSensorsAltitudeButton.IsVisible = true;
-                    ignitionTimingAdjustmentNumericUpDown.IsVisible = true;
+                    ignitionTimingAdjustmentNumericUpDown.IsVisible = !(App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMin == 255 && App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMax == 255);
                     creditLabel.IsVisible = false;
                 }
                 else

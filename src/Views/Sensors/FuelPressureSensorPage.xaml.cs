@@ -95,6 +95,10 @@ namespace MyApp.Views.Sensors
             {
                 activeSensorsFuelPressureCheckBox.IsChecked = false;
                 activeSensorsFuelPressureShowGraphCheckBox.IsChecked = false;
+                activeSensorsFuelPressureCheckBox.IsVisible = true;
+                activeSensorsFuelPressureCheckBox.IsEnabled = true;
+                activeSensorsFuelPressureShowGraphCheckBox.IsEnabled = true;
+                activeSensorsFuelPressureButton.IsEnabled = true;
                 // I/O config (limit)
                 if (App.SharedConnectedDevice.LimitTableData.FuelPressureModeMin == 255 && App.SharedConnectedDevice.LimitTableData.FuelPressureModeMax == 255)
                 {    //hide the checkboxes only if both bytes are 0xFF

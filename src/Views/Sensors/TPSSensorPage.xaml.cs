@@ -2,6 +2,7 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using MyApp.ViewModels;
 using System;
+using System.Globalization;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -128,15 +129,15 @@ namespace MyApp.Views.Sensors
                         {
                             if (DateTime.Now.TimeOfDay > calibrationStartTime.TimeOfDay)
                             {
-                                double currMinValue = Convert.ToDouble(minLabel.Text.ToString().Replace('%', ' ').Trim());
+                                double currMinValue = Convert.ToDouble(minLabel.Text.ToString().Replace('%', ' ').Trim(), CultureInfo.InvariantCulture);
                                 if (value < currMinValue)
                                 {
-                                    minLabel.Text = value.ToString("N1") + "%";
+                                    minLabel.Text = value.ToString("N1", CultureInfo.InvariantCulture) + "%";
                                 }
-                                double currMaxValue = Convert.ToDouble(maxLabel.Text.ToString().Replace('%', ' ').Trim());
+                                double currMaxValue = Convert.ToDouble(maxLabel.Text.ToString().Replace('%', ' ').Trim(), CultureInfo.InvariantCulture);
                                 if (value > currMaxValue)
                                 {
-                                    maxLabel.Text = value.ToString("N1") + "%";
+                                    maxLabel.Text = value.ToString("N1", CultureInfo.InvariantCulture) + "%";
                                 }
                                 if (!minLabel.IsVisible)
                                 {

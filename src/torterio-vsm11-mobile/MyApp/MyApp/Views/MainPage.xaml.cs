@@ -108,6 +108,19 @@ namespace MyApp.Views
                 }
 
                 var setupTableData = btService.ReadSetupDataTable(App.SharedConnectedDevice);
+                if (setupTableData == null || setupTableData.Length != 1794)
+                {
+                    MainThread.BeginInvokeOnMainThread(delegate ()
+                    {
+                        vm.ShowLoadingIndicator = false;
+                        DisplayAlert("Reload Error", "The device setup table could not be read.", "Ok");
+                    });
+
+                    if (allowReconnectPromt == true)
+                        ReconnectDevice(true, false);
+                    return;
+                }
+
                 if (setupTableData != null && setupTableData.Length == 1794 && setupTableData[236].ToString() + setupTableData[237].ToString() + setupTableData[238].ToString() != "000")
                 {
                     MainThread.BeginInvokeOnMainThread(delegate ()

@@ -223,7 +223,7 @@ namespace MyApp.Views.Sensors
                     activeSensorsAltitudeCompensateCheckbox.IsVisible = true;
                     activeSensorsAltitudeButton.IsVisible = true;
                     ignitionTimingAdjustmentNumericUpDown.IsVisible = !(App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMin == 255 && App.SharedConnectedDevice.LimitTableData.IgnitionTimingAdjustmentMax == 255);
-                    creditLabel.IsVisible = false;
+                    creditLabel.IsVisible = activeSensorsAltitudeCompensateCheckbox.IsChecked;
                 }
                 else
                 {

@@ -206,7 +206,7 @@ namespace MyApp.Views.Sensors
                                 activeSensorsFuelPressureButton.IsVisible = true;
                             }
                             activeSensorsFuelPressureShowGraphCheckBox.IsVisible = true;
-                            creditLabel.IsVisible = false;
+                            creditLabel.IsVisible = activeSensorsFuelPressureShowGraphCheckBox.IsChecked;
                         }
                         else
                         {

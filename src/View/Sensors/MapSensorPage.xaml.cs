@@ -447,10 +447,10 @@ namespace MyApp.Views.Sensors
                 if (activeSensorsMapCheckBox.IsChecked)
                 {
                     activeSensorsMapFilteredCheckbox.IsVisible = true;
-                    onboardMapSensorCheckBox.IsVisible = true;
-                    engineConfigurationMapSensorTypeComboBox.IsVisible = true;
-                    engineConfigurationMapRangeNumericUpDown.IsVisible = true;
-                    engineConfigurationMapTeethNumericUpDown.IsVisible = true;
+                    onboardMapSensorCheckBox.IsVisible = !(App.SharedConnectedDevice.LimitTableData.OnboardMapSensorMin == 255 && App.SharedConnectedDevice.LimitTableData.OnboardMapSensorMax == 255);
+                    engineConfigurationMapSensorTypeComboBox.IsVisible = !(App.SharedConnectedDevice.LimitTableData.MapSensorTypeMin == 255 && App.SharedConnectedDevice.LimitTableData.MapSensorTypeMax == 255);
+                    engineConfigurationMapRangeNumericUpDown.IsVisible = !(App.SharedConnectedDevice.LimitTableData.MapScaleMin == 255 && App.SharedConnectedDevice.LimitTableData.MapScaleMax == 255);
+                    engineConfigurationMapTeethNumericUpDown.IsVisible = !(App.SharedConnectedDevice.LimitTableData.MapSyncToothMin == 255 && App.SharedConnectedDevice.LimitTableData.MapSyncToothMax == 255);
 				}
                 else
                 {

@@ -217,7 +217,7 @@ namespace MyApp.Views.Sensors
             {
                 if (activeSensorsLambdaCheckBox.IsChecked)
                 {
-                    lambdaSensorInputTypeComboBox.IsVisible = true;
+                    lambdaSensorInputTypeComboBox.IsVisible = !(App.SharedConnectedDevice.LimitTableData.LambdaSensorBandTypeMin == 255 && App.SharedConnectedDevice.LimitTableData.LambdaSensorBandTypeMax == 255);
                     activeSensorsLambdaShowGraphCheckBox.IsVisible = true;
                     creditLabel.IsVisible = false;
                 }

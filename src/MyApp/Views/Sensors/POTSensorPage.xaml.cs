@@ -273,8 +273,8 @@ namespace MyApp.Views.Sensors
                 //hide all other options so it prevent writing to the device
                 if (App.SharedConnectedDevice.SetupTableData.POTSelectionType > 0)
                 {
-                    tuningPOTTypeComboBox.IsVisible = true;
-                    potRegisterNumericUpDown.IsVisible = true;
+                    tuningPOTTypeComboBox.IsVisible = !(App.SharedConnectedDevice.LimitTableData.POTSelectionTypeMin == 255 && App.SharedConnectedDevice.LimitTableData.POTSelectionTypeMax == 255);
+                    potRegisterNumericUpDown.IsVisible = !(App.SharedConnectedDevice.LimitTableData.POTValueMin == 255 && App.SharedConnectedDevice.LimitTableData.POTValueMax == 255);
                 }
                 else
                 {

@@ -38,7 +38,18 @@ namespace MyApp.Views.Sensors
                 {
                     buildPage();
                 });
+            }
+            catch (Exception exc)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(exc);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<Object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -49,9 +60,9 @@ namespace MyApp.Views.Sensors
                     });
                 });
             }
-            catch (Exception exc)
+            catch (Exception ex)
             {
-                Microsoft.AppCenter.Crashes.Crashes.TrackError(exc);
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
             }
         }
 
@@ -59,7 +70,7 @@ namespace MyApp.Views.Sensors
         {
             try
             {
-                MessagingCenter.Unsubscribe<Cam1SensorPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception exc)
             {

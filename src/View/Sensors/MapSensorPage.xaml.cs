@@ -30,7 +30,18 @@ namespace MyApp.Views.Sensors
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<Object, Object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -50,7 +61,7 @@ namespace MyApp.Views.Sensors
         {
             try
             {
-                MessagingCenter.Unsubscribe<MapSensorPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

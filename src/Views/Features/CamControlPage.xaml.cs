@@ -26,7 +26,15 @@ namespace MyApp.Views.Features {
         Device.BeginInvokeOnMainThread(() => {
           buildPage();
         });
+      }
+      catch (Exception ex) {
+        Crashes.TrackError(ex);
+      }
+    }
 
+    protected override void OnAppearing() {
+      base.OnAppearing();
+      try {
         MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) => {
           loadCompleted = false;
           Device.BeginInvokeOnMainThread(() => {
@@ -41,7 +49,7 @@ namespace MyApp.Views.Features {
 
     protected override void OnDisappearing() {
       try {
-        MessagingCenter.Unsubscribe<CamControlPage>(this, "ReloadPage");
+        MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
       }
       catch (Exception ex) {
         Crashes.TrackError(ex);

@@ -34,6 +34,18 @@ namespace MyApp.Views.Features
                 UpdateLayout();
 
                 Device.BeginInvokeOnMainThread(() => { buildPage(); });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -49,7 +61,7 @@ namespace MyApp.Views.Features
         protected override void OnDisappearing()
         {
             try {
-                MessagingCenter.Unsubscribe<RetardPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             } catch (Exception ex) {
                 Crashes.TrackError(ex);
             }

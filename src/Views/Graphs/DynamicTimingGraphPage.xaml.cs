@@ -42,7 +42,19 @@ namespace MyApp.Views.Graphs
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
                 BindGraph();
-                
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+        
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -56,14 +68,13 @@ namespace MyApp.Views.Graphs
                 Crashes.TrackError(ex);
             }
         }
-        
 
         protected override void OnDisappearing()
         {
             try
             {
                 SetActiveRealTimePageCallback.Invoke("ChartsPage");
-                MessagingCenter.Unsubscribe<DynamicTimingGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

@@ -42,6 +42,18 @@ namespace MyApp.Views.Graphs
 
                 BindGraph();
                 BuildSettings();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -63,7 +75,7 @@ namespace MyApp.Views.Graphs
             try
             {
                 SetActiveRealTimePageCallback("ChartsPage");
-                MessagingCenter.Unsubscribe<FuelLoadGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

@@ -34,6 +34,17 @@ namespace MyApp.Views.Graphs
                 height = this.Height;
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
                 BindGraph();
+            }
+            catch (Exception ex)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+            }
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -47,12 +58,13 @@ namespace MyApp.Views.Graphs
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
             }
         }
+
         protected override void OnDisappearing()
         {
             try
             {
                 SetActiveRealTimePageCallback("ChartsPage");
-                MessagingCenter.Unsubscribe<FuelSetpointGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
 
             }
             catch (Exception ex)

@@ -51,14 +51,6 @@ namespace MyApp.Views.Graphs
 				tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
 				BindGraph();
-
-				MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
-				{
-					Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
-					{
-						BindGraph();
-					});
-				});
 			}
 			catch (Exception ex)
 			{
@@ -66,13 +58,32 @@ namespace MyApp.Views.Graphs
 			}
 		}
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                	Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                	{
+                		BindGraph();
+                	});
+                });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
         protected override void OnDisappearing()
 		{
 			try
 			{
 				SetActiveRealTimePageCallback.Invoke("ChartsPage");
 
-				MessagingCenter.Unsubscribe<InjectionDegreesGraphPage>(this, "ReloadPage");
+				MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
 			}
 			catch (Exception ex)
 			{

@@ -34,7 +34,18 @@ namespace MyApp.Views.Graphs
                 height = Height;
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
                 BindGraph();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<Object, Object>(this, "ReloadPage", (sender, args) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -54,7 +65,7 @@ namespace MyApp.Views.Graphs
             try
             {
                 SetActiveRealTimePageCallback.Invoke("ChartsPage");
-                MessagingCenter.Unsubscribe<LambdaTargetVoltsManPresGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

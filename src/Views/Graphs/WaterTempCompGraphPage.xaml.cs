@@ -46,6 +46,17 @@ namespace MyApp.Views.Graphs
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
                 BindGraph();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) => {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -58,12 +69,13 @@ namespace MyApp.Views.Graphs
                 Crashes.TrackError(ex);
             }
         }
+
         protected override void OnDisappearing()
         {
             try
             {
                 SetActiveRealTimePageCallback("ChartsPage");
-                MessagingCenter.Unsubscribe<WaterTempCompGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

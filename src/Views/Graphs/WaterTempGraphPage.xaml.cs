@@ -52,7 +52,14 @@ namespace MyApp.Views.Graphs
                 }
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
                 BindGraph();
-
+            }
+            catch (Exception ex) { Crashes.TrackError(ex); }
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 //Reload page subscription
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
@@ -61,16 +68,19 @@ namespace MyApp.Views.Graphs
                         BindGraph();
                     });
                 });
-
             }
-            catch (Exception ex) { Crashes.TrackError(ex); }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
         }
+
         protected override void OnDisappearing()
         {
             try
             {
                 SetActiveRealTimePageCallback.Invoke("ChartsPage");
-                MessagingCenter.Unsubscribe<WaterTempGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex) { Crashes.TrackError(ex); }
         }

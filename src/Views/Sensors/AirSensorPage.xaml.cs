@@ -40,7 +40,18 @@ namespace MyApp.Views.Sensors
 				{
 					buildPage();
 				});
-				
+			}
+			catch (Exception exc)
+			{
+				Crashes.TrackError(exc);
+			}
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			try
+			{
 				MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
 				{
 					loadCompleted = false;
@@ -50,9 +61,9 @@ namespace MyApp.Views.Sensors
 					});
 				});
 			}
-			catch (Exception exc)
+			catch (Exception ex)
 			{
-				Crashes.TrackError(exc);
+				Crashes.TrackError(ex);
 			}
 		}
 
@@ -60,7 +71,7 @@ namespace MyApp.Views.Sensors
 		{
 			try
 			{
-				MessagingCenter.Unsubscribe<AirSensorPage>(this, "ReloadPage");
+				MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
 			}
 			catch (Exception exc)
 			{

@@ -36,7 +36,18 @@ namespace MyApp.Views.Sensors
                 {
                     buildPage();
                 });
+            }
+            catch (Exception Ex)
+            {
+                Crashes.TrackError(Ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<Object, Object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -46,11 +57,10 @@ namespace MyApp.Views.Sensors
                         buildPage();
                     });
                 });
-
             }
-            catch (Exception Ex)
+            catch (Exception ex)
             {
-                Crashes.TrackError(Ex);
+                Crashes.TrackError(ex);
             }
         }
 
@@ -58,7 +68,7 @@ namespace MyApp.Views.Sensors
         {
             try
             {
-                MessagingCenter.Unsubscribe<AltitudeSensorPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception Ex)
             {

@@ -26,6 +26,17 @@ namespace MyApp.Views.Sensors
                 BindingContext = vm;
                 UpdateLayout();
                 Device.BeginInvokeOnMainThread(() => { buildPage(); });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<Object, Object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -37,11 +48,12 @@ namespace MyApp.Views.Sensors
                 Crashes.TrackError(ex);
             }
         }
+
         protected override void OnDisappearing()
         {
             try
             {
-                MessagingCenter.Unsubscribe<FuelPressureSensorPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

@@ -42,7 +42,15 @@ namespace MyApp.Views.Sensors
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex) { Crashes.TrackError(ex); }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<Object, Object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -53,12 +61,15 @@ namespace MyApp.Views.Sensors
                     });
                 });
             }
-            catch (Exception ex) { Crashes.TrackError(ex); }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
         }
 
         protected override void OnDisappearing()
         {
-            try { MessagingCenter.Unsubscribe<LambdaSensorPage>(this, "ReloadPage"); }
+            try { MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage"); }
             catch (Exception ex) { Crashes.TrackError(ex); }
         }
 

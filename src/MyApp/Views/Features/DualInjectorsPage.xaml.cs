@@ -30,11 +30,6 @@ namespace MyApp.Views.Features
                 BindingContext = vm;
                 UpdateLayout();
                 Device.BeginInvokeOnMainThread(() => buildPage());
-                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
-                {
-                    loadCompleted = false;
-                    Device.BeginInvokeOnMainThread(() => buildPage());
-                });
             }
             catch (Exception e)
             {
@@ -42,11 +37,28 @@ namespace MyApp.Views.Features
             }
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    loadCompleted = false;
+                    Device.BeginInvokeOnMainThread(() => buildPage());
+                });
+            }
+            catch (Exception ex)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+            }
+        }
+
         protected override void OnDisappearing()
         {
             try
             {
-                MessagingCenter.Unsubscribe<DualInjectorsPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

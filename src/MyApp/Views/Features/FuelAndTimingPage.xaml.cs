@@ -37,7 +37,18 @@ namespace MyApp.Views.Features
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -57,7 +68,7 @@ namespace MyApp.Views.Features
         {
             try
             {
-                MessagingCenter.Unsubscribe<FuelAndTimingPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

@@ -49,7 +49,18 @@ namespace MyApp.Views.Features
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }           
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -62,14 +73,14 @@ namespace MyApp.Views.Features
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
-            }           
+            }
         }
 
         protected override void OnDisappearing()
         {
             try
             {
-                MessagingCenter.Unsubscribe<GeneralPurposeOutputsPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

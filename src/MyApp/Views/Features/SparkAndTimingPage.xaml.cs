@@ -45,7 +45,18 @@ namespace MyApp.Views.Features
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -65,7 +76,7 @@ namespace MyApp.Views.Features
         {
             try
             {
-                MessagingCenter.Unsubscribe<SparkAndTimingPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

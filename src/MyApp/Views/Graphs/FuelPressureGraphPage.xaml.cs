@@ -35,7 +35,18 @@ namespace MyApp.Views.Graphs
 				tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
 				BindGraph();
+			}
+			catch(Exception ex)
+			{
+				Crashes.TrackError(ex);
+			}
+		}
 
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			try
+			{
 				MessagingCenter.Subscribe<Object, Object>(this, "ReloadPage", (sender, args) =>
 				{
 					Device.BeginInvokeOnMainThread(() =>
@@ -44,7 +55,7 @@ namespace MyApp.Views.Graphs
 					});
 				});
 			}
-			catch(Exception ex)
+			catch (Exception ex)
 			{
 				Crashes.TrackError(ex);
 			}
@@ -55,7 +66,7 @@ namespace MyApp.Views.Graphs
 			try
 			{
 				SetActiveRealTimePageCallback("ChartsPage");
-				MessagingCenter.Unsubscribe<FuelPressureGraphPage>(this, "ReloadPage");
+				MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
 			}
 			catch (Exception ex)
 			{

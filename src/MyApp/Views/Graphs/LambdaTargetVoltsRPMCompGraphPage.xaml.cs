@@ -40,6 +40,18 @@ namespace MyApp.Views.Graphs
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
                 this.BindGraph();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -59,7 +71,7 @@ namespace MyApp.Views.Graphs
             try
             {
                 this.SetActiveRealTimePageCallback.Invoke("ChartsPage");
-                MessagingCenter.Unsubscribe<LambdaTargetVoltsRPMCompGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

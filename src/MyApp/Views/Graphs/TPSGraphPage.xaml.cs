@@ -35,7 +35,18 @@ namespace MyApp.Views.Graphs
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
                 this.BindGraph();
+            }
+            catch (Exception ex)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -55,7 +66,7 @@ namespace MyApp.Views.Graphs
             try
             {
                 this.SetActiveRealTimePageCallback("ChartsPage");
-                MessagingCenter.Unsubscribe<TPSGraphPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

@@ -43,7 +43,18 @@ namespace MyApp.Views.Sensors
                 {
                     buildPage();
                 });
+            }
+            catch(Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -54,7 +65,7 @@ namespace MyApp.Views.Sensors
                     });
                 });
             }
-            catch(Exception ex)
+            catch (Exception ex)
             {
                 Crashes.TrackError(ex);
             }
@@ -64,7 +75,7 @@ namespace MyApp.Views.Sensors
         {
             try
             {
-                MessagingCenter.Unsubscribe<POTSensorPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

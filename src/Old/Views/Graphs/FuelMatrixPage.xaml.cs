@@ -27,7 +27,18 @@ namespace MyApp.Views.Graphs
         {
           buildPage();
         });
+      }
+      catch (Exception ex)
+      {
+        Crashes.TrackError(ex);
+      }
+    }
 
+    protected override void OnAppearing()
+    {
+      base.OnAppearing();
+      try
+      {
         MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
         {
           loadCompleted = false;

@@ -42,17 +42,6 @@ namespace MyApp.Views.Graphs
         {
           buildPage();
         });
-
-        MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
-        {
-          loadCompleted = false;
-
-          Device.BeginInvokeOnMainThread(() =>
-          {
-            buildPage();
-          });
-        });
-       
       }
       catch (Exception ex)
       {
@@ -64,11 +53,32 @@ namespace MyApp.Views.Graphs
 
     #region Protected Methods
 
+    protected override void OnAppearing()
+    {
+      base.OnAppearing();
+      try
+      {
+        MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+        {
+          loadCompleted = false;
+
+          Device.BeginInvokeOnMainThread(() =>
+          {
+            buildPage();
+          });
+        });
+      }
+      catch (Exception ex)
+      {
+        Crashes.TrackError(ex);
+      }
+    }
+
     protected override void OnDisappearing()
     {
       try
       {
-        MessagingCenter.Unsubscribe<TimingMatrixPage>(this, "ReloadPage");
+        MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
 
       }
       catch (Exception ex)

@@ -35,7 +35,18 @@ namespace MyApp.Views.Sensors
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     //Reload the Page
@@ -56,7 +67,7 @@ namespace MyApp.Views.Sensors
         {
             try
             {
-                MessagingCenter.Unsubscribe<CamHomeSensorPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

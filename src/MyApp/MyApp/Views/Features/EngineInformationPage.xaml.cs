@@ -35,7 +35,18 @@ namespace MyApp.Views.Features
                 {
                     buildPage();
                 });
+            }
+            catch (Exception e)
+            {
+                Crashes.TrackError(e);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -45,9 +56,9 @@ namespace MyApp.Views.Features
                     });
                 });
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Crashes.TrackError(e);
+                Crashes.TrackError(ex);
             }
         }
 
@@ -55,7 +66,7 @@ namespace MyApp.Views.Features
         {
             try
             {
-                MessagingCenter.Unsubscribe<EngineInformationPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception e)
             {

@@ -47,7 +47,18 @@ namespace MyApp.Views.Graphs
                 }
                 tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
                 BindGraph();
+            }
+            catch (Exception e)
+            {
+                Crashes.TrackError(e);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<Object, Object>(this, "ReloadPage", (sender, args) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -56,9 +67,9 @@ namespace MyApp.Views.Graphs
                     });
                 });
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Crashes.TrackError(e);
+                Crashes.TrackError(ex);
             }
         }
 

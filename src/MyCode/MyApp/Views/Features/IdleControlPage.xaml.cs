@@ -51,16 +51,6 @@ namespace MyApp.Views.Features
                 {
                     buildPage();
                 });
-
-                // Listen for reload page calls
-                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
-                {
-                    loadCompleted = false;
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        buildPage();
-                    });
-                });
             }
             catch (Exception ex)
             {
@@ -73,6 +63,27 @@ namespace MyApp.Views.Features
         #endregion
 
         #region Activity Events
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
+                // Listen for reload page calls
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    loadCompleted = false;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        buildPage();
+                    });
+                });
+            }
+            catch (Exception ex)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+            }
+        }
 
         protected override void OnDisappearing()
         {

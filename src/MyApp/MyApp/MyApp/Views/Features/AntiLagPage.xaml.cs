@@ -35,7 +35,18 @@ namespace MyApp.Views.Features
                 {
                     buildPage();
                 });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
                 MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
                 {
                     loadCompleted = false;
@@ -55,7 +66,7 @@ namespace MyApp.Views.Features
         {
             try
             {
-                MessagingCenter.Unsubscribe<AntiLagPage>(this, "ReloadPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
             }
             catch (Exception ex)
             {

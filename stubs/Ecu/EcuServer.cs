@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -185,6 +186,17 @@ namespace Ecu
         public void ReportError(byte code)
         {
             lock (gate) errorCode = code;
+        }
+
+        /// <summary>Gives a setting other raw limits, as another device's limit table holds them.</summary>
+        public void SetLimit(int setting, byte min, byte max)
+        {
+            int pair = Enumerable.Range(0, setting).Count(i => Array.IndexOf(SettingsWithoutLimits, i) < 0);
+            lock (gate)
+            {
+                limits[2 * pair] = min;
+                limits[2 * pair + 1] = max;
+            }
         }
 
         /// <summary>Listens on 127.0.0.1 at the port (0 = any free port) and returns the port.</summary>

@@ -159,6 +159,19 @@ namespace MyApp.Tests
         }
 
         [Fact]
+        public void DualInjectorsTypeLeavesHiddenTheSettingsTheDeviceLacks()
+        {
+            using var app = new AppDriver();
+            app.Ecu.SetLimit(67, 255, 255);
+            OpenFeature<DualInjectorsPage>(app, "dualInjectorsMenuItem");
+            app.Do("pick microFuelingTypeComboBox 1");
+            app.Answer("Ok");
+            app.WaitForEcu(102, 1);
+            app.WaitFor(() => app.Host.Screen.Contains("injectorDutyLimitNumericUpDown"), "the injector settings");
+            Assert.DoesNotContain("injectorTimeLimitNumericUpDown", app.Host.Screen);
+        }
+
+        [Fact]
         public void FuelStartAndAccTimingPumpTypeNoneIsWrittenAndHidesTheMapAndTpsGroups()
         {
             using var app = new AppDriver();

@@ -14,7 +14,7 @@ namespace MyApp.Tests
     // MainPage's own jobs: polling, the write queue, flash write, the map jobs, reconnect and exit.
     public class MainPageTests
     {
-        const int FlatShiftDelay = 133, Cylinders = 80, WaterSensorMode = 6;
+        const int FlatShiftDelay = 133, Cylinders = 80, WaterSensorMode = 6, FuelCutVacuum = 16, LaunchTiming = 47;
 
         [Fact]
         public void PollingShowsTheRealTimeValuesTheErrorsAndALostDevice()
@@ -181,6 +181,19 @@ namespace MyApp.Tests
             app.WaitFor(() => app.Shown("Limits Alert - The following limits was detected on the device:"), "the limits alert");
             Assert.Contains(app.Host.Dialogs, d => d.Contains("1. Cylinders maximum") && !d.Contains("2."));
             Assert.Equal(12, App.SharedConnectedDevice.SetupTableData.CylindersType);
+        }
+
+        [Fact]
+        public void LimitChecksWriteTheClampInTheSettingsUnits()
+        {
+            using var app = new AppDriver();
+            app.Ecu.SetLimit(FuelCutVacuum, 0, 100);   // 0 .. 1.00 bar
+            app.Ecu.SetLimit(LaunchTiming, 0, 20);     // 0 .. 20 degrees, held 30 above them
+            Connect(app);
+            app.EcuRequest(0xE6, FuelCutVacuum, 200);
+            app.Ecu.ReportError(27);
+            app.WaitForEcu(FuelCutVacuum, 100);
+            app.WaitForEcu(LaunchTiming, 30);          // 10 is -20 degrees
         }
 
         [Fact]

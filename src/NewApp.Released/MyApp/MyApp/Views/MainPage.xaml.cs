@@ -143,7 +143,7 @@ namespace MyApp.Views
                         byte[] setupTableBytes = btService.ReadSetupDataTable(App.SharedConnectedDevice);
 
 
-                        if (setupTableBytes != null && setupTableBytes.Length == 1794)
+                        if (setupTableBytes != null && setupTableBytes.Length == DeviceHelper.SetupTableLength)
                         {
                             App.SharedConnectedDevice.SetupTableData = DeviceHelper.ReadSetupTableFromByteArray(setupTableBytes);
 

@@ -108,7 +108,7 @@ namespace MyApp.Views
                 }
 
                 var setupTableData = btService.ReadSetupDataTable(App.SharedConnectedDevice);
-                if (setupTableData == null || setupTableData.Length != 1794)
+                if (setupTableData == null || setupTableData.Length != DeviceHelper.SetupTableLength)
                 {
                     MainThread.BeginInvokeOnMainThread(delegate ()
                     {

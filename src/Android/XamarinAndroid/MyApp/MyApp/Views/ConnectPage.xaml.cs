@@ -303,7 +303,7 @@ namespace MyApp.Views
 
                     byte[]? idTableData = btService.ReadProductTable(App.SharedConnectedDevice);
 
-                    if (idTableData != null && idTableData.Length != 49)
+                    if (idTableData != null && idTableData.Length != DeviceHelper.ProductTableLength)
                     {
                         //V2.0 Check
                         MainThread.BeginInvokeOnMainThread(() =>
@@ -316,7 +316,7 @@ namespace MyApp.Views
                         
                         return;
                     }
-                    else if (idTableData != null && idTableData.Length == 49)
+                    else if (idTableData != null && idTableData.Length == DeviceHelper.ProductTableLength)
                     {
 
                         MainThread.BeginInvokeOnMainThread(() =>
@@ -325,7 +325,7 @@ namespace MyApp.Views
                         });
 
                         byte[]? deviceSetupTableData = btService.ReadSetupDataTable(App.SharedConnectedDevice);
-                        if (deviceSetupTableData != null && deviceSetupTableData.Length == 1794)
+                        if (deviceSetupTableData != null && deviceSetupTableData.Length == DeviceHelper.SetupTableLength)
                         {
                             if (deviceSetupTableData[236].ToString() + deviceSetupTableData[237].ToString() + deviceSetupTableData[238].ToString() != "000")
                             {

@@ -37,7 +37,7 @@ namespace MyApp.Views
                     else
                     {
                         vm.RPM = Convert.ToInt32(data[0]);
-                        vm.TPS = Convert.ToInt32(Math.Round(Convert.ToDouble(data[2]) / Convert.ToDouble(2.55)));
+                        vm.TPS = Convert.ToInt32(Math.Round(Convert.ToDouble(data[2]) / 2.55));
                         vm.TPSRaw = data[2];
                         vm.TPSProgressBar = Math.Round(vm.TPS / 100m, 1);
                         vm.MapSensorRaw = data[1];
@@ -55,7 +55,7 @@ namespace MyApp.Views
                             airTemp = 140;
                         }
 
-                        vm.POT = Convert.ToInt32(Math.Round(Convert.ToDouble(data[6]) / Convert.ToDouble(2.55)));
+                        vm.POT = Convert.ToInt32(Math.Round(Convert.ToDouble(data[6]) / 2.55));
                         vm.POTProgressBar = Math.Round(vm.POT / 100m, 1);
                         vm.BatteryVolts = Convert.ToDouble(Math.Round(Convert.ToDouble(data[7]) / 10d, 1));
                         vm.Injector = Math.Round(Convert.ToDouble(Convert.ToDouble(data[8]) / 10d), 2);
@@ -84,7 +84,7 @@ namespace MyApp.Views
                         vm.MapSensorProgressBar = Math.Round(Convert.ToDecimal(vm.MapSensor) / (Convert.ToDecimal(App.SharedConnectedDevice.SetupTableData.MapScale) / 10m), 1);
                         vm.WaterTemperature = waterTemp;
                         vm.AirTemperature = airTemp;
-                        vm.Altitude = Math.Round(Convert.ToDouble(data[10]) / Convert.ToDouble(231.81), 2);
+                        vm.Altitude = Math.Round(Convert.ToDouble(data[10]) / 231.81, 2);
                         vm.FuelPressure = Convert.ToDouble(Math.Round(Convert.ToDouble(Convert.ToDouble(data[11]) / 255 * (Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.FuelSensorValue) / 10)), 1));
 
 

@@ -364,20 +364,20 @@ namespace MyApp.Views.Sensors
                 {
                     case 11: //1.1 BAR
                         {
-                            if (engineConfigurationMapRangeNumericUpDown.Minimum == Convert.ToDouble(1.1))
+                            if (engineConfigurationMapRangeNumericUpDown.Minimum == 1.1)
                             {
                                 engineConfigurationMapRangeNumericUpDown.IsEnabled = false;
                             }
                             else
                             {
                                 engineConfigurationMapRangeNumericUpDown.IsEnabled = true;
-                                engineConfigurationMapRangeNumericUpDown.Maximum = Convert.ToDouble(1.1);
+                                engineConfigurationMapRangeNumericUpDown.Maximum = 1.1;
                             }
                             break;
                         }
                     case 25: //2.5 BAR
                         {
-                            if (engineConfigurationMapRangeNumericUpDown.Minimum == Convert.ToDouble(2.5))
+                            if (engineConfigurationMapRangeNumericUpDown.Minimum == 2.5)
                             {
                                 engineConfigurationMapRangeNumericUpDown.IsEnabled = false;
                             }
@@ -391,14 +391,14 @@ namespace MyApp.Views.Sensors
                         }
                     case 30: //3.0 BAR
                         {
-                            if (engineConfigurationMapRangeNumericUpDown.Minimum == Convert.ToDouble(3.0))
+                            if (engineConfigurationMapRangeNumericUpDown.Minimum == 3.0)
                             {
                                 engineConfigurationMapRangeNumericUpDown.IsEnabled = false;
                             }
                             else
                             {
                                 engineConfigurationMapRangeNumericUpDown.IsEnabled = true;
-                                engineConfigurationMapRangeNumericUpDown.Maximum = Convert.ToDouble(3.0);
+                                engineConfigurationMapRangeNumericUpDown.Maximum = 3.0;
                             }
 
                             break;
@@ -418,7 +418,7 @@ namespace MyApp.Views.Sensors
                         }
                     case 70: //Custom
                         {
-                            if (engineConfigurationMapRangeNumericUpDown.Minimum == Convert.ToDouble(7.0))
+                            if (engineConfigurationMapRangeNumericUpDown.Minimum == 7.0)
                             {
                                 engineConfigurationMapRangeNumericUpDown.IsEnabled = false;
                             }
@@ -434,7 +434,7 @@ namespace MyApp.Views.Sensors
 
                 if (App.SharedConnectedDevice.SetupTableData.MapSensorType != mapSensortype.ID)
                 {
-                    engineConfigurationMapRangeNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(mapSensortype.ID) / 10);
+                    engineConfigurationMapRangeNumericUpDown.Value = Convert.ToDouble(mapSensortype.ID) / 10;
 
                     //Write the changes to the device
                     if (loadCompleted == false)

@@ -146,7 +146,7 @@ namespace MyApp.Views.Features {
     private void vvtiCam2TPSNumericUpDown_ValueChanged(object sender, Xamarin.Forms.ValueChangedEventArgs e) {
       try {
         if (loadCompleted) {
-          App.SharedConnectedDevice.SetupTableData.VVTICam2TPS = Convert.ToInt32((double)vvtiCam2TPSNumericUpDown.Value * Convert.ToDouble(2.55));
+          App.SharedConnectedDevice.SetupTableData.VVTICam2TPS = Convert.ToInt32((double)vvtiCam2TPSNumericUpDown.Value * 2.55);
           ThreePartWriteCallback((byte)0xE6, (byte)0x81, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.VVTICam2TPS));
         }
       }
@@ -184,7 +184,7 @@ namespace MyApp.Views.Features {
     private void vvtiIntakeTPSNumericUpDown_ValueChanged(object sender, Xamarin.Forms.ValueChangedEventArgs e) {
       try {
         if (loadCompleted) {
-          App.SharedConnectedDevice.SetupTableData.VVTIIntakeTPS = Convert.ToInt32((double)vvtiIntakeTPSNumericUpDown.Value * Convert.ToDouble(2.55));
+          App.SharedConnectedDevice.SetupTableData.VVTIIntakeTPS = Convert.ToInt32((double)vvtiIntakeTPSNumericUpDown.Value * 2.55);
           ThreePartWriteCallback((byte)0xE6, (byte)0x84, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.VVTIIntakeTPS));
         }
       }

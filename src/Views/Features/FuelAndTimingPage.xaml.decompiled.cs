@@ -110,7 +110,7 @@ namespace MyApp.Views.Features
 				}
 				else
 				{
-					fuelCutTPSNumericUpDown.Value = Convert.ToDouble(Convert.ToInt32(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.FuelCutTPS / Convert.ToDouble(2.55))));
+					fuelCutTPSNumericUpDown.Value = Convert.ToDouble(Convert.ToInt32(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.FuelCutTPS / 2.55)));
 					if (App.SharedConnectedDevice.LimitTableData.FuelCutTPSMin == App.SharedConnectedDevice.LimitTableData.FuelCutTPSMax)
 					{
 						((VisualElement)fuelCutTPSNumericUpDown).IsEnabled = false;

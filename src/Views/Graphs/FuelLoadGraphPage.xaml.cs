@@ -55,7 +55,7 @@ namespace MyApp.Views.Graphs
                 double increment = 1;
                 if (incrementModeImage.Source.ToString() == "File: icon_decimaldecrease.png")
                 {
-                    increment = Convert.ToDouble(0.1);
+                    increment = 0.1;
                 }
 
 
@@ -154,7 +154,7 @@ namespace MyApp.Views.Graphs
                 double increment = 1;
                 if (incrementModeImage.Source.ToString() == "File: icon_decimaldecrease.png")
                 {
-                    increment = Convert.ToDouble(0.1);
+                    increment = 0.1;
                 }
 
 

@@ -118,9 +118,9 @@ namespace MyApp.Views.Graphs
             {
                 var dataSource = new List<ChartDataPoint>();
                 ((NumericXAxis)chart.Axes[0]).MaximumValue = Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.MapScale) / 10;
-                ((NumericXAxis)chart.Axes[0]).Interval = Convert.ToDouble(0.2);
+                ((NumericXAxis)chart.Axes[0]).Interval = 0.2;
                 ((NumericYAxis)chart.Axes[1]).MaximumValue = 7;
-                ((NumericYAxis)chart.Axes[1]).Interval = Convert.ToDouble(0.5);
+                ((NumericYAxis)chart.Axes[1]).Interval = 0.5;
                 var a = 0;
 
                 foreach (var chartData in App.SharedConnectedDevice.SetupTableData.FuelPressureSetPointChartData)
@@ -205,7 +205,7 @@ namespace MyApp.Views.Graphs
 
                 if (fuelPumpTargetPressureIncrementButtonImage.Source.ToString() == "File: icon_decimaldecrease.png")
                 {
-                    value = Convert.ToDouble(0.1);
+                    value = 0.1;
                 }
 
                 var tuningModeSelectedIndex = tuningModePicker.SelectedIndex;
@@ -310,7 +310,7 @@ namespace MyApp.Views.Graphs
 
                 if (fuelPumpTargetPressureIncrementButtonImage.Source.ToString() == "File: icon_decimaldecrease.png")
                 {
-                    value = Convert.ToDouble(0.1);
+                    value = 0.1;
                 }
 
                 var tuningModeSelectedIndex = tuningModePicker.SelectedIndex;

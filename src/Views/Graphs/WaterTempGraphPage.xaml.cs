@@ -333,7 +333,7 @@ namespace MyApp.Views.Graphs
                 double IncrementSetting = 1.0;
                 if (waterCompensationIncrementModeImage.Source.ToString() == "File: icon_decimaldecrease.png")
                 {
-                    IncrementSetting = Convert.ToDouble(.1);
+                    IncrementSetting = .1;
                 }
 
                 //get tuning mode and perform operations
@@ -456,7 +456,7 @@ namespace MyApp.Views.Graphs
                 double IncrementSetting = 1.0;
                 if (waterCompensationIncrementModeImage.Source.ToString() == "File: icon_decimaldecrease.png")
                 {
-                    IncrementSetting = Convert.ToDouble(.1);
+                    IncrementSetting = .1;
                 }
 
                 //get tuning mode and perform operations

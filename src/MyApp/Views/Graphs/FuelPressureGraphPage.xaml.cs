@@ -114,7 +114,7 @@ namespace MyApp.Views.Graphs
 			{
 				var xAxis = (NumericXAxis)chart.Axes[0];
 				xAxis.MaximumValue = Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.FuelSensorValue) / 10;
-				xAxis.Interval = Convert.ToDouble(0.2);
+				xAxis.Interval = 0.2;
 
 				var dataPoints = new List<ChartDataPoint>();
 				var x_increment = xAxis.MaximumValue / App.SharedConnectedDevice.SetupTableData.FuelPressureCorrectionChartData.Length;

@@ -208,12 +208,12 @@ namespace MyApp.Views.Features
                         lambdaHighVacuumLimitNumericUpDown.Maximum = Math.Round(App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMax / 2.55);
                         lambdaHighVacuumLimitInfoLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F0}%"));
                         lambdaHighVacuumLimitNumericUpDown.Increment = (double)1;
-                        lambdaHighVacuumLimitNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit / Convert.ToDouble(2.55)));
+                        lambdaHighVacuumLimitNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit / 2.55));
                     }
                     else
                     {
                         lambdaHighVacuumLimitInfoLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F2} Bar"));
-                        lambdaHighVacuumLimitNumericUpDown.Increment = Convert.ToDouble(0.02);
+                        lambdaHighVacuumLimitNumericUpDown.Increment = 0.02;
                         lambdaHighVacuumLimitNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit) / 100 * 2);
                     }
                     if (App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMin == App.SharedConnectedDevice.LimitTableData.LambdaHighLoadLimitMax)
@@ -347,7 +347,7 @@ namespace MyApp.Views.Features
                 {
                     if (App.SharedConnectedDevice.SetupTableData.FuelPressureMode == 3)
                     {
-                        App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit = Convert.ToInt32(lambdaHighVacuumLimitNumericUpDown.Value * Convert.ToDouble(2.55));
+                        App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit = Convert.ToInt32(lambdaHighVacuumLimitNumericUpDown.Value * 2.55);
                         ThreePartWriteCallback(230, 19, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.LambdaHighLoadLimit));
                     }
                     else

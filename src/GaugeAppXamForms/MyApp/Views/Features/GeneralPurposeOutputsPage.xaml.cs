@@ -55,8 +55,8 @@ namespace MyApp.Views.Features
                             outputSettingsMaxNumericUpDown.Maximum = 7;
                             outputSettingsMinNumericUpDown.Maximum = 7;
 
-                            outputSettingsMaxNumericUpDown.Increment = Convert.ToDouble(0.1);
-                            outputSettingsMinNumericUpDown.Increment = Convert.ToDouble(0.1);
+                            outputSettingsMaxNumericUpDown.Increment = 0.1;
+                            outputSettingsMinNumericUpDown.Increment = 0.1;
 
                             outputSettingsMaxNumericUpDown.Minimum = 0;
                             outputSettingsMinNumericUpDown.Minimum = 0;
@@ -111,8 +111,8 @@ namespace MyApp.Views.Features
                             outputSettingsMinLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F1} Volts"));
                             outputSettingsMaxLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F1} Volts"));
 
-                            outputSettingsMaxNumericUpDown.Increment = Convert.ToDouble(0.1);
-                            outputSettingsMinNumericUpDown.Increment = Convert.ToDouble(0.1);
+                            outputSettingsMaxNumericUpDown.Increment = 0.1;
+                            outputSettingsMinNumericUpDown.Increment = 0.1;
 
                             outputSettingsMaxNumericUpDown.Minimum = 0;
                             outputSettingsMinNumericUpDown.Minimum = 0;
@@ -123,10 +123,10 @@ namespace MyApp.Views.Features
                             outputSettingsMinLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F2} Bar"));
                             outputSettingsMaxLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F2} Bar"));
 
-                            outputSettingsMaxNumericUpDown.Maximum = Convert.ToDouble(1.1);
-                            outputSettingsMinNumericUpDown.Maximum = Convert.ToDouble(1.1);
-                            outputSettingsMaxNumericUpDown.Increment = Convert.ToDouble(0.01);
-                            outputSettingsMinNumericUpDown.Increment = Convert.ToDouble(0.01);
+                            outputSettingsMaxNumericUpDown.Maximum = 1.1;
+                            outputSettingsMinNumericUpDown.Maximum = 1.1;
+                            outputSettingsMaxNumericUpDown.Increment = 0.01;
+                            outputSettingsMinNumericUpDown.Increment = 0.01;
                             outputSettingsMaxNumericUpDown.Minimum = 0;
                             outputSettingsMinNumericUpDown.Minimum = 0;
 
@@ -137,8 +137,8 @@ namespace MyApp.Views.Features
 
                             outputSettingsMaxNumericUpDown.Maximum = Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.FuelSensorValue) / 10;
                             outputSettingsMinNumericUpDown.Maximum = Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.FuelSensorValue) / 10;
-                            outputSettingsMaxNumericUpDown.Increment = Convert.ToDouble(0.1);
-                            outputSettingsMinNumericUpDown.Increment = Convert.ToDouble(0.1);
+                            outputSettingsMaxNumericUpDown.Increment = 0.1;
+                            outputSettingsMinNumericUpDown.Increment = 0.1;
 
                             outputSettingsMaxNumericUpDown.Minimum = 0;
                             outputSettingsMinNumericUpDown.Minimum = 0;
@@ -171,8 +171,8 @@ namespace MyApp.Views.Features
                             outputSettingsMinLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F1} ms"));
                             outputSettingsMaxLabel.SetBinding(Label.TextProperty, new Binding("Value", stringFormat: "{0:F1} ms"));
 
-                            outputSettingsMaxNumericUpDown.Increment = Convert.ToDouble(0.1);
-                            outputSettingsMinNumericUpDown.Increment = Convert.ToDouble(0.1);
+                            outputSettingsMaxNumericUpDown.Increment = 0.1;
+                            outputSettingsMinNumericUpDown.Increment = 0.1;
 
                             outputSettingsMaxNumericUpDown.Minimum = 0;
                             outputSettingsMinNumericUpDown.Minimum = 0;
@@ -355,7 +355,7 @@ namespace MyApp.Views.Features
                                 value = Convert.ToByte(outputSettingsMinNumericUpDown.Value * 10);
                                 break;
                             case 3:
-                                value = Convert.ToByte(outputSettingsMinNumericUpDown.Value * Convert.ToDouble(2.55));
+                                value = Convert.ToByte(outputSettingsMinNumericUpDown.Value * 2.55);
                                 break;
                             case 4:
                                 value = Convert.ToByte(outputSettingsMinNumericUpDown.Value + 40);
@@ -364,13 +364,13 @@ namespace MyApp.Views.Features
                                 value = Convert.ToByte(outputSettingsMinNumericUpDown.Value + 40);
                                 break;
                             case 6:
-                                value = Convert.ToByte(outputSettingsMinNumericUpDown.Value * Convert.ToDouble(2.55));
+                                value = Convert.ToByte(outputSettingsMinNumericUpDown.Value * 2.55);
                                 break;
                             case 7:
                                 value = Convert.ToByte(outputSettingsMinNumericUpDown.Value * 10);
                                 break;
                             case 8:
-                                value = Convert.ToByte(Math.Round(Convert.ToDouble(outputSettingsMinNumericUpDown.Value) * Convert.ToDouble(231.81)));
+                                value = Convert.ToByte(Math.Round(Convert.ToDouble(outputSettingsMinNumericUpDown.Value) * 231.81));
                                 break;
                             case 9:
                                 value = Convert.ToByte(outputSettingsMinNumericUpDown.Value * Convert.ToDouble(Convert.ToDouble(255) /

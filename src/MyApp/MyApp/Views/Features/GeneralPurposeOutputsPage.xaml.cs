@@ -30,7 +30,7 @@ namespace MyApp.Views.Features
                             maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value * 10);
                             break;
                         case 3:
-                            maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value * Convert.ToDouble(2.55));
+                            maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value * 2.55);
                             break;
                         case 4:
                             maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value + 40);
@@ -39,13 +39,13 @@ namespace MyApp.Views.Features
                             maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value + 40);
                             break;
                         case 6:
-                            maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value * Convert.ToDouble(2.55));
+                            maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value * 2.55);
                             break;
                         case 7:
                             maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value * 10);
                             break;
                         case 8:
-                            maxV = Convert.ToByte(Math.Round((Convert.ToDouble(outputSettingsMaxNumericUpDown.Value) * Convert.ToDouble(231.81))));
+                            maxV = Convert.ToByte(Math.Round((Convert.ToDouble(outputSettingsMaxNumericUpDown.Value) * 231.81)));
                             break;
                         case 9:
                             maxV = Convert.ToByte(outputSettingsMaxNumericUpDown.Value * Convert.ToDouble(Convert.ToDouble(255) / (((double)App.SharedConnectedDevice.SetupTableData.FuelSensorValue) / 10)));
@@ -149,7 +149,7 @@ namespace MyApp.Views.Features
             {
                 if (loadCompleted && !blockChanging)
                 {
-                    App.SharedConnectedDevice.SetupTableData.VTechTPS = Convert.ToInt32(Convert.ToDouble(vTecTPSNumericUpDown.Value) * Convert.ToDouble(2.55));
+                    App.SharedConnectedDevice.SetupTableData.VTechTPS = Convert.ToInt32(Convert.ToDouble(vTecTPSNumericUpDown.Value) * 2.55);
                     ThreePartWriteCallback((byte)230, 95, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.VTechTPS));
                 }
             }

@@ -172,23 +172,23 @@ namespace MyApp.Views.Graphs
                     XAxis.TitleTextColor = new Infragistics.XamarinForms.SolidColorBrush(Color.Red);
                 }
 
-                double xPlot = Convert.ToDouble(6.5);
+                double xPlot = 6.5;
                 if (showFuel)
                 {
                     foreach (byte v in App.SharedConnectedDevice.SetupTableData.ChargeVoltageFuelCompesationChartData)
                     {
                         points.Add(new ChartDataPoint(xPlot, Convert.ToDouble(v) - 100));
-                        xPlot += Convert.ToDouble(0.5);
+                        xPlot += 0.5;
                     }
                 }
 
                 if (showTiming)
                 {
-                    xPlot = Convert.ToDouble(6.5);
+                    xPlot = 6.5;
                     foreach (byte v in App.SharedConnectedDevice.SetupTableData.ChargeVoltageTimingCompesationChartData)
                     {
                         ap.Add(new ChartDataPoint(xPlot, (Convert.ToDouble(v) - 100)));
-                        xPlot += Convert.ToDouble(0.5);
+                        xPlot += 0.5;
                     }
                 }
 

@@ -286,7 +286,7 @@ namespace MyApp.Views.Features
                 }
                 else
                 {
-                    this.idleControlTPSIdleCutOffNumericUpDown.Value = Convert.ToInt32(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.IdleActiveTPS / Convert.ToDouble(2.55)));
+                    this.idleControlTPSIdleCutOffNumericUpDown.Value = Convert.ToInt32(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.IdleActiveTPS / 2.55));
 
                     if (App.SharedConnectedDevice.LimitTableData.IdleActiveTPSMin == App.SharedConnectedDevice.LimitTableData.IdleActiveTPSMax)
                         this.idleControlTPSIdleCutOffNumericUpDown.IsEnabled = false;
@@ -540,7 +540,7 @@ namespace MyApp.Views.Features
                 if (this.loadCompleted)
                 {
                     // Save the original value
-                    App.SharedConnectedDevice.SetupTableData.IdleActiveTPS = Convert.ToInt32(Convert.ToDouble(this.idleControlTPSIdleCutOffNumericUpDown.Value * Convert.ToDouble(2.55)));
+                    App.SharedConnectedDevice.SetupTableData.IdleActiveTPS = Convert.ToInt32(Convert.ToDouble(this.idleControlTPSIdleCutOffNumericUpDown.Value * 2.55));
 
                     // Send the change
                     this.ThreePartWriteCallback((byte)App.Megasquirt3Table1.Table2, (byte)App.MS3Table2.ActiveTPS, Convert.ToByte(App.SharedConnectedDevice.SetupTableData.IdleActiveTPS));

@@ -105,12 +105,12 @@ namespace MyApp.Views.Features
                             outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(highLimit * 100);
                             break;
                         case 2: // CURRENT(mA), Scale=0.1
-                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(lowLimit) / 10);
-                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(highLimit) / 10);
+                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(lowLimit) / 10;
+                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(highLimit) / 10;
                             break;
                         case 3: // VOLT, Scale= / 255 * 100
-                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(lowLimit) / Convert.ToDouble(2.55);
-                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(highLimit) / Convert.ToDouble(2.55);
+                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(lowLimit) / 2.55;
+                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(highLimit) / 2.55;
                             break;
                         case 4: // TEMPerature, Scale=-40C
                             outputSettingsMinNumericUpDown.Value = lowLimit - 40 < -40 ? -40 : lowLimit - 40;
@@ -121,16 +121,16 @@ namespace MyApp.Views.Features
                             outputSettingsMaxNumericUpDown.Value = highLimit - 40 < -40 ? -40 : highLimit - 40;
                             break;
                         case 6: // PERCent, Scale= / 255 * 100
-                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(lowLimit) / Convert.ToDouble(2.55);
-                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(highLimit) / Convert.ToDouble(2.55);
+                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(lowLimit) / 2.55;
+                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(highLimit) / 2.55;
                             break;
                         case 7: // PWM, Scale=0.1
-                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(lowLimit) / 10);
-                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(highLimit) / 10);
+                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(lowLimit) / 10;
+                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(highLimit) / 10;
                             break;
                         case 8: // PRESSURE, Scale= / 231.81
-                            outputSettingsMinNumericUpDown.Value = Math.Round(Convert.ToDouble(lowLimit) / Convert.ToDouble(231.81), 2);
-                            outputSettingsMaxNumericUpDown.Value = Math.Round(Convert.ToDouble(highLimit) / Convert.ToDouble(231.81), 2);
+                            outputSettingsMinNumericUpDown.Value = Math.Round(Convert.ToDouble(lowLimit) / 231.81, 2);
+                            outputSettingsMaxNumericUpDown.Value = Math.Round(Convert.ToDouble(highLimit) / 231.81, 2);
                             break;
                         case 9: // VOLUME, Scale = FuelSensorValue(litres to one voltage) convert to (volumn) litres
                             outputSettingsMinNumericUpDown.Value = Math.Round(Convert.ToDouble(Convert.ToDouble(lowLimit) / Convert.ToDouble(Convert.ToDouble(Convert.ToDouble(255) / (App.SharedConnectedDevice.SetupTableData.FuelSensorValue / 10.0)))), 1);
@@ -145,8 +145,8 @@ namespace MyApp.Views.Features
                             outputSettingsMaxNumericUpDown.Value = highLimit;
                             break;
                         case 12: // PARAM, Scale=0.1
-                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(lowLimit) / 10);
-                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(Convert.ToDouble(highLimit) / 10);
+                            outputSettingsMinNumericUpDown.Value = Convert.ToDouble(lowLimit) / 10;
+                            outputSettingsMaxNumericUpDown.Value = Convert.ToDouble(highLimit) / 10;
                             break;
                     }
                 }

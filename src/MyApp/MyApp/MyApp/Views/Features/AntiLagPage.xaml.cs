@@ -180,7 +180,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        antiLagTPSCutNumericUpDown.Value = Convert.ToInt32(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.AntiLagTPSCutOff / Convert.ToDouble(2.55)));
+                        antiLagTPSCutNumericUpDown.Value = Convert.ToInt32(Convert.ToDouble(App.SharedConnectedDevice.SetupTableData.AntiLagTPSCutOff / 2.55));
                         if (App.SharedConnectedDevice.LimitTableData.AntiLagTPSCutOffMin == App.SharedConnectedDevice.LimitTableData.AntiLagTPSCutOffMax)
                         {
                             antiLagTPSCutNumericUpDown.IsEnabled = false;

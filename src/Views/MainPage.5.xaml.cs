@@ -82,19 +82,19 @@ namespace MyApp.Views
             }
         }
 
-        private sealed partial class am
+        private sealed partial class StartupScope
         {
-            internal MainPage uo;
+            internal MainPage page;
             internal string useDeviceSerialNumber;
             internal bool allowReconnectPromt;
             internal Product ProductInfo;
             internal Product newProductInfo;
             internal byte[] deviceIDTableData;
 
-            internal void wq()
+            internal void RunStartupActions()
             {
-                MainThread.BeginInvokeOnMainThread(() => uo.vm.ShowLoadingIndicator = true);
-                uo.PerformStartupActions(useDeviceSerialNumber, ProductInfo, newProductInfo, deviceIDTableData, allowReconnectPromt);
+                MainThread.BeginInvokeOnMainThread(() => page.vm.ShowLoadingIndicator = true);
+                page.PerformStartupActions(useDeviceSerialNumber, ProductInfo, newProductInfo, deviceIDTableData, allowReconnectPromt);
             }
         }
     }

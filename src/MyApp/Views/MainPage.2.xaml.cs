@@ -903,7 +903,7 @@ namespace MyApp.Views
 
                                     });
 
-                                    MainThread.BeginInvokeOnMainThread(new am { uo = this, useDeviceSerialNumber = deviceSerialNumber, allowReconnectPromt = allowReconnectPromt, ProductInfo = productInfo0, newProductInfo = productInfo, deviceIDTableData = productTableData }.ConfirmPortalDetails);
+                                    MainThread.BeginInvokeOnMainThread(new StartupScope { page = this, useDeviceSerialNumber = deviceSerialNumber, allowReconnectPromt = allowReconnectPromt, ProductInfo = productInfo0, newProductInfo = productInfo, deviceIDTableData = productTableData }.ConfirmPortalDetails);
 
                                     break;
 

@@ -1,242 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Infragistics.XamarinForms.Controls.Charts;
 using Microsoft.AppCenter.Crashes;
 using MyApp.Models;
 using MyApp.ViewModels;
-using System;
-using System.Collections.Generic;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace MyApp.Views.Graphs
 {
+    // The constructor MainPage calls and the graph routines the page lacked, written after the sibling graph pages:
+    // five RPM compensation curves over 0..RPMRange as in LambdaTargetVoltsRPMCompGraphPage (32 points, Y = byte - 100),
+    // tune up as the page's own tune down.
     public partial class FuelGraphPage : ContentPage
     {
-        private async void tuneDown_Tapped(object sender, EventArgs e)
+        double width = 0;
+        double height = 0;
+
+        private Action<string> SetActiveRealTimePageCallback;
+        private Action FlashWriteCallback;
+
+        public FuelGraphPage(Action flashWriteCallback, Action<byte[]> graphWriteCallback, BaseViewModel vm, Action<string> setActiveRealTimePageCallback)
         {
             try
             {
-                int tuneIndex = 0;
+                InitializeComponent();
+                BindingContext = vm;
+                SetActiveRealTimePageCallback = setActiveRealTimePageCallback;
+                FlashWriteCallback = flashWriteCallback;
+                GraphWriteCallback = graphWriteCallback;
+                width = Width;
+                height = Height;
+                fuelRPMCompesationLowImage.BackgroundColor = Color.LimeGreen;
+                fuelRPMCompesationLowCruiseImage.BackgroundColor = Color.Transparent;
+                fuelRPMCompesationCruiseImage.BackgroundColor = Color.Transparent;
+                fuelRPMCompesationHighCruiseImage.BackgroundColor = Color.Transparent;
+                fuelRPMCompesationWOTImage.BackgroundColor = Color.Transparent;
+                showHideImage.BackgroundColor = vm.ShowAllGraphLines ? Color.LimeGreen : Color.Transparent;
+                tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
 
-                if (fuelRPMCompesationLowCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 1;
-                }
-                else if (fuelRPMCompesationCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 2;
-                }
-                else if (fuelRPMCompesationHighCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 3;
-                }
-                else if (fuelRPMCompesationWOTImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 4;
-                }
-
-                List<ChartDataPoint> chartData = (List<ChartDataPoint>)chart.Series[tuneIndex].ItemsSource;
-                double selectedMapValue = ((List<ChartDataPoint>)chart.Series[5].ItemsSource)[0].X;
-                double yMin = ((NumericYAxis)this.chart.Axes[1]).MinimumValue;
-                double adjustment = 1;
-
-                int tuningModeIndex = tuningModePicker.SelectedIndex;
-                switch (tuningModeIndex)
-                {
-                    case 1: // RPM
-                        foreach (ChartDataPoint dataPoint in chartData)
-                        {
-                            if ((dataPoint.Y-adjustment) >= yMin)
-                            {
-                                dataPoint.Y -= adjustment;
-                            }
-                            else
-                            {
-                                dataPoint.Y = yMin;
-                            }
-                        }
-                        break;
-                    case 3: // MAP Above
-                        foreach (ChartDataPoint dataPoint in chartData)
-                        {
-                            if(dataPoint.X >= selectedMapValue)
-                            {
-                                if ((dataPoint.Y - adjustment) >= yMin)
-                                {
-                                    dataPoint.Y -= adjustment;
-                                }
-                                else
-                                {
-                                    dataPoint.Y = yMin;
-                                }
-                            }
-                        }
-                        break;
-                    case 2: // MAP Below
-                        foreach (ChartDataPoint dataPoint in chartData)
-                        {
-                            if (dataPoint.X <= selectedMapValue)
-                            {
-                                if ((dataPoint.Y - adjustment) >= yMin)
-                                {
-                                    dataPoint.Y -= adjustment;
-                                }
-                                else
-                                {
-                                    dataPoint.Y = yMin;
-                                }
-                            }
-                        }
-                        break;
-                    case 0: // MAP
-                        foreach (ChartDataPoint dataPoint in chartData)
-                        {
-                            if (dataPoint.X == selectedMapValue)
-                            {
-                                if ((dataPoint.Y - adjustment) >= yMin)
-                                {
-                                    dataPoint.Y -= adjustment;
-                                }
-                                else
-                                {
-                                    dataPoint.Y = yMin;
-                                }
-                                break;
-                            }
-                        }
-                        break;
-                    case 4: // MAP Row
-                        foreach (ChartDataPoint dataPoint in chartData)
-                        {
-                            if (dataPoint.X == selectedMapValue)
-                            {
-                                foreach (ChartDataPoint data in chartData)
-                                {
-                                    data.Y = dataPoint.Y;
-                                }
-
-                                break;
-                            }
-                        }
-                        break;
-                }
-
-                // Forces graph refresh
-                chart.Series[tuneIndex].ItemsSource = chartData;
-
-                SetGraphInfoLabel();
-                await OnImageReleased(this, EventArgs.Empty);
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-        private void tuneLeft_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-                int tuneIndex = 0;
-
-                if (fuelRPMCompesationLowCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 1;
-                }
-                else if (fuelRPMCompesationCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 2;
-                }
-                else if (fuelRPMCompesationHighCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 3;
-                }
-                else if (fuelRPMCompesationWOTImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 4;
-                }
-
-                List<ChartDataPoint> adjustmentPoint = new List<ChartDataPoint>();
-                List<ChartDataPoint> chartData = (List<ChartDataPoint>)chart.Series[tuneIndex].ItemsSource;
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)chart.Series[5].ItemsSource;
-
-                var currentMapCell = chartData.Find(p => p.X == adjustmentPoints[0].X);
-                int currentIndex = chartData.IndexOf(currentMapCell);
-
-                if (currentIndex >= 1)
-                {
-                    adjustmentPoint.Add(new ChartDataPoint(chartData[currentIndex - 1].X, ((NumericYAxis)this.chart.Axes[1]).MinimumValue));
-                    adjustmentPoint.Add(new ChartDataPoint(chartData[currentIndex - 1].X, ((NumericYAxis)this.chart.Axes[1]).MaximumValue));
-                    chart.Series[5].ItemsSource = adjustmentPoint;
-
-                    SetGraphInfoLabel();
-                }
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-        private void tuneRight_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-                int tuneIndex = 0;
-
-                if (fuelRPMCompesationLowCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 1;
-                }
-                else if (fuelRPMCompesationCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 2;
-                }
-                else if (fuelRPMCompesationHighCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 3;
-                }
-                else if (fuelRPMCompesationWOTImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 4;
-                }
-
-                List<ChartDataPoint> adjustmentPoint = new List<ChartDataPoint>();
-                List<ChartDataPoint> chartData = (List<ChartDataPoint>)chart.Series[tuneIndex].ItemsSource;
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)chart.Series[5].ItemsSource;
-
-                var currentMapCell = chartData.Find(p => p.X == adjustmentPoints[0].X);
-                int currentIndex = chartData.IndexOf(currentMapCell);
-
-                if (currentIndex + 1 < chartData.Count)
-                {
-                    adjustmentPoint.Add(new ChartDataPoint(chartData[currentIndex + 1].X, ((NumericYAxis)this.chart.Axes[1]).MinimumValue));
-                    adjustmentPoint.Add(new ChartDataPoint(chartData[currentIndex + 1].X, ((NumericYAxis)this.chart.Axes[1]).MaximumValue));
-                    chart.Series[5].ItemsSource = adjustmentPoint;
-
-                    SetGraphInfoLabel();
-                }
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-        
-        private void showHideImage_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-                BaseViewModel currentView = (BaseViewModel)this.BindingContext;
-                if (showHideImage.BackgroundColor == Color.Transparent)
-                {
-                    // Show all graph lines
-                    showHideImage.BackgroundColor = Color.LimeGreen;
-                    currentView.ShowAllGraphLines = true;
-                }
-                else
-                {
-                    // Hide all graph lines
-                    showHideImage.BackgroundColor = Color.Transparent;
-                    currentView.ShowAllGraphLines = false;
-                }
                 BindGraph();
             }
             catch (Exception ex)
@@ -245,194 +47,186 @@ namespace MyApp.Views.Graphs
             }
         }
 
-        private async void initialiseGraph_Tapped(object sender, EventArgs e)
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        BindGraph();
+                    });
+                });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnDisappearing()
         {
             try
             {
-                int tuneIndex = 0;
+                SetActiveRealTimePageCallback("ChartsPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
 
-                if (fuelRPMCompesationLowCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 1;
-                }
-                else if (fuelRPMCompesationCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 2;
-                }
-                else if (fuelRPMCompesationHighCruiseImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 3;
-                }
-                else if (fuelRPMCompesationWOTImage.BackgroundColor == Color.LimeGreen)
-                {
-                    tuneIndex = 4;
-                }
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            try
+            {
+                base.OnSizeAllocated(width, height);
 
-                List<ChartDataPoint> chartData = (List<ChartDataPoint>)chart.Series[tuneIndex].ItemsSource;
-                double selectedMapValue = ((List<ChartDataPoint>)chart.Series[5].ItemsSource)[0].X;
-
-                foreach (ChartDataPoint dataPoint in chartData)
+                if (this.width != width || this.height != height)
                 {
-                    if (dataPoint.X == selectedMapValue)
+                    this.width = width;
+                    this.height = height;
+                    UpdateLayout();
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private void UpdateLayout()
+        {
+            horizontalGridView.IsVisible = width > height;
+            verticalGridView.IsVisible = width <= height;
+            rotateDeviceImage.IsAnimationPlaying = width <= height;
+        }
+
+        // Series 0..4: low, low cruise, cruise, high cruise, WOT; Series[5] the adjustment cursor.
+        private int SelectedSeries()
+        {
+            Image[] images = { fuelRPMCompesationLowImage, fuelRPMCompesationLowCruiseImage, fuelRPMCompesationCruiseImage, fuelRPMCompesationHighCruiseImage, fuelRPMCompesationWOTImage };
+            return Math.Max(0, Array.FindIndex(images, image => image.BackgroundColor == Color.LimeGreen));
+        }
+
+        void BindGraph()
+        {
+            try
+            {
+                SetupTable setup = App.SharedConnectedDevice.SetupTableData;
+                byte[][] curves =
+                {
+                    setup.LowCompensationPressureChartData, setup.LowCruiseCompensationPressureChartData, setup.CruiseCompensationPressureChartData,
+                    setup.HighCruiseCompensationPressureChartData, setup.WOTCompensationPressureChartData
+                };
+                string[] names = { "Low", "Low Cruise", "Cruise", "High Cruise", "WOT" };
+                int selected = SelectedSeries();
+                bool showAll = showHideImage.BackgroundColor != Color.Transparent;
+
+                title.Text = "Fuel Graph (" + names[selected] + ") - RPM Compensation";
+                XAxis.MaximumValue = setup.RPMRange;
+
+                for (int c = 0; c < curves.Length; c++)
+                {
+                    List<ChartDataPoint> points = new List<ChartDataPoint>();
+                    if (showAll || c == selected)
                     {
-                        foreach (ChartDataPoint data in chartData)
+                        for (int i = 0; i < curves[c].Length; i++)
                         {
-                            data.Y = dataPoint.Y;
+                            points.Add(new ChartDataPoint(Convert.ToDouble(setup.RPMRange) / curves[c].Length * i, Convert.ToDouble(curves[c][i]) - 100));
                         }
-
-                        break;
                     }
+                    chart.Series[c].ItemsSource = points;
+                }
+
+                if (chart.Series[5].ItemsSource == null)
+                {
+                    chart.Series[5].ItemsSource = new List<ChartDataPoint>
+                    {
+                        new ChartDataPoint(XAxis.MinimumValue, YAxis.MinimumValue),
+                        new ChartDataPoint(XAxis.MinimumValue, YAxis.MaximumValue)
+                    };
+                }
+
+                SetGraphInfoLabel();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        public void SetGraphInfoLabel()
+        {
+            try
+            {
+                List<ChartDataPoint> points = (List<ChartDataPoint>)chart.Series[SelectedSeries()].ItemsSource;
+                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)chart.Series[5].ItemsSource;
+                ChartDataPoint point = points.First(x => x.X >= adjustmentPoints[0].X);
+
+                infoLabel.Text = "RPM: " + Math.Round(point.X, 2) + "; Compensation: " + Math.Round(point.Y) + "%";
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        private async void tuneUp_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+                int tuneIndex = SelectedSeries();
+                List<ChartDataPoint> chartData = (List<ChartDataPoint>)chart.Series[tuneIndex].ItemsSource;
+                double selectedValue = ((List<ChartDataPoint>)chart.Series[5].ItemsSource)[0].X;
+                double yMax = ((NumericYAxis)chart.Axes[1]).MaximumValue;
+                double adjustment = 1;
+
+                switch (tuningModePicker.SelectedIndex)
+                {
+                    case 1: // all points
+                        foreach (ChartDataPoint dataPoint in chartData)
+                        {
+                            dataPoint.Y = Math.Min(dataPoint.Y + adjustment, yMax);
+                        }
+                        break;
+                    case 3: // points right of the cursor
+                        foreach (ChartDataPoint dataPoint in chartData.Where(p => p.X >= selectedValue))
+                        {
+                            dataPoint.Y = Math.Min(dataPoint.Y + adjustment, yMax);
+                        }
+                        break;
+                    case 2: // points left of the cursor
+                        foreach (ChartDataPoint dataPoint in chartData.Where(p => p.X <= selectedValue))
+                        {
+                            dataPoint.Y = Math.Min(dataPoint.Y + adjustment, yMax);
+                        }
+                        break;
+                    case 0: // the cursor's point
+                        foreach (ChartDataPoint dataPoint in chartData.Where(p => p.X == selectedValue).Take(1))
+                        {
+                            dataPoint.Y = Math.Min(dataPoint.Y + adjustment, yMax);
+                        }
+                        break;
+                    case 4: // all to the cursor's value
+                        ChartDataPoint cursorPoint = chartData.Find(p => p.X == selectedValue);
+                        if (cursorPoint != null)
+                        {
+                            foreach (ChartDataPoint data in chartData)
+                            {
+                                data.Y = cursorPoint.Y;
+                            }
+                        }
+                        break;
                 }
 
                 chart.Series[tuneIndex].ItemsSource = chartData;
 
                 SetGraphInfoLabel();
                 await OnImageReleased(this, EventArgs.Empty);
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-
-        private void low_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-                if (fuelRPMCompesationLowImage.BackgroundColor != Color.LimeGreen)
-                {
-                    fuelRPMCompesationLowImage.BackgroundColor = Color.LimeGreen;
-                    fuelRPMCompesationLowCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationHighCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationWOTImage.BackgroundColor = Color.Transparent;
-
-                    BindGraph();
-                }
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-
-        private void lowCruise_Tapped(object sender, EventArgs e)
-        {
-            try 
-            {
-                if (fuelRPMCompesationLowCruiseImage.BackgroundColor != Color.LimeGreen)
-                {
-                    fuelRPMCompesationLowImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationLowCruiseImage.BackgroundColor = Color.LimeGreen;
-                    fuelRPMCompesationCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationHighCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationWOTImage.BackgroundColor = Color.Transparent;
-                    
-                    BindGraph();
-                }
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-
-        }
-
-        private void cruise_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-                if (fuelRPMCompesationCruiseImage.BackgroundColor != Color.LimeGreen)
-                {
-                    fuelRPMCompesationLowImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationLowCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationCruiseImage.BackgroundColor = Color.LimeGreen;
-                    fuelRPMCompesationHighCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationWOTImage.BackgroundColor = Color.Transparent;
-
-                    BindGraph();
-                }
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-
-        private void highCruise_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-                if (fuelRPMCompesationHighCruiseImage.BackgroundColor != Color.LimeGreen)
-                {
-                    fuelRPMCompesationLowImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationLowCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationHighCruiseImage.BackgroundColor = Color.LimeGreen;
-                    fuelRPMCompesationWOTImage.BackgroundColor = Color.Transparent;
-
-                    BindGraph();
-                }
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-
-        private void wot_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-                if (fuelRPMCompesationWOTImage.BackgroundColor != Color.LimeGreen)
-                {
-                    fuelRPMCompesationLowImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationLowCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationHighCruiseImage.BackgroundColor = Color.Transparent;
-                    fuelRPMCompesationWOTImage.BackgroundColor = Color.LimeGreen;
-
-                    BindGraph();
-                }
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-
-        private void flashWrite_Tapped(object sender, EventArgs e)
-        {
-            FlashWriteCallback();
-        }
-
-        private void tuningModePicker_SelectedIndexChanged(object sender, EventArgs e)
-        {
-            try
-            {
-                ((BaseViewModel)this.BindingContext).GraphTuningModeIndex = tuningModePicker.SelectedIndex;
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex);
-            }
-        }
-
-        private void tuneMenu_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-                BaseViewModel currentView = (BaseViewModel)this.BindingContext;
-                if (currentView.GraphTuneOptionsSize == 0)
-                {
-                    // Show
-                    currentView.GraphTuneOptionsSize = 175;
-                }
-                else
-                {
-                    // Hide
-                    currentView.GraphTuneOptionsSize = 0;
-                }
             }
             catch (Exception ex)
             {

@@ -1,556 +1,208 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Infragistics.XamarinForms.Controls.Charts;
 using Microsoft.AppCenter.Crashes;
 using MyApp.Models;
+using MyApp.ViewModels;
 using Xamarin.Forms;
 
 namespace MyApp.Views.Graphs
 {
+    // The constructor MainPage calls, the fields and the graph binding the page lacked, written after the sibling graph
+    // pages (curves over 0..MapScale / 10 bar as in FuelSetpointGraphPage, settings bounded by the limit table as in
+    // TimingMatrixPage). The encodings are the inverse of SendToFile's and of the split-fuel handlers'.
     public partial class FuelLoadGraphPage : ContentPage
     {
-        public void SetGraphInfoLabel()
+        double width = 0;
+        double height = 0;
+        private bool loadCompleted = false;
+
+        private Action<string> SetActiveRealTimePageCallback;
+        private Action FlashWriteCallback;
+        private Action<byte, byte, byte> ThreePartWriteCallback;
+        private Action<byte[]> GraphWriteCallback;
+
+        public FuelLoadGraphPage(Action flashWriteCallback, Action<byte, byte, byte> threePartWriteCallback, Action<byte[]> graphWriteCallback, BaseViewModel vm, Action<string> setActiveRealTimePageCallback)
         {
             try
             {
-                var baseLineID = 0; //Map Graph
-                if (fuelingImage.BackgroundColor == Color.LimeGreen)
-                {
-                    baseLineID = 1;
-                } //Fuel Load Graph
-
-
-                List<ChartDataPoint> baseLinePoints = (List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource; //Map Graph
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)(chart.Series[7].ItemsSource);
-
-                ChartDataPoint closestValue = baseLinePoints.First(x => x.X >= adjustmentPoints[0].X); //Map Graph
-
-                infoLabel.Text = "Map: " + System.Math.Round(closestValue.X, 2) + " Bar; " +
-                                 "Milliseconds: " + System.Math.Round(closestValue.Y, 1);
-            }
-            catch (Exception e)
-            {
-                Crashes.TrackError(e);
-            }
-        }
-
-        async void tuneUp_Tapped(System.Object sender, System.EventArgs e)
-        {
-            try
-            {
-                var baseLineID = 0; //Map Graph
-                if (fuelingImage.BackgroundColor == Color.LimeGreen)
-                {
-                    baseLineID = 1;
-                } //Fuel Load Graph
-
-
-                List<ChartDataPoint> baseLinePoints = (List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource; //Map Graph
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)(chart.Series[7].ItemsSource);
-                double adjustPointX = adjustmentPoints[0].X;
-
-                NumericYAxis verticalAxis = (NumericYAxis)chart.Axes[1];
-                double MAX = verticalAxis.MaximumValue;
-                double increment = 1;
-                if (incrementModeImage.Source.ToString() == "File: icon_decimaldecrease.png")
-                {
-                    increment = 0.1;
-                }
-
-
-                var tuningMode = tuningModePicker.SelectedIndex;
-                switch (tuningMode)
-                {
-                    case 0: //Single Point Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.X == adjustPointX)
-                            {
-                                if (point.Y + increment <= MAX) { point.Y = point.Y + increment; }
-                                else { point.Y = MAX; }
-
-                                break;
-                            }
-                        }
-
-                        break;
-                    case 1: //All Points Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.Y + increment <= MAX) { point.Y = point.Y + increment; }
-                            else { point.Y = MAX; }
-                        }
-
-
-                        break;
-                    case 2: //Lower Points Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.X <= adjustPointX)
-                            {
-                                if (point.Y + increment <= MAX) { point.Y = point.Y + increment; }
-                                else { point.Y = MAX; }
-                            }
-                        }
-
-
-                        break;
-                    case 3: //Upper Points Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.X >= adjustPointX)
-                            {
-                                if (point.Y + increment <= MAX) { point.Y = point.Y + increment; }
-                                else { point.Y = MAX; }
-                            }
-                        }
-
-                        break;
-                    case 4: //Flatten Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.X == adjustPointX)
-                            {
-                                foreach (ChartDataPoint point1 in baseLinePoints)
-                                {
-                                    point1.Y = point.Y;
-                                }
-
-                                break;
-                            }
-                        }
-
-                        break;
-                }
-
-                chart.Series[baseLineID].ItemsSource = baseLinePoints;
-                SetGraphInfoLabel();
-                await SendToFile();
-            }
-            catch (Exception exception)
-            {
-                Crashes.TrackError(exception);
-            }
-        }
-
-        async void tuneDown_Tapped(System.Object sender, System.EventArgs e)
-        {
-            try
-            {
-                var baseLineID = 0; //Map Graph
-                if (fuelingImage.BackgroundColor == Color.LimeGreen)
-                {
-                    baseLineID = 1;
-                } //Fuel Load Graph
-
-
-                List<ChartDataPoint> baseLinePoints = (List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource; //Map Graph
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)(chart.Series[7].ItemsSource);
-                double adjustPointX = adjustmentPoints[0].X;
-
-                NumericYAxis verticalAxis = (NumericYAxis)chart.Axes[1];
-                double MIN = verticalAxis.MinimumValue;
-                double increment = 1;
-                if (incrementModeImage.Source.ToString() == "File: icon_decimaldecrease.png")
-                {
-                    increment = 0.1;
-                }
-
-
-                var tuningMode = tuningModePicker.SelectedIndex;
-                switch (tuningMode)
-                {
-                    case 0: //Single Point Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.X == adjustPointX)
-                            {
-                                if (point.Y - increment >= MIN) { point.Y = point.Y - increment; }
-                                else { point.Y = MIN; }
-
-                                break;
-                            }
-                        }
-
-                        break;
-                    case 1: //All Points Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.Y - increment >= MIN) { point.Y = point.Y - increment; }
-                            else { point.Y = MIN; }
-                        }
-
-
-                        break;
-                    case 2: //Lower Points Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.X <= adjustPointX)
-                            {
-                                if (point.Y - increment >= MIN) { point.Y = point.Y - increment; }
-                                else { point.Y = MIN; }
-                            }
-                        }
-
-
-                        break;
-                    case 3: //Upper Points Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.X >= adjustPointX)
-                            {
-                                if (point.Y - increment >= MIN) { point.Y = point.Y - increment; }
-                                else { point.Y = MIN; }
-                            }
-                        }
-
-                        break;
-                    case 4: //Flatten Mode
-                        foreach (ChartDataPoint point in baseLinePoints)
-                        {
-                            if (point.X == adjustPointX)
-                            {
-                                foreach (ChartDataPoint point1 in baseLinePoints)
-                                {
-                                    point1.Y = point.Y;
-                                }
-
-                                break;
-                            }
-                        }
-
-                        break;
-                }
-
-                chart.Series[baseLineID].ItemsSource = baseLinePoints;
-                SetGraphInfoLabel();
-                await SendToFile();
-            }
-            catch (Exception exception)
-            {
-                Crashes.TrackError(exception);
-            }
-        }
-
-        void tuneLeft_Tapped(System.Object sender, System.EventArgs e)
-        {
-            try
-            {
-                var baseLineID = 0; //Map Graph
-                if (fuelingImage.BackgroundColor == Color.LimeGreen)
-                {
-                    baseLineID = 1;
-                } //Fuel Load Graph
-
-                List<ChartDataPoint> newAdjustmentPoints = new List<ChartDataPoint>();
-                List<ChartDataPoint> baseLinePoints = (List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource; //Map Graph
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)(chart.Series[7].ItemsSource);
-
-                ChartDataPoint selectedPoint = baseLinePoints.Find(p => p.X == adjustmentPoints[0].X);
-
-                int tempIndex = baseLinePoints.IndexOf(selectedPoint);
-                if (tempIndex >= 1)
-                {
-                    newAdjustmentPoints.Add(new ChartDataPoint(baseLinePoints[tempIndex - 1].X,
-                        ((NumericYAxis)chart.Axes[1]).MinimumValue));
-                    newAdjustmentPoints.Add(new ChartDataPoint(baseLinePoints[tempIndex - 1].X,
-                        ((NumericYAxis)chart.Axes[1]).MaximumValue));
-                    chart.Series[7].ItemsSource = newAdjustmentPoints;
-
-                    SetGraphInfoLabel();
-                }
-            }
-            catch (Exception exception)
-            {
-                Crashes.TrackError(exception);
-            }
-        }
-
-        void tuneRight_Tapped(System.Object sender, System.EventArgs e)
-        {
-            try
-            {
-                var baseLineID = 0; //Map Graph
-                if (fuelingImage.BackgroundColor == Color.LimeGreen)
-                {
-                    baseLineID = 1;
-                } //Fuel Load Graph
-
-                List<ChartDataPoint> newAdjustmentPoints = new List<ChartDataPoint>();
-                List<ChartDataPoint> baseLinePoints = (List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource; //Map Graph
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)(chart.Series[7].ItemsSource);
-
-                ChartDataPoint selectedPoint = baseLinePoints.Find(p => p.X == adjustmentPoints[0].X);
-
-                int tempIndex = baseLinePoints.IndexOf(selectedPoint);
-                if (tempIndex < baseLinePoints.Count - 1)
-                {
-                    newAdjustmentPoints.Add(new ChartDataPoint(baseLinePoints[tempIndex + 1].X,
-                        ((NumericYAxis)chart.Axes[1]).MinimumValue));
-                    newAdjustmentPoints.Add(new ChartDataPoint(baseLinePoints[tempIndex + 1].X,
-                        ((NumericYAxis)chart.Axes[1]).MaximumValue));
-                    chart.Series[7].ItemsSource = newAdjustmentPoints;
-
-                    SetGraphInfoLabel();
-                }
-            }
-            catch (Exception exception)
-            {
-                Crashes.TrackError(exception);
-            }
-        }
-
-        void showHideImage_Tapped(System.Object sender, System.EventArgs e)
-        {
-            try
-            {
-                var viewModel = (ViewModels.BaseViewModel)BindingContext;
-
-                if (showHideImage.BackgroundColor == Color.Transparent)
-                {
-                    showHideImage.BackgroundColor = Color.LimeGreen;
-                    viewModel.ShowAllGraphLines = true;
-                }
-                else
-                {
-                    showHideImage.BackgroundColor = Color.Transparent;
-                    viewModel.ShowAllGraphLines = false;
-                }
+                InitializeComponent();
+                BindingContext = vm;
+                SetActiveRealTimePageCallback = setActiveRealTimePageCallback;
+                FlashWriteCallback = flashWriteCallback;
+                ThreePartWriteCallback = threePartWriteCallback;
+                GraphWriteCallback = graphWriteCallback;
+                width = Width;
+                height = Height;
+                fuelingImage.BackgroundColor = Color.LimeGreen;
+                microImage.BackgroundColor = Color.Transparent;
+                showHideImage.BackgroundColor = vm.ShowAllGraphLines ? Color.LimeGreen : Color.Transparent;
+                tuningModePicker.SelectedIndex = vm.GraphTuningModeIndex;
+                splitFuelPicker.SelectedIndex = 0;
 
                 BindGraph();
+                BuildSettings();
             }
-            catch (Exception exception)
+            catch (Exception ex)
             {
-                Crashes.TrackError(exception);
+                Crashes.TrackError(ex);
             }
         }
 
-        async void initialiseGraph_Tapped(System.Object sender, System.EventArgs e)
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
+                MessagingCenter.Subscribe<object, object>(this, "ReloadPage", (sender, args) =>
+                {
+                    loadCompleted = false;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        BindGraph();
+                        BuildSettings();
+                    });
+                });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnDisappearing()
         {
             try
             {
-                var baseLineID = 0; //Map Graph
-                if (fuelingImage.BackgroundColor == Color.LimeGreen)
+                SetActiveRealTimePageCallback("ChartsPage");
+                MessagingCenter.Unsubscribe<object, object>(this, "ReloadPage");
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            try
+            {
+                base.OnSizeAllocated(width, height);
+
+                if (this.width != width || this.height != height)
                 {
-                    baseLineID = 1;
-                } //Fuel Load Graph
+                    this.width = width;
+                    this.height = height;
+                    UpdateLayout();
+                }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+        }
 
-                List<ChartDataPoint> baseLinePoints = (List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource; //Map Graph
+        private void UpdateLayout()
+        {
+            horizontalGridView.IsVisible = width > height;
+            verticalGridView.IsVisible = width <= height;
+            rotateDeviceImage.IsAnimationPlaying = width <= height;
+        }
 
-                List<ChartDataPoint> adjustmentPoints = (List<ChartDataPoint>)(chart.Series[7].ItemsSource);
-                double adjustPointX = adjustmentPoints[0].X;
+        // Series[0] micro-fuel curve, Series[1] MAP fuel curve, Series[2..6] the five split-fuel markers,
+        // Series[7] the adjustment cursor.
+        void BindGraph()
+        {
+            try
+            {
+                SetupTable setup = App.SharedConnectedDevice.SetupTableData;
+                double mapRange = Convert.ToDouble(setup.MapScale) / 10;
+                bool showAll = showHideImage.BackgroundColor != Color.Transparent;
+                bool fuelSelected = fuelingImage.BackgroundColor == Color.LimeGreen;
+                bool percentMode = setup.FuelTuningMode == 4;
 
-                foreach (ChartDataPoint point in baseLinePoints)
+                XAxis.MaximumValue = mapRange;
+                YAxis.MaximumValue = percentMode ? (fuelSelected ? 510 : 255) : 25.5;
+                title.Text = fuelSelected ? "Fuel Load Graph (MAP)" : "Fuel Load Graph (Micro Fuel)";
+
+                List<ChartDataPoint> microPoints = new List<ChartDataPoint>();
+                if (showAll || !fuelSelected)
                 {
-                    if (point.X == adjustPointX)
+                    byte[] data = setup.MicroFuelVacuumCorrectionChartData;
+                    for (int i = 0; i < data.Length; i++)
                     {
-                        foreach (ChartDataPoint point1 in baseLinePoints)
-                        {
-                            point1.Y = point.Y;
-                        }
-
-                        break;
+                        microPoints.Add(new ChartDataPoint(mapRange / data.Length * i, percentMode ? data[i] : data[i] / 10d));
                     }
                 }
 
-                chart.Series[baseLineID].ItemsSource = baseLinePoints;
+                List<ChartDataPoint> fuelPoints = new List<ChartDataPoint>();
+                if (showAll || fuelSelected)
+                {
+                    byte[] data = setup.ManifoldVSFuelPressureChartData;
+                    for (int i = 0; i < data.Length; i++)
+                    {
+                        fuelPoints.Add(new ChartDataPoint(mapRange / data.Length * i, percentMode ? data[i] * 2d : data[i] / 10d));
+                    }
+                }
+
+                chart.Series[0].ItemsSource = microPoints;
+                chart.Series[1].ItemsSource = fuelPoints;
+
+                int[] splits = { setup.FirstSplitFuel, setup.SecondSplitFuel, setup.ThirdSplitFuel, setup.FourthSplitFuel, setup.FifthSplitFuel };
+                for (int i = 0; i < splits.Length; i++)
+                {
+                    double x = Convert.ToDouble(splits[i]) * setup.MapScale / 2550;
+                    chart.Series[2 + i].ItemsSource = new List<ChartDataPoint> { new ChartDataPoint(x, 0), new ChartDataPoint(x, 20) };
+                }
+
+                // The cursor stands on the selected curve's point nearest to where it stood (the curves have 32 and 64 points).
+                double cursorX = chart.Series[7].ItemsSource == null ? 0 : ((List<ChartDataPoint>)chart.Series[7].ItemsSource)[0].X;
+                cursorX = (fuelSelected ? fuelPoints : microPoints).OrderBy(p => Math.Abs(p.X - cursorX)).First().X;
+                chart.Series[7].ItemsSource = new List<ChartDataPoint>
+                {
+                    new ChartDataPoint(cursorX, YAxis.MinimumValue),
+                    new ChartDataPoint(cursorX, YAxis.MaximumValue)
+                };
+
                 SetGraphInfoLabel();
-                await SendToFile();
             }
-            catch (Exception exception)
+            catch (Exception ex)
             {
-                Crashes.TrackError(exception);
-            }
-        }
-
-        void microImage_Tapped(System.Object sender, System.EventArgs e)
-        {
-            try
-            {
-                if (microImage.BackgroundColor == Color.Transparent)
-                {
-                    fuelingImage.BackgroundColor = Color.Transparent;
-                    microImage.BackgroundColor = Color.LimeGreen;
-                    BindGraph();
-                }
-            }
-            catch (Exception exception)
-            {
-                Crashes.TrackError(exception);
+                Crashes.TrackError(ex);
             }
         }
 
-        void fuelingImage_Tapped(System.Object sender, System.EventArgs e)
+        // The settings dialog: fuel offset (register 123, ms x 10) and fuel ratio (register 3), hidden or bounded by the limit table.
+        void BuildSettings()
         {
             try
             {
-                if (fuelingImage.BackgroundColor == Color.Transparent)
+                LimitTable limits = App.SharedConnectedDevice.LimitTableData;
+                SetupTable setup = App.SharedConnectedDevice.SetupTableData;
+
+                fuelOffsetNumericUpDown.IsVisible = !(limits.FuelOffsetMin == 255 && limits.FuelOffsetMax == 255);
+                fuelOffsetNumericUpDown.IsEnabled = limits.FuelOffsetMin != limits.FuelOffsetMax;
+                if (fuelOffsetNumericUpDown.IsVisible && fuelOffsetNumericUpDown.IsEnabled)
                 {
-                    fuelingImage.BackgroundColor = Color.LimeGreen;
-                    microImage.BackgroundColor = Color.Transparent;
-                    BindGraph();
+                    fuelOffsetNumericUpDown.Maximum = limits.FuelOffsetMax;
+                    fuelOffsetNumericUpDown.Minimum = limits.FuelOffsetMin;
                 }
-            }
-            catch (Exception exception)
-            {
-                Crashes.TrackError(exception);
-            }
-        }
+                fuelOffsetNumericUpDown.Value = setup.FuelOffset / 10d;
 
-        void incrementMode_Tapped(System.Object sender, System.EventArgs e)
-        {
-            try
-            {
-                if (incrementModeImage.Source.ToString() == "File: icon_decimaldecrease.png")
+                fuelRatioNumericUpDown.IsVisible = !(limits.InjectorRatioMin == 255 && limits.InjectorRatioMax == 255);
+                fuelRatioNumericUpDown.IsEnabled = limits.InjectorRatioMin != limits.InjectorRatioMax;
+                if (fuelRatioNumericUpDown.IsVisible && fuelRatioNumericUpDown.IsEnabled)
                 {
-                    incrementModeImage.Source = ImageSource.FromFile("icon_decimalincrease.png");
+                    fuelRatioNumericUpDown.Maximum = limits.InjectorRatioMax;
+                    fuelRatioNumericUpDown.Minimum = limits.InjectorRatioMin;
                 }
-                else
-                {
-                    incrementModeImage.Source = ImageSource.FromFile("icon_decimaldecrease.png");
-                }
+                fuelRatioNumericUpDown.Value = setup.InjectorRatio;
+
+                loadCompleted = true;
             }
-            catch (Exception exception)
+            catch (Exception ex)
             {
-                Crashes.TrackError(exception);
-            }
-        }
-
-        void tuneSplitFuelLeft_Tapped(System.Object sender, System.EventArgs e)
-        {
-            try
-            {
-                // Set baseline via microgrid or fuelgrid
-                int baseLineID = 0;
-
-                if (fuelingImage.BackgroundColor == Color.LimeGreen) { baseLineID = 1; }
-
-                double tunePointLockIncrement = ((NumericXAxis)chart.Axes[0]).Interval;
-                if (((List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource).Count > 0)
-                {
-                    tunePointLockIncrement = ((List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource)[1].X - ((List<ChartDataPoint>)chart.Series[baseLineID].ItemsSource)[0].X;
-                }
-                tunePointLockIncrement /= 4;
-
-
-                double firstXValue = 0;
-                double secondXValue = 0;
-                double thirdXValue = 0;
-                double fourthXValue = 0;
-                double fifthXValue = 0;
-
-
-                List<ChartDataPoint> allLinesLockPoints = new List<ChartDataPoint>();
-                List<ChartDataPoint> lockLinePoints = new List<ChartDataPoint>();
-                switch (splitFuelPicker.SelectedIndex)
-                {
-                    case 0:
-                        firstXValue = ((List<ChartDataPoint>)chart.Series[2].ItemsSource)[0].X;
-                        if ((firstXValue - tunePointLockIncrement) >
-                            ((NumericXAxis)chart.Axes[0]).MinimumValue)
-                        {
-                            firstXValue -= tunePointLockIncrement;
-                        }
-                        else
-                        {
-                            firstXValue = ((NumericXAxis)chart.Axes[0]).MinimumValue;
-                        }
-
-
-                        allLinesLockPoints.Add(new ChartDataPoint(firstXValue, 0));
-                        allLinesLockPoints.Add(new ChartDataPoint(firstXValue, 20));
-                        chart.Series[2].ItemsSource = allLinesLockPoints;
-                        
-                        App.SharedConnectedDevice.SetupTableData.FirstSplitFuel = Convert.ToInt32(Math.Round(Convert.ToDecimal(Convert.ToDecimal(firstXValue) * Convert.ToDecimal(255) / Convert.ToDecimal(App.SharedConnectedDevice.SetupTableData.MapScale)) * 10, 0));
-                        ThreePartWriteCallback((byte) 230, (byte) 93,
-                            (byte) App.SharedConnectedDevice.SetupTableData.FirstSplitFuel);
-                        break;
-                    case 1:
-                        secondXValue = ((List<ChartDataPoint>)chart.Series[3].ItemsSource)[0].X;
-                        firstXValue = ((List<ChartDataPoint>)chart.Series[2].ItemsSource)[0].X;
-                        if ((secondXValue - tunePointLockIncrement) > firstXValue)
-                        {
-                            secondXValue -= tunePointLockIncrement;
-                        }
-                        else
-                        {
-                            secondXValue = firstXValue;
-                        }
-
-                        allLinesLockPoints.Add(new ChartDataPoint(secondXValue, 0));
-                        allLinesLockPoints.Add(new ChartDataPoint(secondXValue, 20));
-                        chart.Series[3].ItemsSource = allLinesLockPoints;
-
-                        App.SharedConnectedDevice.SetupTableData.SecondSplitFuel = Convert.ToInt32(Math.Round(Convert.ToDecimal(Convert.ToDecimal(secondXValue) * Convert.ToDecimal(255) / Convert.ToDecimal(App.SharedConnectedDevice.SetupTableData.MapScale)) * 10, 0));
-                        ThreePartWriteCallback((byte) 230, (byte) 40,
-                            (byte) App.SharedConnectedDevice.SetupTableData.SecondSplitFuel);
-                        break;
-                    case 2:
-                        thirdXValue = ((List<ChartDataPoint>)chart.Series[4].ItemsSource)[0].X;
-                        secondXValue = ((List<ChartDataPoint>)chart.Series[3].ItemsSource)[0].X;
-                        if ((thirdXValue - tunePointLockIncrement) > secondXValue)
-                        {
-                            thirdXValue -= tunePointLockIncrement;
-                        }
-                        else
-                        {
-                            thirdXValue = secondXValue;
-                        }
-
-                        allLinesLockPoints.Add(new ChartDataPoint(thirdXValue, 0));
-                        allLinesLockPoints.Add(new ChartDataPoint(thirdXValue, 20));
-                        chart.Series[4].ItemsSource = allLinesLockPoints;
-
-                        App.SharedConnectedDevice.SetupTableData.ThirdSplitFuel = Convert.ToInt32(Math.Round(Convert.ToDecimal(Convert.ToDecimal(thirdXValue) * Convert.ToDecimal(255) / Convert.ToDecimal(App.SharedConnectedDevice.SetupTableData.MapScale)) * 10, 0));
-                        ThreePartWriteCallback((byte) 230, (byte) 57,
-                            (byte) App.SharedConnectedDevice.SetupTableData.ThirdSplitFuel);
-                        break;
-                    case 3:
-                        fourthXValue = ((List<ChartDataPoint>)chart.Series[5].ItemsSource)[0].X;
-                        thirdXValue = ((List<ChartDataPoint>)chart.Series[4].ItemsSource)[0].X;
-                        if ((fourthXValue - tunePointLockIncrement) > thirdXValue)
-                        {
-                            fourthXValue -= tunePointLockIncrement;
-                        }
-                        else
-                        {
-                            fourthXValue = thirdXValue;
-                        }
-
-                        allLinesLockPoints.Add(new ChartDataPoint(fourthXValue, 0));
-                        allLinesLockPoints.Add(new ChartDataPoint(fourthXValue, 20));
-                        chart.Series[5].ItemsSource = allLinesLockPoints;
-
-                        App.SharedConnectedDevice.SetupTableData.FourthSplitFuel = Convert.ToInt32(Math.Round(Convert.ToDecimal(Convert.ToDecimal(fourthXValue) * Convert.ToDecimal(255) / Convert.ToDecimal(App.SharedConnectedDevice.SetupTableData.MapScale)) * 10, 0));
-                        ThreePartWriteCallback((byte) 230, (byte) 41,
-                            (byte) App.SharedConnectedDevice.SetupTableData.FourthSplitFuel);
-                        break;
-                    case 4:
-                        fifthXValue = ((List<ChartDataPoint>)chart.Series[6].ItemsSource)[0].X;
-                        fourthXValue = ((List<ChartDataPoint>)chart.Series[5].ItemsSource)[0].X;
-                        if ((fifthXValue - tunePointLockIncrement) > fourthXValue)
-                        {
-                            fifthXValue -= tunePointLockIncrement;
-                        }
-                        else
-                        {
-                            fifthXValue = fourthXValue;
-                        }
-
-                        allLinesLockPoints.Add(new ChartDataPoint(fifthXValue, 0));
-                        allLinesLockPoints.Add(new ChartDataPoint(fifthXValue, 20));
-                        chart.Series[6].ItemsSource = allLinesLockPoints;
-
-                        App.SharedConnectedDevice.SetupTableData.FifthSplitFuel = Convert.ToInt32(Math.Round(Convert.ToDecimal(Convert.ToDecimal(fifthXValue) * Convert.ToDecimal(255) / Convert.ToDecimal(App.SharedConnectedDevice.SetupTableData.MapScale)) * 10, 0));
-                        ThreePartWriteCallback((byte) 230, (byte) 96,
-                            (byte) App.SharedConnectedDevice.SetupTableData.FifthSplitFuel);
-                        break;
-                }
-            }
-            catch (Exception exception)
-            {
-                Crashes.TrackError(exception);
+                Crashes.TrackError(ex);
             }
         }
     }

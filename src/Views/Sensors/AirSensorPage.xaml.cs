@@ -129,6 +129,9 @@ namespace MyApp.Views.Sensors
 			try
 			{
 				activeSensorsAirTempCheckBox.IsChecked = false;
+				activeSensorsAirTempCheckBox.IsVisible = true;
+				activeSensorsAirTempCheckBox.IsEnabled = true;
+				activeSensorsAirTempButton.IsEnabled = true;
 
 				if ((App.SharedConnectedDevice.LimitTableData.AirTempSensorModeMin == 255 && App.SharedConnectedDevice.LimitTableData.AirTempSensorModeMax == 255))
 				{

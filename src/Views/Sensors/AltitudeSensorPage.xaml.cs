@@ -126,6 +126,9 @@ namespace MyApp.Views.Sensors
             {
                 activeSensorsAltitudeCheckBox.IsChecked = false;
                 activeSensorsAltitudeCompensateCheckbox.IsChecked = false;
+                activeSensorsAltitudeCheckBox.IsVisible = true;
+                activeSensorsAltitudeCheckBox.IsEnabled = true;
+                activeSensorsAltitudeCompensateCheckbox.IsEnabled = true;
 
                 if (App.SharedConnectedDevice.LimitTableData.AltitudeSelectionTypeMin == 255 && App.SharedConnectedDevice.LimitTableData.AltitudeSelectionTypeMax == 255)
                 {

@@ -124,6 +124,9 @@ namespace MyApp.Views.Sensors
             {
                 activeSensorsBatteryCheckBox.IsChecked = false;
                 activeSensorsBatteryShowGraphCheckBox.IsChecked = false;
+                activeSensorsBatteryCheckBox.IsVisible = true;
+                activeSensorsBatteryCheckBox.IsEnabled = true;
+                activeSensorsBatteryShowGraphCheckBox.IsEnabled = true;
 
                 if (App.SharedConnectedDevice.LimitTableData.BatterySensorModeMin == App.SharedConnectedDevice.LimitTableData.BatterySensorModeMax && App.SharedConnectedDevice.LimitTableData.BatterySensorModeMin == 255)
                 {

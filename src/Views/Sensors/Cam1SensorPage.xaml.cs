@@ -126,6 +126,9 @@ namespace MyApp.Views.Sensors
             try
             {
                 activeSensorsCam1CheckBox.IsChecked = false;
+                activeSensorsCam1CheckBox.IsVisible = true;
+                activeSensorsCam1CheckBox.IsEnabled = true;
+                activeSensorsCam1Button.IsEnabled = true;
                 if (App.SharedConnectedDevice.LimitTableData.Cam1LevelInputModeMin == 255 && App.SharedConnectedDevice.LimitTableData.Cam1LevelInputModeMax == 255)
                 {
                     activeSensorsCam1CheckBox.IsVisible = false;

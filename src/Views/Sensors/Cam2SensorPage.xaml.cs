@@ -126,6 +126,8 @@ namespace MyApp.Views.Sensors
             try
             {
                 activeSensorsCam2CheckBox.IsChecked = false;
+                activeSensorsCam2CheckBox.IsEnabled = true;
+                activeSensorsCam2Button.IsEnabled = true;
                 if (App.SharedConnectedDevice.LimitTableData.Cam2LevelInputModeMin == 255 && App.SharedConnectedDevice.LimitTableData.Cam2LevelInputModeMax == 255)
                 {
                     activeSensorsCam2CheckBox.IsEnabled = false;

@@ -124,6 +124,9 @@ namespace MyApp.Views.Sensors
             try
             {
                 activeSensorsHomeCheckBox.IsChecked = false;
+                activeSensorsHomeCheckBox.IsVisible = true;
+                activeSensorsHomeCheckBox.IsEnabled = true;
+                homeTeethNumericUpDown.IsEnabled = true;
 
                 if (App.SharedConnectedDevice.LimitTableData.SynchronizingToothMin == 255 &&
                     App.SharedConnectedDevice.LimitTableData.SynchronizingToothMax == 255)

@@ -114,6 +114,10 @@ namespace MyApp.Views.Sensors
             {
                 activeSensorsTriggerCheckBox.IsChecked = false;
                 activeSensorsTriggerTestCheckBox.IsChecked = false;
+                activeSensorsTriggerCheckBox.IsVisible = true;
+                activeSensorsTriggerCheckBox.IsEnabled = true;
+                activeSensorsTriggerTestCheckBox.IsEnabled = true;
+                activeSensorsTriggerButton.IsEnabled = true;
 
                 if (App.SharedConnectedDevice.LimitTableData.CrankTDCSensorModeMin == 255 && App.SharedConnectedDevice.LimitTableData.CrankTDCSensorModeMax == 255)
                 {

@@ -116,6 +116,9 @@ namespace MyApp.Views.Sensors
             {
                 activeSensorsLambdaCheckBox.IsChecked = false;
                 activeSensorsLambdaShowGraphCheckBox.IsChecked = false;
+                activeSensorsLambdaCheckBox.IsVisible = true;
+                activeSensorsLambdaCheckBox.IsEnabled = true;
+                activeSensorsLambdaShowGraphCheckBox.IsEnabled = true;
 
                 if (App.SharedConnectedDevice.LimitTableData.LambdaSensorModeMin == 255 && App.SharedConnectedDevice.LimitTableData.LambdaSensorModeMax == 255)
                 {

@@ -124,6 +124,10 @@ namespace MyApp.Views.Sensors
             {
                 activeSensorsMapCheckBox.IsChecked = false;
                 activeSensorsMapFilteredCheckbox.IsChecked = false;
+                activeSensorsMapCheckBox.IsVisible = true;
+                activeSensorsMapCheckBox.IsEnabled = true;
+                activeSensorsMapFilteredCheckbox.IsEnabled = true;
+                activeSensorsMapButton.IsEnabled = true;
 
                 if (App.SharedConnectedDevice.LimitTableData.MapSensorModeMin == 255 && App.SharedConnectedDevice.LimitTableData.MapSensorModeMax == 255)
                 {

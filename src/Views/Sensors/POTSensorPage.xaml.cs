@@ -132,6 +132,10 @@ namespace MyApp.Views.Sensors
             try
             {   
                 activeSensorsTuningPotCheckBox.IsChecked = false;
+                activeSensorsTuningPotCheckBox.IsVisible = true;
+                activeSensorsTuningPotCheckBox.IsEnabled = true;
+                tuningPOTTypeComboBox.IsEnabled = true;
+                potRegisterNumericUpDown.IsEnabled = true;
           
                 if (App.SharedConnectedDevice.LimitTableData.POTSelectionTypeMin == 255 && App.SharedConnectedDevice.LimitTableData.POTSelectionTypeMax == 255)
                 {

@@ -172,6 +172,10 @@ namespace MyApp.Views.Sensors
             {
                 activeSensorsTPSCheckBox.IsChecked = false;
                 activeSensorsTPSShowGraphCheckbox.IsChecked = false;
+                activeSensorsTPSCheckBox.IsVisible = true;
+                activeSensorsTPSCheckBox.IsEnabled = true;
+                activeSensorsTPSShowGraphCheckbox.IsEnabled = true;
+                activeSensorsTPSButton.IsEnabled = true;
                 if (App.SharedConnectedDevice.LimitTableData.TPSSensorModeMin == 255 && App.SharedConnectedDevice.LimitTableData.TPSSensorModeMax == 255)
                 {
                     activeSensorsTPSCheckBox.IsVisible = false;

@@ -130,6 +130,9 @@ namespace MyApp.Views.Sensors
             try
             {
                 activeSensorsWaterTempCheckBox.IsChecked = false;
+                activeSensorsWaterTempCheckBox.IsVisible = true;
+                activeSensorsWaterTempCheckBox.IsEnabled = true;
+                activeSensorsWaterTempButton.IsEnabled = true;
 
                 if (App.SharedConnectedDevice.LimitTableData.WaterTempSensorModeMin == 255 && App.SharedConnectedDevice.LimitTableData.WaterTempSensorModeMax == 255)
                 {

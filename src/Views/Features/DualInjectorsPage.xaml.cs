@@ -208,7 +208,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        microFuelingTypeComboBox.SelectedItem = microFuellingTypes[0];
+                        microFuelingTypeComboBox.SelectedItem = microFuellingTypes.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.MicroFuelingTypeMin == App.SharedConnectedDevice.LimitTableData.MicroFuelingTypeMax)

@@ -155,7 +155,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        engineTypeComboBox.SelectedItem = engineTypes[0];
+                        engineTypeComboBox.SelectedItem = engineTypes.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.EngineTypeMin == App.SharedConnectedDevice.LimitTableData.EngineTypeMax)
@@ -207,7 +207,7 @@ namespace MyApp.Views.Features
                         }
                         else
                         {
-                            cylindersTypeComboBox.SelectedItem = cylinderTypes[0];
+                            cylindersTypeComboBox.SelectedItem = cylinderTypes.FirstOrDefault();
                         }
                     }
                     else
@@ -247,7 +247,7 @@ namespace MyApp.Views.Features
                         }
                         else
                         {
-                            cylindersTypeComboBox.SelectedItem = rotoryTypes[0];
+                            cylindersTypeComboBox.SelectedItem = rotoryTypes.FirstOrDefault();
                         }
                     }
 
@@ -323,7 +323,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        engineShutdownTypeComboBox.SelectedItem = engineShutdownTypes[0];
+                        engineShutdownTypeComboBox.SelectedItem = engineShutdownTypes.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.EngineShutdownTypeMin == App.SharedConnectedDevice.LimitTableData.EngineShutdownTypeMax)
@@ -371,7 +371,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        dualMapSelectionComboBox.SelectedItem = dualMapSelectionTypes[0];
+                        dualMapSelectionComboBox.SelectedItem = dualMapSelectionTypes.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.DualMapSelectionTypeMin == App.SharedConnectedDevice.LimitTableData.DualMapSelectionTypeMax)

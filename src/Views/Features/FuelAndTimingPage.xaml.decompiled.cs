@@ -46,7 +46,7 @@ namespace MyApp.Views.Features
 					}
 					else
 					{
-						injectionTypeComboBox.SelectedItem = pickerControlItems[0];
+						injectionTypeComboBox.SelectedItem = pickerControlItems.FirstOrDefault();
 					}
 					if (App.SharedConnectedDevice.LimitTableData.InjectionTypeMin == App.SharedConnectedDevice.LimitTableData.InjectionTypeMax)
 					{

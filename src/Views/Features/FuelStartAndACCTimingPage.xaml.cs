@@ -164,7 +164,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        tuningModeComboBox.SelectedItem = items[0];
+                        tuningModeComboBox.SelectedItem = items.FirstOrDefault();
                     }
 
                     //Check for read only
@@ -239,7 +239,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        acceleratorPumpTypeComboBox.SelectedItem = items[0];
+                        acceleratorPumpTypeComboBox.SelectedItem = items.FirstOrDefault();
                     }
 
                     //Check for read only

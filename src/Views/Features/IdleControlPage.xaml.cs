@@ -357,7 +357,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        this.idleControlTypeComboBox.SelectedItem = source[0];
+                        this.idleControlTypeComboBox.SelectedItem = source.FirstOrDefault();
                     }
 
                     // Lock this combo box if the range is a single value

@@ -254,7 +254,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        launchDeativationTypeComboBox.SelectedItem = pickerItemsSource[0];
+                        launchDeativationTypeComboBox.SelectedItem = pickerItemsSource.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.LaunchActivationMethodTypeMin == App.SharedConnectedDevice.LimitTableData.LaunchActivationMethodTypeMax)

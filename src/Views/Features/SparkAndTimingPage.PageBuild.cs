@@ -50,7 +50,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        coilCombinationTypeComboBox.SelectedItem = pickerItems[0];
+                        coilCombinationTypeComboBox.SelectedItem = pickerItems.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.CoilPackCombinationTypeIDMin == App.SharedConnectedDevice.LimitTableData.CoilPackCombinationTypeIDMax)
@@ -93,7 +93,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        triggerTypeComboBox.SelectedItem = pickerItems[0];
+                        triggerTypeComboBox.SelectedItem = pickerItems.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.CrankSensorTypeMin == App.SharedConnectedDevice.LimitTableData.CrankSensorTypeMax)
@@ -179,7 +179,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        coilDriverTriggerTypeComboBox.SelectedItem = pickerItems[0];
+                        coilDriverTriggerTypeComboBox.SelectedItem = pickerItems.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.IgnitionCoilTypeMin == App.SharedConnectedDevice.LimitTableData.IgnitionCoilTypeMax)
@@ -324,7 +324,7 @@ namespace MyApp.Views.Features
                     }
                     else
                     {
-                        timingCalculationTypeComboBox.SelectedItem = pickerItems[0];
+                        timingCalculationTypeComboBox.SelectedItem = pickerItems.FirstOrDefault();
                     }
 
                     if (App.SharedConnectedDevice.LimitTableData.TimeTuningModeMin == App.SharedConnectedDevice.LimitTableData.TimeTuningModeMax)

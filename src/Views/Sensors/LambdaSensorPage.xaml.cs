@@ -207,7 +207,7 @@ namespace MyApp.Views.Sensors
                     if (selectedItem != null)
                         lambdaSensorInputTypeComboBox.SelectedItem = selectedItem;
                     else
-                        lambdaSensorInputTypeComboBox.SelectedItem = items[0];
+                        lambdaSensorInputTypeComboBox.SelectedItem = items.FirstOrDefault();
 
                     if(App.SharedConnectedDevice.LimitTableData.LambdaSensorBandTypeMin == App.SharedConnectedDevice.LimitTableData.LambdaSensorBandTypeMax)
                     {

@@ -287,7 +287,7 @@ namespace MyApp.Views.Sensors
                         }
                         else
                         {
-                            engineConfigurationMapSensorTypeComboBox.SelectedItem = mapSensorTypes[0];
+                            engineConfigurationMapSensorTypeComboBox.SelectedItem = mapSensorTypes.FirstOrDefault();
                         }
 
 

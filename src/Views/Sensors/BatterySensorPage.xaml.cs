@@ -183,9 +183,7 @@ namespace MyApp.Views.Sensors
                                 break;
                         }
 
-                    var creditVisible = creditLabel.IsVisible;
                     SetBatterySensorLayout();
-                    creditLabel.IsVisible = creditVisible;
                 }
 
                 loadCompleted = true;
@@ -208,7 +206,7 @@ namespace MyApp.Views.Sensors
                 if (activeSensorsBatteryCheckBox.IsChecked)
                 {
                     activeSensorsBatteryShowGraphCheckBox.IsVisible = true;
-                    creditLabel.IsVisible = false;
+                    creditLabel.IsVisible = activeSensorsBatteryShowGraphCheckBox.IsChecked;
                 }
                 else
                 {

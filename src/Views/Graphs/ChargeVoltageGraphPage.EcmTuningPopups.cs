@@ -868,13 +868,13 @@ namespace MyApp.Views.Graphs
             switch (selectedIndex)
             {
                 case 2:
-                    tuneAllLeft(!MainThread.IsMainThread);
+                    tuneAllLeft(true);
                     break;
                 case 3:
-                    tuneAllRight(!MainThread.IsMainThread);
+                    tuneAllRight(true);
                     break;
                 default:
-                    tuneAll(!MainThread.IsMainThread);
+                    tuneAll(true);
                     break;
             }
 
@@ -889,13 +889,13 @@ namespace MyApp.Views.Graphs
             switch (selectedIndex)
             {
                 case 2:
-                    tuneAllLeft(!MainThread.IsMainThread);
+                    tuneAllLeft(false);
                     break;
                 case 3:
-                    tuneAllRight(!MainThread.IsMainThread);
+                    tuneAllRight(false);
                     break;
                 default:
-                    tuneAll(!MainThread.IsMainThread);
+                    tuneAll(false);
                     break;
             }
 
